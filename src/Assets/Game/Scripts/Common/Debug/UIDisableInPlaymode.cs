@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class UIDisableInPlaymode : MonoBehaviour
+{
+    void Awake()
+    {
+        gameObject.SetActive(false);
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class UITutorialSiblingIndex : MonoBehaviour {
+
+    public int SiblingIndex
+    {
+        get
+        {
+            return transform.GetSiblingIndex();
+        }
+    }
+}

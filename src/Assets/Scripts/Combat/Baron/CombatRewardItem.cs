@@ -1,0 +1,32 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class CombatRewardItem: MonoBehaviour
+{
+    [SerializeField]
+    private Image m_image;
+    [SerializeField]
+    private Text m_text;
+
+    public Image Image
+    {
+        get
+        {
+            return m_image;
+        }
+    }
+
+    public Text Text
+    {
+        get
+        {
+            return m_text;
+        }
+    }
+
+    void Awake()
+    {
+        DebugUtils.Assert(m_image != null, "m_image");
+        DebugUtils.Assert(m_text != null, "m_text");
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class UIDisableOnDevice : MonoBehaviour
+{
+	protected void Update() {
+		gameObject.SetActive( false );
+	}
+}

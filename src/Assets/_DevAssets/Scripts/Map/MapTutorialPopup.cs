@@ -1,0 +1,11 @@
+using UnityEngine;
+
+
+public class MapTutorialPopup : MonoBehaviour {	
+
+	public void OnTutorialClick()
+	{
+		UIMapEvents.NotifyShowTutorialDone();
+		gameObject.SetActive(false);
+	}	
+}

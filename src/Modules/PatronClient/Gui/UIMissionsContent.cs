@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class UIMissionsContent : MonoBehaviour
+{
+    public UIMissionsContent()
+    {
+    }
+}

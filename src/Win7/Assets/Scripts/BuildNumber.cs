@@ -1,0 +1,4 @@
+public static class BuildNumber
+{
+    public static readonly int Number = 409;
+}
