@@ -310,7 +310,7 @@ public class GameApplication : SingletonMonoPersistent<GameApplication> {
 			m_configsPending = false;
 		}
 
-		if (m_levelToLoad != Scenes.Invalid && ConfigManager.Instance.IsLoaded && SingletonMonoPersistent<GameHTTPClient>.Instance.ClientState != GameHTTPClientState.Invalid) {
+		if (m_levelToLoad != Scenes.Invalid && ConfigManager.Instance.IsLoaded && SingletonMonoPersistent<GameHTTPClient>.Instance.ClientState != ClientState.Invalid) {
 
 			if (SingletonMonoPersistent<GameHTTPClient>.Instance.SetupState == SetupState.Done || bSpreadSheetDebugMode) {
 				if (GameCommandQueue.Instance.Empty && m_asyncLoad == null) {

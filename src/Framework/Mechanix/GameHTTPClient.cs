@@ -3,7 +3,6 @@ using System.Collections;
 using System.Text;
 using UnityEngine;
 using Boomlagoon.JSON;
-using I2.Loc;
 
 
 public enum ServerType
@@ -18,9 +17,11 @@ public enum ServerType
 
 public enum ClientState
 {
+	Invalid,
 	Idle,
 	Pending,
 	Failed,
+	Error,
 	UpdateBuild,
 	FailedSetup
 };

@@ -59,7 +59,7 @@ public class GameCommandQueue
 			return;
 		}
 
-		if( SingletonMonoPersistent<GameHTTPClient>.Instance.SetupState < GameHTTPClient.Setup_Complete )
+		if( SingletonMonoPersistent<GameHTTPClient>.Instance.SetupState < SetupState.SetupGame )
 		{
 			return;
 		}
@@ -107,7 +107,7 @@ public class GameCommandQueue
 					SingletonMonoPersistent<GameHTTPClient>.Instance.SendCommands(requestString);
 					
 				}
-				else if( SingletonMonoPersistent<GameHTTPClient>.Instance.SetupState >= GameHTTPClient.Setup_State && m_hearBeatTime.AddSeconds( HeartBeatTime) < DateTime.UtcNow)
+				else if( SingletonMonoPersistent<GameHTTPClient>.Instance.SetupState >= SetupState.Done && m_hearBeatTime.AddSeconds( HeartBeatTime) < DateTime.UtcNow)
 				{
 					GameGetMessagesCommand.DoIt();
 					GameGetWeatherCommand.DoIt();
