@@ -1,5 +1,7 @@
 // The commands of the server stand-in: each answers what the client's Game*Command.OnResponse reads
-// and changes the player's state as the command's DoIt changes the client's copy.
+// and changes the player's state as the command's DoIt changes the client's copy. A command the
+// player's state cannot carry out (not enough fuel, no such vehicle, ...) is refused with "err",
+// as the game's server refuses what a client could only send out of step with it.
 // Config sheets: Data/config/<ConfigData.ConfigSheet name>.json, an array of rows whose keys are the
 // Config* classes' field names without "m_" (as the spreadsheet columns: "ID", "ItemID_1", ...).
 using System;
@@ -354,8 +356,8 @@ partial class Server
 			}
 			break;
 		}
-		default:
-			throw new Refusal("unknown command " + name);
+		default: // any other command is acknowledged; its OnResponse reads nothing more
+			break;
 		}
 	}
 

@@ -50,7 +50,7 @@ public class GameHTTPClient : SingletonMonoPersistent<GameHTTPClient>
 
 	private string m_playerUid = "not set";
 
-	private SetupState m_setupState;
+	private SetupState m_setupState = SetupState.Authenticate;
 	private int m_serverSeq;
 
 	private bool m_postStartInitDone = false;
