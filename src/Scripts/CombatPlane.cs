@@ -196,7 +196,7 @@ public class CombatPlane : MonoBehaviour
 			if(Time.time - m_lastBombTime > m_configAbility.Speed)
 			{
 				m_lastBombTime = Time.time;
-				if(SingletonMono<CombatMain>.Instance.State != CombatMain.CombatState.Finished && m_targetUnit.UnState == CombatUnit.UnitState.Default && m_weapon != null)
+				if(SingletonMono<CombatMain>.Instance.State != CombatMain.CombatState.Finished && m_targetUnit.UnState == CombatUnit.UnitState.Alive && m_weapon != null)
 				{
 					m_weapon.DropBomb((transform.position-m_prevPos)/Time.deltaTime, !m_targetUnit.Enemy, m_planeType);
 				}

@@ -16,7 +16,7 @@ public class CombatAirStrikeTarget : MonoBehaviour
         m_plane = plane;
         m_startTime = Time.time;
         if ((host != null) && (GetComponent<Renderer>() != null) && (GetComponent<Renderer>().material != null) &&
-            (m_host.TargetHelper != null) && (m_host.TargetHelper.gameObject != null) && (m_host.UnState == CombatUnit.UnitState.Normal))
+            (m_host.TargetHelper != null) && (m_host.TargetHelper.gameObject != null) && (m_host.UnState == CombatUnit.UnitState.Alive))
         {
             m_initalized = true;
         }

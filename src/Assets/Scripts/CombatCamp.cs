@@ -69,7 +69,7 @@ public class CombatCamp : CombatUnit
   {
     base.FixedUpdate();
 
-    if ( m_droneSpawnPoint != null && UnState == UnitState.Idle && Time.time > m_nextDroneSpawnTime )
+    if ( m_droneSpawnPoint != null && UnState == UnitState.Alive && Time.time > m_nextDroneSpawnTime )
     {
       int numDrones = 0;
       int.TryParse( ConfigVehicle.Opt0, out numDrones );

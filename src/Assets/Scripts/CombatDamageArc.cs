@@ -22,7 +22,7 @@ public class CombatDamageArc : MonoBehaviour
     m_poolID = poolID;
     m_startTime = Time.time;
 
-    if ( host != null && attacker != null && GetComponent<Renderer>() != null && GetComponent<Renderer>().material != null && m_host.TargetHelper != null && m_host.TargetHelper.gameObject != null && m_host.UnState == CombatUnit.UnitState.Idle )
+    if ( host != null && attacker != null && GetComponent<Renderer>() != null && GetComponent<Renderer>().material != null && m_host.TargetHelper != null && m_host.TargetHelper.gameObject != null && m_host.UnState == CombatUnit.UnitState.Alive )
     {
       m_initalized = true;
     }

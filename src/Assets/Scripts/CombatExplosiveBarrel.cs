@@ -76,7 +76,7 @@ public class CombatExplosiveBarrel : MonoBehaviour
 
       foreach( CombatUnit target in m_enemies )
       {
-        if ( transform.position.XZDistance( target.transform.position ) < m_configAbility.TriggerDistance && target.Type != UnitType.Drone && target.UnState == CombatUnit.UnitState.Idle )
+        if ( transform.position.XZDistance( target.transform.position ) < m_configAbility.TriggerDistance && target.Type != UnitType.Drone && target.UnState == CombatUnit.UnitState.Alive )
         {
           inRange = true;
         }
@@ -116,7 +116,7 @@ public class CombatExplosiveBarrel : MonoBehaviour
 
     foreach( CombatUnit unit in m_enemies )
     {
-      if ( transform.position.XZDistance( unit.transform.position ) < m_configAbility.EffectArea && unit.UnState == CombatUnit.UnitState.Idle && unit.ConfigVehicle.Class != VehicleClass.Defence && unit.Type != UnitType.Drone )
+      if ( transform.position.XZDistance( unit.transform.position ) < m_configAbility.EffectArea && unit.UnState == CombatUnit.UnitState.Alive && unit.ConfigVehicle.Class != VehicleClass.Defence && unit.Type != UnitType.Drone )
       {
         unitsInRange.Add( unit );
       }
@@ -135,7 +135,7 @@ public class CombatExplosiveBarrel : MonoBehaviour
 
     foreach( CombatUnit unit in m_unitsOnFire )
     {
-      if ( unit.UnState == CombatUnit.UnitState.Idle )
+      if ( unit.UnState == CombatUnit.UnitState.Alive )
       {
         unit.SimpleDamage( m_configAbility.Effect );
       }

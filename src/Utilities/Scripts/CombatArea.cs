@@ -282,7 +282,7 @@ public class CombatArea : MonoBehaviour
     void OnTriggerEnter(Collider collider)
     {
         CombatUnit unit = collider.gameObject.GetComponent<CombatUnit>();
-        if (unit != null && unit.Type == UnitType.Vehicle && unit.UnState == UnitState.Combat)
+        if (unit != null && unit.Type == UnitType.Vehicle && unit.UnState == CombatUnit.UnitState.Alive)
         {
             // Only track vehicle units that are still in combat
             if (unit.Enemy)

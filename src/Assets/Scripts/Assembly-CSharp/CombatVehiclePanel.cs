@@ -230,7 +230,7 @@ public class CombatVehiclePanel:MonoBehaviour {
             return false;
         }
 
-		return (m_vehicleRef.UnState == CombatUnit.UnitState.Normal && 
+		return (m_vehicleRef.UnState == CombatUnit.UnitState.Alive && 
 			m_abilityState == UIAbilityState.Ready &&
 			SingletonMono<CombatMain>.Instance.CombatEnergy >= m_vehicleRef.ConfigAbility.Cost &&
 			((m_vehicleRef.ConfigAbility.CooldownTime == 0f) || !IsAbilityActive)

@@ -153,7 +153,7 @@ public class CombatVehiclePanelManager:SingletonMono<CombatVehiclePanelManager> 
 	}
 
     public void VehicleSelected(CombatVehicle vehicle) {
-        if(vehicle.UnState == CombatUnit.UnitState.Normal) {
+        if(vehicle.UnState == CombatUnit.UnitState.Alive) {
             foreach(var v in SingletonMono<CombatUnitManager>.Instance.FriendlyVehicles) {
                 OnVehicleSelected(v, false);
                 v.ShowAsSelected(false);

@@ -318,7 +318,7 @@ public class CombatUIController : SingletonMono<CombatUIController>
 						u.OFSIndicator.SetActive( false );
 					}
 
-					if( u.UnState == CombatUnit.UnitState.Normal &&
+					if( u.UnState == CombatUnit.UnitState.Alive &&
 						u.FOWVisible &&
 						u.SpawnState == CombatUnit.UnitSpawnState.Visible &&
 						SingletonMono<CombatMain>.Instance.State == CombatMain.CombatState.Ongoing )

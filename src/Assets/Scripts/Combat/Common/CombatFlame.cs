@@ -68,7 +68,7 @@ public class CombatFlame : MonoBehaviour
 
 	protected void Hit1()
 	{
-		if ( m_target.UnState == CombatUnit.UnitState.Functional )
+		if ( m_target.UnState == CombatUnit.UnitState.Alive )
 		{
 			if ( m_target.Type != UnitType.Drone )
 			{
@@ -82,7 +82,7 @@ public class CombatFlame : MonoBehaviour
 
 	protected void Hit2()
 	{
-		if ( m_target.UnState == CombatUnit.UnitState.Functional )
+		if ( m_target.UnState == CombatUnit.UnitState.Alive )
 		{
 			m_target.Hit(m_configWeapon, m_unit.AimedShot, Vector3.zero, m_unit, m_unit.Enemy, false);
 		}

@@ -71,7 +71,7 @@ public class CombatMG : MonoBehaviour
 
 	protected void Hit()
 	{
-		if ( m_target.UnState == CombatUnit.UnitState.Functional )
+		if ( m_target.UnState == CombatUnit.UnitState.Alive )
 		{
 			m_target.Hit( m_configWeapon, m_unit.AimedShot, transform.forward, m_unit, m_unit.Enemy, false);
 		}

@@ -324,7 +324,7 @@ public class CombatArtilleryShell : MonoBehaviour
 		List<CombatUnit> list2 = (!m_enemyAttacker) ? SingletonMono<CombatUnitManager>.Instance.EnemyUnits : SingletonMono<CombatUnitManager>.Instance.FriendlyUnits;
 		foreach (CombatUnit item in list2)
 		{
-			if (m_touchdownPos.XZDistance(item.transform.position) < m_configAbility.EffectArea && item.UnState == CombatUnit.UnitState.Normal && item.ConfigVehicle.Class != VehicleClass.Defence)
+			if (m_touchdownPos.XZDistance(item.transform.position) < m_configAbility.EffectArea && item.UnState == CombatUnit.UnitState.Alive && item.ConfigVehicle.Class != VehicleClass.Defence)
 			{
 				list.Add(item);
 			}
@@ -332,7 +332,7 @@ public class CombatArtilleryShell : MonoBehaviour
 		m_unitsBeingDamaged.AddRange(list);
 		foreach (CombatUnit unitsBeingDamaged in m_unitsBeingDamaged)
 		{
-			if (unitsBeingDamaged.UnState == CombatUnit.UnitState.Normal)
+			if (unitsBeingDamaged.UnState == CombatUnit.UnitState.Alive)
 			{
 				unitsBeingDamaged.SimpleDamage(m_configAbility.Effect);
 			}
@@ -341,7 +341,7 @@ public class CombatArtilleryShell : MonoBehaviour
 
 	protected void MolotovHit1()
 	{
-		if (m_target.UnState == CombatUnit.UnitState.Normal)
+		if (m_target.UnState == CombatUnit.UnitState.Alive)
 		{
 			m_target.SimpleDamage(CombatDriverStats.GetWeaponHitForce(m_unit, m_configWeapon));
 			GameObject obj = Utilities.InstantiateDynamicAsset(UIPaths.COMBAT_PREFAB_PARTICLES + UIPaths.ParticlesInstantFire, new Vector3(m_target.UnitCenter.x, m_target.UnitCenter.y + 5f, m_target.UnitCenter.z), Quaternion.identity);
@@ -351,7 +351,7 @@ public class CombatArtilleryShell : MonoBehaviour
 
 	protected void MolotovHit2()
 	{
-		if (m_target.UnState == CombatUnit.UnitState.Normal)
+		if (m_target.UnState == CombatUnit.UnitState.Alive)
 		{
 			m_target.SimpleDamage(CombatDriverStats.GetWeaponHitForce(m_unit, m_configWeapon));
 		}
@@ -367,7 +367,7 @@ public class CombatArtilleryShell : MonoBehaviour
 		List<CombatUnit> list = (!m_enemyAttacker) ? SingletonMono<CombatUnitManager>.Instance.EnemyUnits : SingletonMono<CombatUnitManager>.Instance.FriendlyUnits;
 		foreach (CombatUnit item in list)
 		{
-			if (m_touchdownPos.XZDistance(item.transform.position) < m_configWeapon.HitArea && item.UnState == CombatUnit.UnitState.Normal && item.ConfigVehicle.Class != VehicleClass.Defence)
+			if (m_touchdownPos.XZDistance(item.transform.position) < m_configWeapon.HitArea && item.UnState == CombatUnit.UnitState.Alive && item.ConfigVehicle.Class != VehicleClass.Defence)
 			{
 				m_unitsBeingDamaged.Add(item);
 			}
@@ -378,7 +378,7 @@ public class CombatArtilleryShell : MonoBehaviour
 	{
 		foreach (CombatUnit item in m_unitsBeingDamaged)
 		{
-			if (item.UnState == CombatUnit.UnitState.Normal && item.ConfigVehicle.Class != VehicleClass.Defence)
+			if (item.UnState == CombatUnit.UnitState.Alive && item.ConfigVehicle.Class != VehicleClass.Defence)
 			{
 				item.SimpleDamage(m_configWeapon.HitForce);
 			}
