@@ -526,4 +526,17 @@ public partial class CombatRangeEffect : MonoBehaviour
             }
         }
     }
+
+    private float RangeGetDistance(Vector3 pos, float angle, out bool visible, out Vector3 arcPos)
+    {
+        Vector3 dir = new Vector3(Mathf.Sin(angle), 0f, Mathf.Cos(angle));
+        int mask = 1 << m_bunkerLayer | 1 << m_terrainStructureLayer | 1 << m_terrainEdgeLayer | 1 << m_breakableStructureLayer;
+        if (sm_TerrainAffectsVisibilty.Value)
+            mask |= 1 << m_terrainLayer;
+        RaycastHit hit;
+        visible = !Physics.Raycast(pos, dir, out hit, m_radiusMax, mask);
+        float dist = visible ? m_radiusMax : hit.distance;
+        arcPos = dir * dist;
+        return dist;
+    }
 }

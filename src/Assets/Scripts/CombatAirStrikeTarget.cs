@@ -40,7 +40,7 @@ public class CombatAirStrikeTarget : MonoBehaviour
 
         transform.localScale = m_host.OriginalRingScale * 2f;
 
-        if (m_plane.State == CombatPlane.MissileMode.Armed)
+        if (m_plane.State == CombatPlane.PlaneState.Approaching)
         {
             m_color.a = (Time.time % 0.4f < 0.2f) ? 0.0f : 1.0f;
             m_startTime = Time.time;

@@ -260,7 +260,7 @@ public class CombatWeapon : MonoBehaviour
 
 	protected void FixedUpdate()
 	{
-		if (SingletonMono<CombatMain>.Instance.State != CombatMain.CombatState.None)
+		if (SingletonMono<CombatMain>.Instance.State != CombatMain.CombatState.Finished)
 		{
 			switch (this.m_cwType)
 			{
@@ -795,7 +795,7 @@ public class CombatWeapon : MonoBehaviour
 		poolObject.transform.position = this.m_muzzle.transform.position;
 		poolObject.transform.rotation = this.m_muzzle.transform.rotation;
 		velocity += Extensions.x0z(UnityEngine.Random.insideUnitSphere) * 5f;
-		CombatArtilleryShell.ArtilleryShellType thisArtilleryShellType = (planeType == CombatPlane.PlaneType.Fixed) ? CombatArtilleryShell.ArtilleryShellType.Bomb_F : CombatArtilleryShell.ArtilleryShellType.Bomb_T;
+		CombatArtilleryShell.ArtilleryShellType thisArtilleryShellType = (planeType == CombatPlane.PlaneType.Bomber) ? CombatArtilleryShell.ArtilleryShellType.Bomb : CombatArtilleryShell.ArtilleryShellType.BombMolotov;
 		shell.Init(null, this.m_configWeapon, null, Vector3.zero, 0f, velocity, this.m_artilleryShellID, thisArtilleryShellType, null, false, enemyAttacker);
 	}
 }

@@ -727,7 +727,7 @@ public class CameraManager : SingletonMono<CameraManager>
                 break;
 
             case ZoomMode.MinMaxPause:
-                float maxZoom = (m_combatMode && ((Utilities.Paused || CombatMain.Instance.State == CombatMain.States.Preview))) ? m_strategicZoom + m_reboundZoomMax / 2.0f : m_maxZoom + m_reboundZoomMax; // in combat return to strategic zoom on pause
+                float maxZoom = (m_combatMode && ((Utilities.Paused || CombatMain.Instance.State == CombatMain.CombatState.Starting))) ? m_strategicZoom + m_reboundZoomMax / 2.0f : m_maxZoom + m_reboundZoomMax; // in combat return to strategic zoom on pause
                 newZoom = Mathf.Clamp(newZoom, m_minZoom - m_reboundZoomMin, maxZoom);
                 break;
 
