@@ -1,5 +1,4 @@
 using UnityEngine;
-using DALTETECDefinitions;
 using System.Collections.Generic;
 using System.Linq;
 
