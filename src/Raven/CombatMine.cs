@@ -23,7 +23,7 @@ public class CombatMine : MonoBehaviour
 
 	private CombatUnit m_magneticEnemy;
 
-	public void Init(int poolID, ConfigAbility configAbility, float timer, float magDistance, bool enemyAttacker, bool armOnContact)
+	public void Init(int poolID, ConfigAbility configAbility, float timer, float magDistance, bool enemyAttacker, bool armOnContact = false)
 	{
 		m_randomWait = Random.Range(0.5f, 1f);
 		m_randomExpTime = Random.Range(0.5f, 3f);

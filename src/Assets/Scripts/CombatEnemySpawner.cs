@@ -43,7 +43,7 @@ public class CombatEnemySpawner : MonoBehaviour
 
         if ( rt != null )
         {
-            rt.anchoredPosition = CombatUIController.Instance.HudIndicators.WorldToHUDPosition( m_worldPos );
+            rt.anchoredPosition = Utilities.WorldToHUDPosition( CombatUIController.Instance.HudIndicators, m_worldPos );
 
             int seconds = ( int )Mathf.Max( 0, m_spawnTime - Time.time + 0.5f );
             m_timer.text = seconds.ToString();

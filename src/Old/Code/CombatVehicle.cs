@@ -1648,7 +1648,7 @@ public class CombatVehicle : CombatUnit, PathAvoidanceIfc
                     CombatPlane pc = Utilities.InstantiateAsset(UIPaths.COMBAT_PREFAB_DRONES + prefabPlaneString,
                                                                 Vector3.zero, Quaternion.identity).GetComponent<CombatPlane>();
 					pc.Init(m_configAbility, unit);
-                    unit.EnableAbilityWeaponTargetMode( duration: 0.1f);
+                    unit.EnableAbilityWeaponTargetMode( timer: 0.1f);
 
 					//the target
 					CombatAirStrikeTarget ast = Utilities.InstantiateAsset(UIPaths.COMBAT_PREFAB_UI + UIPaths.PrefabCombatASTarget, unit.transform.position, Quaternion.identity).GetComponent<CombatAirStrikeTarget>();

@@ -95,7 +95,7 @@ public class CarSimpleWheel
             if (!m_leavingSkidTrail)
             {
                 m_skidTrail = GameObject.Instantiate(m_car.PrefabSkidTrail) as Transform;
-                m_skidTrail.gameObject.FixUnityMaterialLinkingBug();
+                Utilities.FixUnityMaterialLinkingBug(m_skidTrail.gameObject);
                 if (m_skidTrail != null)
                 {
                     m_skidTrail.parent = m_wheel;
