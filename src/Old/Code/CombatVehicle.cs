@@ -597,7 +597,7 @@ public class CombatVehicle : CombatUnit, PathAvoidanceIfc
 
                         return;
                     }
-                    if (m_pathClient.Result != PathAgent.PathResult.PathFound)
+                    if (m_pathClient.Result != PathAgent.PathResult.Success)
                     {
                         m_pathClient.SetupSearch(m_explosiveDroneTarget.transform.position,
                             PathAgent.AgentAvoidanceType.AllButNearGoal, false);
