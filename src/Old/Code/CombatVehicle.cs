@@ -597,7 +597,7 @@ public class CombatVehicle : CombatUnit, PathAvoidanceIfc
 
                         return;
                     }
-                    if (m_pathClient.Result != PathAgent.PathResult.PathFound)
+                    if (m_pathClient.Result != PathAgent.PathResult.Success)
                     {
                         m_pathClient.SetupSearch(m_explosiveDroneTarget.transform.position,
                             PathAgent.AgentAvoidanceType.AllButNearGoal, false);
@@ -1648,7 +1648,7 @@ public class CombatVehicle : CombatUnit, PathAvoidanceIfc
                     CombatPlane pc = Utilities.InstantiateAsset(UIPaths.COMBAT_PREFAB_DRONES + prefabPlaneString,
                                                                 Vector3.zero, Quaternion.identity).GetComponent<CombatPlane>();
 					pc.Init(m_configAbility, unit);
-                    unit.EnableAbilityWeaponTargetMode( duration: 0.1f);
+                    unit.EnableAbilityWeaponTargetMode( timer: 0.1f);
 
 					//the target
 					CombatAirStrikeTarget ast = Utilities.InstantiateAsset(UIPaths.COMBAT_PREFAB_UI + UIPaths.PrefabCombatASTarget, unit.transform.position, Quaternion.identity).GetComponent<CombatAirStrikeTarget>();
