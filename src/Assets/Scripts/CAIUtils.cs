@@ -115,7 +115,7 @@ public class CAIUtils
     {
         PathAgent.PathResult result = drive.Vehicle.PathClient.Result;
         failed = (result == PathAgent.PathResult.Failed) ? true : false;
-        return (result == PathAgent.PathResult.Unavailable) ? false : true;
+        return (result == PathAgent.PathResult.Running) ? false : true;
     }
 
     public static CAIGroup GetFreeCAIGroupOfType(List<CAIGroup> groups, CAIMain.GroupType groupType)

@@ -233,6 +233,12 @@ public struct PathMove
 }
 
 
+public struct PathMoveResult
+{
+	public Vector3 m_pos;
+	public float m_costSoFar;
+}
+
 public class PathAgent
 {
 	public enum AgentAvoidanceType

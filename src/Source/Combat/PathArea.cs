@@ -92,6 +92,19 @@ public class PathArea : MonoBehaviour
 		}
 	}
 
+	public void BoundingBox(out Vector3 min, out Vector3 max)
+	{
+		float w = m_type == PathAreaType.Regular ? Width : m_radius;
+		float h = m_type == PathAreaType.Regular ? Height : m_radius;
+		min = max = transform.TransformPoint(new Vector3(-w, 0, -h));
+		foreach (Vector3 corner in new Vector3[] { new Vector3(w, 0, -h), new Vector3(-w, 0, h), new Vector3(w, 0, h) })
+		{
+			Vector3 p = transform.TransformPoint(corner);
+			min = Vector3.Min(min, p);
+			max = Vector3.Max(max, p);
+		}
+	}
+
 	public Vector3 TopLeft()
 	{
 		return transform.TransformPoint(new Vector3(-Width, 0, -Height));

@@ -47,7 +47,7 @@ public class GSOrdersAndReports : SBState
                         
                         SetGroupSpeed(false);
                         
-                        AIOrder.Order ao = (o.OrderId == AIOrder.Order.Attack) ? AIOrder.Order.FollowPath : AIOrder.Order.FollowPathAndCheckOrders;
+                        AIOrder.Order ao = (o.OrderId == AIOrder.Order.Attack) ? AIOrder.Order.FollowPath : AIOrder.Order.TraversePath;
                         
                         foreach (CAIDrive drv in drives) {
                             drv.EnqueueOrder(new AIOrder(m_group, ao, markers));
@@ -61,7 +61,7 @@ public class GSOrdersAndReports : SBState
             	break;
             	case AIOrder.Order.HitAndRun:
             		foreach (CAIDrive drv in drives) {
-						drv.EnqueueOrder(new AIOrder(m_group, AIOrder.Order.AttackClosest, true, false, HitAndRunReportDelay));
+						drv.EnqueueOrder(new AIOrder(m_group, AIOrder.Order.AttackClosest, true, false, CAIGroup.HitAndRunReportDelay));
             		}
             	break;
             	case AIOrder.Order.Bombard:
@@ -140,7 +140,7 @@ public class GSOrdersAndReports : SBState
 	                    }
 	                    
 	                    if (r.ReportId == AIReport.Report.GotoTargetReached) {
-	                        drv.EnqueueOrder(new AIOrder(m_group, AIOrder.Order.AttackClosest, true, false, HitAndRunReportDelay));
+	                        drv.EnqueueOrder(new AIOrder(m_group, AIOrder.Order.AttackClosest, true, false, CAIGroup.HitAndRunReportDelay));
 	                    }
                     break;
 

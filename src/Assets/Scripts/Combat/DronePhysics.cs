@@ -130,7 +130,7 @@ public class DronePhysics : MonoBehaviour
                 }
             }
 
-            if (m_vehicle.PathClient.Result != PathClient.SearchResult.Searching)
+            if (m_vehicle.PathClient.Result != PathAgent.PathResult.Running)
             {
                 m_vehicle.PathClient.SetupSearch(m_destination, PathAgent.AgentAvoidanceType.Flying);
             }

@@ -8,6 +8,7 @@ public class AIReport
         TargetReached,
         EnemyContact,
         LostEnemyContact,
+        Busy,
         GotoTargetReached,
     };
 
