@@ -9,7 +9,7 @@ public class CAIUtils
         while (index > 0)
         {
             index--;
-            if (drives[index].Vehicle.UnState == CombatUnit.UnitState.Normal)
+            if (drives[index].Vehicle.UnState == CombatUnit.UnitState.Alive)
                 return drives[index];
         }
         return null;
@@ -23,7 +23,7 @@ public class CAIUtils
         foreach (CAIDrive drive in drives)
         {
             float distance = drive.Vehicle.transform.position.XZDistance(friendly.transform.position);
-            if ((drive.Vehicle.UnState == CombatUnit.UnitState.Normal) && (distance < minDistance))
+            if ((drive.Vehicle.UnState == CombatUnit.UnitState.Alive) && (distance < minDistance))
             {
                 closestDrive = drive;
                 minDistance = distance;
@@ -171,7 +171,7 @@ public class CAIUtils
             {
                 CombatVehicle vehicle = allVehicles[k];
                 float distance = markers[j].position.XZDistance(vehicle.transform.position);
-                if ((vehicle.UnState == CombatUnit.UnitState.Normal) && (distance < closestDistanceToMarker))
+                if ((vehicle.UnState == CombatUnit.UnitState.Alive) && (distance < closestDistanceToMarker))
                     closestDistanceToMarker = distance;
             }
 
@@ -211,7 +211,7 @@ public class CAIUtils
         for (int i = 0; i < allVehicles.Count; i++)
         {
             float distance = targetPos.XZDistance(allVehicles[i].transform.position);
-            if ((allVehicles[i].UnState == CombatUnit.UnitState.Normal) && (distance < closestDistance))
+            if ((allVehicles[i].UnState == CombatUnit.UnitState.Alive) && (distance < closestDistance))
             {
                 closest = allVehicles[i].transform.position;
                 closestDistance = distance;
