@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using SyrazoStudios.UI;
 
 public class MapWorldspaceIcon : MonoBehaviour
 {

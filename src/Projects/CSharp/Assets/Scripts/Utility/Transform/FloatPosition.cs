@@ -36,6 +36,11 @@ public struct FloatPosition: StreamedObjectIfc
         return (float) Mathf.Sqrt(dx*dx + dz*dz);        
     }
 
+    public Vector3 FloatPositionToMapWorldPosition(float height)
+    {
+        return new Vector3(x, height, z);
+    }
+
     public bool WriteAsJson( TextWriter writer )
     {
         writer.Write( "[" + x + ", " +
