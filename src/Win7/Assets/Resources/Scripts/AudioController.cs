@@ -70,11 +70,11 @@ public class AudioController : SingletonMonoPersistent<AudioController>
         m_audioGroups[(int)AudioGroupID.Background].numChannels 		= 4;
 		m_audioGroups[(int)AudioGroupID.Engine].numChannels 			= 2;
         m_audioGroups[(int)AudioGroupID.Build].numChannels              = 4;
-        m_audioGroups[(int)AudioGroupID.Weapons].numChannels 			= 7;
+        m_audioGroups[(int)AudioGroupID.Weapon].numChannels 			= 7;
         m_audioGroups[(int)AudioGroupID.Instant].numChannels 			= 1;
         m_audioGroups[(int)AudioGroupID.Debuff].numChannels 			= 2;
         m_audioGroups[(int)AudioGroupID.Hit].numChannels 				= 4;
-        m_audioGroups[(int)AudioGroupID.Kill].numChannels 				= 1;
+        m_audioGroups[(int)AudioGroupID.VehicleKill].numChannels 				= 1;
         m_audioGroups[(int)AudioGroupID.Suppresion].numChannels 		= 4;
         m_audioGroups[(int)AudioGroupID.Taunt].numChannels 				= 2;
         m_audioGroups[(int)AudioGroupID.Music].numChannels              = 1;
@@ -287,7 +287,7 @@ public class AudioController : SingletonMonoPersistent<AudioController>
         }
     }
 
-    public AudioChannel PlayClip(AudioGroupID group, AudioID id, float volume)
+    public AudioChannel PlayClip(AudioGroupID group, AudioID id, float volume = 1.0f)
     {
         return PlayClipFull(group, id, volume, false, 0, 1);
     }
