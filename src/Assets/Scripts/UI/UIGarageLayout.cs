@@ -3,7 +3,7 @@ using UnityEngine.UI;
 
 public class UIGarageLayout : SingletonMonoUI<UIGarageLayout>
 {
-	public enum GarageMode { SelectVehicle, SelectTurret };
+	public enum GarageMode { SelectVehicle, SelectTurret, Garage, Buy };
 
 	[SerializeField]
 	UnityEngine.UI.ScrollRect m_scrollRect;

@@ -78,6 +78,11 @@ public static class Extensions
 		t.localPosition = p;
 	}
 
+	public static float GetWidth(this RectTransform rt)
+	{
+		return rt.rect.width;
+	}
+
 	public static float GetHeight(this RectTransform rt)
 	{
 		return rt.rect.height;

@@ -11,6 +11,9 @@ public class UIVehicleRender : SingletonMono<UIVehicleRender>
 		Normal      = 0,
 		Left,
 		Right,
+		UI,
+		Button,
+		CombatButton,
 	}
 	#endregion
 

@@ -1,4 +1,3 @@
-using CaltaTo.Synergy.Crafting;
 using Boomlagoon.JSON;
 using System;
 using System.Collections.Generic;
