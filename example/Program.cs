@@ -9,7 +9,7 @@ public static class GameScenes
 	public static void Register()
 	{
 		RegisterScene("AppStart",
-			new SceneObject("GameApplication", typeof(GameApplication)),
+			new SceneObject("GameApplication", typeof(GameApplication), typeof(AndroidHub)),
 			new SceneObject("GameHTTPClient", typeof(GameHTTPClient)),
 			new SceneObject("UIMapEvents", typeof(UIMapEvents)),
 			new SceneObject("AudioController", typeof(AudioController)),

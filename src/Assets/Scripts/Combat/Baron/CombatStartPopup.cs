@@ -53,6 +53,6 @@ public class CombatStartPopup :	MonoBehaviour
 		}
 
 		m_startButton.gameObject.SetActive(!SingletonMono<CombatMain>.Instance.BlurControl.Enabled &&
-            (!SingletonMono<AndroidHub>.Created || SingletonMono<AndroidHub>.Instance.AllowCombatStartButton()));
+            (SingletonMono<AndroidHub>.Created && SingletonMono<AndroidHub>.Instance.AllowCombatStartButton()));
 	}
 }
