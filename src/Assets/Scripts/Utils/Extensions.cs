@@ -113,6 +113,19 @@ public static class Extensions
 		return first;
 	}
 
+	public static T Last<T>(this List<T> list)
+	{
+		return list[list.Count - 1];
+	}
+
+	public static T[] Concat<T>(this T[] first, T[] second)
+	{
+		T[] all = new T[first.Length + second.Length];
+		first.CopyTo(all, 0);
+		second.CopyTo(all, first.Length);
+		return all;
+	}
+
 	public static void RemoveFirst<T>(this List<T> list)
 	{
 		list.RemoveAt(0);

@@ -133,7 +133,7 @@ public static class Utilities
 	#endregion
 
 	#region child objects
-	public static Transform FindNamedChildObject(Transform root, string name, bool includeInactive = false)
+	public static Transform FindNamedChildObject(this Transform root, string name, bool includeInactive = false)
 	{
 		List<Transform> found = FindChildren(root, t => t.name == name, includeInactive, true, true);
 		return found.Count > 0 ? found[0] : null;
@@ -144,7 +144,7 @@ public static class Utilities
 		return FindChildren(root, t => t.name == name, includeInactive, true, false);
 	}
 
-	public static Transform FindChildObjectNameStartsWith(Transform root, string prefix, bool includeInactive = false, bool recursive = true)
+	public static Transform FindChildObjectNameStartsWith(this Transform root, string prefix, bool includeInactive = false, bool recursive = true)
 	{
 		List<Transform> found = FindChildren(root, t => t.name.StartsWith(prefix), includeInactive, recursive, true);
 		return found.Count > 0 ? found[0] : null;
@@ -226,7 +226,7 @@ public static class Utilities
 		return path;
 	}
 
-	public static void DeleteAllChildObjects(Transform t)
+	public static void DeleteAllChildObjects(this Transform t)
 	{
 		for (int i = t.childCount - 1; i >= 0; --i)
 		{
@@ -267,7 +267,7 @@ public static class Utilities
 		}
 	}
 
-	public static void SetLayerRecursively(Transform t, string layerName)
+	public static void SetLayerRecursively(this Transform t, string layerName)
 	{
 		SetLayerRecursively(t, LayerMask.NameToLayer(layerName));
 	}
