@@ -1,5 +1,4 @@
 using UnityEngine;
-using DALTETECDefinitions;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -282,7 +281,7 @@ public class CombatArea : MonoBehaviour
     void OnTriggerEnter(Collider collider)
     {
         CombatUnit unit = collider.gameObject.GetComponent<CombatUnit>();
-        if (unit != null && unit.Type == UnitType.Vehicle && unit.UnState == UnitState.Combat)
+        if (unit != null && unit.Type == UnitType.Vehicle && unit.UnState == CombatUnit.UnitState.Alive)
         {
             // Only track vehicle units that are still in combat
             if (unit.Enemy)
