@@ -164,6 +164,25 @@ public class StateGarage
         }
     }
     
+    // enemies of a battle: [{VehicleID, WeaponID, AbilityID, Group, GroupIdx}]
+    public void InitEnemyFromJson(string json, bool groupVehicles)
+    {
+        m_vehicles.Clear();
+        foreach (JSONValue enemy in JSONArray.Parse(json))
+        {
+            StateVehicle sv = new StateVehicle();
+            sv.InitVehicle(enemy.Obj.GetString("VehicleID"), enemy.Obj.GetString("WeaponID"), enemy.Obj.GetString("AbilityID"));
+            sv.AIGroup = enemy.Obj.GetString("Group");
+            sv.AIGroupIdx = (int)enemy.Obj.GetNumber("GroupIdx");
+            AddVehicle(sv);
+        }
+        if (groupVehicles)
+        {
+            CAIGrouper.GroupVehicles(m_vehicles);
+        }
+        m_vehicles.Sort();
+    }
+
     private void InitCombatTestSetup(List<ConfigCombatTestSetup> vehicles, int setup)
     {
         m_vehicles.Clear();
