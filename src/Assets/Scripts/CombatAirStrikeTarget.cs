@@ -16,7 +16,7 @@ public class CombatAirStrikeTarget : MonoBehaviour
         m_plane = plane;
         m_startTime = Time.time;
         if ((host != null) && (GetComponent<Renderer>() != null) && (GetComponent<Renderer>().material != null) &&
-            (m_host.TargetHelper != null) && (m_host.TargetHelper.gameObject != null) && (m_host.UnState == CombatUnit.UnitState.Normal))
+            (m_host.TargetHelper != null) && (m_host.TargetHelper.gameObject != null) && (m_host.UnState == CombatUnit.UnitState.Alive))
         {
             m_initalized = true;
         }
@@ -40,7 +40,7 @@ public class CombatAirStrikeTarget : MonoBehaviour
 
         transform.localScale = m_host.OriginalRingScale * 2f;
 
-        if (m_plane.State == CombatPlane.MissileMode.Armed)
+        if (m_plane.State == CombatPlane.PlaneState.Approaching)
         {
             m_color.a = (Time.time % 0.4f < 0.2f) ? 0.0f : 1.0f;
             m_startTime = Time.time;
