@@ -58,7 +58,7 @@ public class StateData
 	public int SecondsToNextAdAvailable()	{ return Mathf.Max(0, m_nextAdAvailableAtTS - StateManager.Instance.GetServerTS()); }
 
 	// premium to skip the given time: the cost of the first time step that covers it
-	public static int SecondsToPremium(int seconds)
+	public static int SecondsToPremium(float seconds)
 	{
 		List<ConfigTimeCost> costs = ConfigData.Inst.TimeCosts;
 		if (seconds <= 0 || costs.Count == 0)

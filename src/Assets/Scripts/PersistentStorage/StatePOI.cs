@@ -40,6 +40,7 @@ public class StatePOI
 	private int m_fame;
 	private int m_xp;
 	private int m_coins;
+	private string m_aiLevel;
 	private bool m_isRevenge;
 	private string m_bailCost;		// "itemId=amount,..."
 	private string m_loseCost;
@@ -62,6 +63,7 @@ public class StatePOI
 	public int Fame					{ get { return m_fame; } }
 	public int XP					{ get { return m_xp; } }
 	public int Coins				{ get { return m_coins; } }
+	public string AILevel			{ get { return m_aiLevel; } }
 	public bool IsRevenge			{ get { return m_isRevenge; } }
 	public bool IsEnemy				{ get { return !string.IsNullOrEmpty(m_battleId); } }
 	public StatePOIConvoy Convoy	{ get { return m_convoy; } }

@@ -4,13 +4,16 @@ using System.Collections.Generic;
 [Serializable]
 public class StateStorm
 {
-	private string m_uid;
-	private FloatPosition m_position;
+	private FloatPosition m_position;	// where it was at positionAtTS
+	private int m_positionAtTS;
+	private FloatPosition m_speed;		// map units a second
 	private float m_radius;
 	private int m_enteredNodeAtTS;
 
 	public float Radius { get { return m_radius; } }
 	public FloatPosition Position { get { return m_position; } }
+	public int PositionAtTS { get { return m_positionAtTS; } }
+	public FloatPosition Speed { get { return m_speed; } }
 	public int EnteredNodeAtTS { get { return m_enteredNodeAtTS; } }
 }
 
@@ -25,7 +28,7 @@ public class StateWeather
 
 	public FloatPosition StormPosition(StateStorm storm)
 	{
-		return storm.Position;
+		return storm.Position + storm.Speed * (StateManager.Instance.GetServerTS() - storm.PositionAtTS);
 	}
 
 	public float SecondsInCurrentNode(StateStorm storm)
