@@ -118,6 +118,11 @@ public static class Extensions
 		list.RemoveAt(0);
 	}
 
+	public static T Last<T>(this List<T> list)
+	{
+		return list[list.Count - 1];
+	}
+
 	public static void RemoveLast<T>(this List<T> list)
 	{
 		list.RemoveAt(list.Count - 1);
