@@ -188,10 +188,10 @@ public class UIVehicleRender : SingletonMono<UIVehicleRender>
 					Transform turretRoot;
 					if (vehicleID != null && vehicleGO != null)
 					{
-						turretRoot = vehicleGO.transform.FindNamedChildObject(UIPaths.ObjectLocationTurret);
+						turretRoot = Utilities.FindNamedChildObject(vehicleGO.transform, UIPaths.ObjectLocationTurret);
 						if (turretRoot == null)
 						{
-							turretRoot = vehicleGO.transform.FindChildObjectNameStartsWith(UIPaths.ObjectRootTurret, false, true);
+							turretRoot = Utilities.FindChildObjectNameStartsWith(vehicleGO.transform, UIPaths.ObjectRootTurret, false, true);
 						}
 					}
 					else
@@ -244,7 +244,7 @@ public class UIVehicleRender : SingletonMono<UIVehicleRender>
 						}
 					}
 				}
-				m_scene.transform.SetLayerRecursively(UIPaths.LayerAltRender);
+				Utilities.SetLayerRecursively(m_scene.transform, UIPaths.LayerAltRender);
 			}
 
 			if (vehicleGO != null)
@@ -261,7 +261,7 @@ public class UIVehicleRender : SingletonMono<UIVehicleRender>
 		}
 		else
 		{
-			m_scene.transform.SetLayerRecursively(UIPaths.LayerAltRender);
+			Utilities.SetLayerRecursively(m_scene.transform, UIPaths.LayerAltRender);
 			FocusCameraOnGameObject(m_camera, m_locator, renderMode, scale);
 		}
 

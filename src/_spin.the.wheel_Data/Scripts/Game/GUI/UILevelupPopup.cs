@@ -71,7 +71,7 @@ public class UILevelupPopup : MonoBehaviour
 
         UIMapEvents.OnAssetBundleLoaded -= OnAssetBundleLoaded;
 
-        m_grid.DeleteAllChildObjects();
+        Utilities.DeleteAllChildObjects(m_grid);
 
         SingletonMono<UIAssetLoadingPopup>.Instance.EnableAssetLoadingPopup(true);
     }
@@ -99,7 +99,7 @@ public class UILevelupPopup : MonoBehaviour
         m_content.gameObject.SetActive(false);
         m_emptyContent.gameObject.SetActive(false);
         m_infoText.gameObject.SetActive(false);
-        m_grid.DeleteAllChildObjects();
+        Utilities.DeleteAllChildObjects(m_grid);
 
         // Set the level in the text components
         m_emptyLevelText.text = m_levelText.text = LS.Format("tr.ui.levelup_text_0", StateData.Inst.Level.ToString());
