@@ -188,10 +188,10 @@ public class UIVehicleRender : SingletonMono<UIVehicleRender>
 					Transform turretRoot;
 					if (vehicleID != null && vehicleGO != null)
 					{
-						turretRoot = Utilities.FindNamedChildObject(vehicleGO.transform, UIPaths.ObjectLocationTurret);
+						turretRoot = vehicleGO.transform.FindNamedChildObject(UIPaths.ObjectLocationTurret);
 						if (turretRoot == null)
 						{
-							turretRoot = Utilities.FindChildObjectNameStartsWith(vehicleGO.transform, UIPaths.ObjectRootTurret, false, true);
+							turretRoot = vehicleGO.transform.FindChildObjectNameStartsWith(UIPaths.ObjectRootTurret, false, true);
 						}
 					}
 					else
@@ -244,7 +244,7 @@ public class UIVehicleRender : SingletonMono<UIVehicleRender>
 						}
 					}
 				}
-				Utilities.SetLayerRecursively(m_scene.transform, UIPaths.LayerAltRender);
+				m_scene.transform.SetLayerRecursively(UIPaths.LayerAltRender);
 			}
 
 			if (vehicleGO != null)
@@ -261,7 +261,7 @@ public class UIVehicleRender : SingletonMono<UIVehicleRender>
 		}
 		else
 		{
-			Utilities.SetLayerRecursively(m_scene.transform, UIPaths.LayerAltRender);
+			m_scene.transform.SetLayerRecursively(UIPaths.LayerAltRender);
 			FocusCameraOnGameObject(m_camera, m_locator, renderMode, scale);
 		}
 
