@@ -43,6 +43,7 @@ public class MapTests : GameTest
 		RegisterPrefab("MapTests/" + name, () =>
 		{
 			GameObject go = new GameObject(name, typeof(T), typeof(MeshFilter), typeof(MeshRenderer));
+			if (typeof(T) == typeof(MapNodeConnection)) { go.AddComponent<SplineLine>(); go.AddComponent<MapNodeConnectionSpline>(); }
 			foreach (string child in rendered)
 			{
 				GameObject c = new GameObject(child, typeof(MeshRenderer));
@@ -82,7 +83,8 @@ public class MapTests : GameTest
 			new SceneObject("CameraManager", typeof(CameraManager)) { Setup = go => go.transform.position = new Vector3(140f, 0f, 140f),
 				Children = new[] { new SceneObject("Main Camera", typeof(Camera)) { Tag = "MainCamera" } } },
 			new SceneObject("MapMain", typeof(MapMain), typeof(CombatMapParameters)),
-			new SceneObject("MapConvoy", typeof(MapConvoy)),
+			new SceneObject("MapConvoy", typeof(MapConvoy)) { Children = new[] { new SceneObject("m_helperRing", typeof(MeshRenderer)) },
+				Setup = go => Set(go.GetComponent<MapConvoy>(), "m_helperRing", go.transform.Find("m_helperRing").gameObject) },
 			new SceneObject("Tutorial", typeof(TutorialManager), typeof(MapTutorial)),
 			new SceneObject("MapInput", typeof(MapInput), typeof(CustomInput), typeof(TweakableUI)) { Setup = go =>
 				Set(go.GetComponent<MapInput>(), "m_mapLinePrefab", Prefab<MapLine>("MapLine").gameObject) });
