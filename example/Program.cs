@@ -13,13 +13,16 @@ public static class GameScenes
 			new SceneObject("GameHTTPClient", typeof(GameHTTPClient)),
 			new SceneObject("UIMapEvents", typeof(UIMapEvents)),
 			new SceneObject("AudioController", typeof(AudioController)),
+			new SceneObject("StoreHub", typeof(StoreHub)),
+			new SceneObject("VideoAdHub", typeof(VideoAdHub)),
 			new SceneObject("AppStart", typeof(AppStartMain), typeof(SpreadsheetConnector)),
 			new SceneObject("AppStartFlag", typeof(AppStartFlag)));
 		RegisterScene("Map",
+			new SceneObject("Main Camera", typeof(Camera)) { Tag = "MainCamera" },
 			new SceneObject("MapMain", typeof(MapMain), typeof(CombatMapParameters)));
 		RegisterScene("Combat",
 			new SceneObject("CombatMain", typeof(CombatMain)));
-		RegisterScene("ResetConnection", new SceneObject("UIResetConnection", typeof(UIResetConnection)));
+		//RegisterScene("ResetConnection", new SceneObject("UIResetConnection", typeof(UIResetConnection)));
 		RegisterScene("NoNetwork", new SceneObject("UINoNetworkPopup", typeof(UINoNetworkPopup)));
 		RegisterScene("NewBuild", new SceneObject("UINewBuildPopup", typeof(UINewBuildPopup)));
 		RegisterPrefab(UIPaths.PrefabAssetBundleManager, typeof(AssetBundleManager));

@@ -66,7 +66,7 @@ namespace UnityEngine
 				if (s_log.Count >= 100000) s_log.RemoveRange(0, 50000);
 				s_log.Add(line);
 			}
-			if (LogToConsole) Console.WriteLine(line);
+			if (LogToConsole) Console.WriteLine(type == LogType.Exception && stackTrace.Length > 0 ? line + "\n" + stackTrace : line);
 			if (s_inLog) return;
 			s_inLog = true;
 			try { Application.RaiseLog(message, stackTrace, type); }
