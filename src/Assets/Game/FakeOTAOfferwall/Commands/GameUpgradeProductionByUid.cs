@@ -12,7 +12,7 @@ public class GameUpgradeProductionByUid : GameCommand
         m_maxPremium = maxPremium;
     }
 
-    public static bool DoIt(string uid, ConfigRecipeItem cri, int maxPremium)
+    public static bool DoIt(string uid, ConfigRecipeItem cri, int maxPremium = 0)
     {
         GameUpgradeProductionByUid command = new GameUpgradeProductionByUid(uid, maxPremium);
 

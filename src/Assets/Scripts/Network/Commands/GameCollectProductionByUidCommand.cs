@@ -15,7 +15,7 @@ public class GameCollectProdcutionByUid : GameCommand
 		m_amount = amount;
 		m_maxPremium = maxPremium;
 	}
-	static public bool DoIt(string uid, int amount, int maxPremium)
+	static public bool DoIt(string uid, int amount, int maxPremium = 0)
 	{
 		GameCollectProdcutionByUid cmd = new GameCollectProdcutionByUid(uid, amount, maxPremium);
 
