@@ -7,7 +7,7 @@ public class UIResetConnection : MonoBehaviour
     protected void Update()
     {
         if (!m_shown) {
-            if (SingletonMonoPersistent<GameHTTPClient>.Instance.ClientState != GameHTTPClient.State.Ok) {
+            if (SingletonMonoPersistent<GameHTTPClient>.Instance.ClientState != ClientState.Idle) {
                 GameCommandQueue.Instance.Reset();
                 SingletonMonoPersistent<GameHTTPClient>.Instance.Reset();
                 ConfigManager.HardReset();

@@ -56,7 +56,7 @@ public class UIVehicleScrollContent : UIScrollContent
 				continue;
 			}
 			StateVehicle stateVehicle = StateGarage.Inst.FindByBaseID(baseID);
-			if (UIGarageFilter.CurrentFilter == VehicleFilter.Unlocked)
+			if (UIGarageFilter.CurrentFilter == GarageFilter.Active)
 			{
 				if (vehicle.Class == VehicleClass.None)
 				{

@@ -717,7 +717,7 @@ public class UIProductionPopup : MonoBehaviour, UIShowHideChildrenLayerIfc
         SingletonMono<UIMap>.Instance.ClickSound();       
         SingletonMonoPersistent<AudioController>.Instance.PlayClip(AudioGroupID.UI, AudioID.CollectResource, 1f);
 
-        GameCollectProdcutionByUid.DoIt(m_poiUID, 1);
+        GameCollectProdcutionByUid.DoIt(m_poiUID, 1, 0);
 
         LeanTween.scale(m_youHave.rectTransform, Vector3.one * 1.15f, 0.4f).setLoopPingPong(1).setEase(LeanTweenType.easeInElastic);
         UIMapEvents.NotifyUpdateInventory();
@@ -734,7 +734,7 @@ public class UIProductionPopup : MonoBehaviour, UIShowHideChildrenLayerIfc
 
         SingletonMono<UIMap>.Instance.ClickSound();
         SingletonMonoPersistent<AudioController>.Instance.PlayClip(AudioGroupID.UI, AudioID.CollectResource, 1f);
-        GameCollectProdcutionByUid.DoIt(m_poiUID, m_allAmount);
+        GameCollectProdcutionByUid.DoIt(m_poiUID, m_allAmount, 0);
         UIMapEvents.NotifyUpdateInventory();
     }
 
@@ -761,7 +761,7 @@ public class UIProductionPopup : MonoBehaviour, UIShowHideChildrenLayerIfc
         if (costs.Length == 1)
         {
             SingletonMono<UIMap>.Instance.ClickSound();
-            GameUpgradeProductionByUid.DoIt(m_poiUID, costs[0]);
+            GameUpgradeProductionByUid.DoIt(m_poiUID, costs[0], 0);
             m_mapNode.SetProductionType();
             UIMapEvents.NotifyUpdateInventory();
         }
