@@ -8,6 +8,17 @@ public static class GameScenes
 {
 	public static void Register()
 	{
+		AppStart();
+		Map();
+		Combat();
+		RegisterScene("ResetConnection", new SceneObject("UIResetConnection", typeof(UIResetConnection)));
+		RegisterScene("NoNetwork", new SceneObject("UINoNetworkPopup", typeof(UINoNetworkPopup)));
+		RegisterScene("NewBuild", new SceneObject("UINewBuildPopup", typeof(UINewBuildPopup)));
+		RegisterPrefab(UIPaths.PrefabAssetBundleManager, typeof(AssetBundleManager));
+	}
+
+	static void AppStart()
+	{
 		RegisterScene("AppStart",
 			new SceneObject("GameApplication", typeof(GameApplication), typeof(AndroidHub)),
 			new SceneObject("GameHTTPClient", typeof(GameHTTPClient)),
@@ -17,15 +28,19 @@ public static class GameScenes
 			new SceneObject("VideoAdHub", typeof(VideoAdHub)),
 			new SceneObject("AppStart", typeof(AppStartMain), typeof(SpreadsheetConnector)),
 			new SceneObject("AppStartFlag", typeof(AppStartFlag)));
+	}
+
+	static void Map()
+	{
 		RegisterScene("Map",
 			new SceneObject("Main Camera", typeof(Camera)) { Tag = "MainCamera" },
 			new SceneObject("MapMain", typeof(MapMain), typeof(CombatMapParameters)));
+	}
+
+	static void Combat()
+	{
 		RegisterScene("Combat",
 			new SceneObject("CombatMain", typeof(CombatMain)));
-		//RegisterScene("ResetConnection", new SceneObject("UIResetConnection", typeof(UIResetConnection)));
-		RegisterScene("NoNetwork", new SceneObject("UINoNetworkPopup", typeof(UINoNetworkPopup)));
-		RegisterScene("NewBuild", new SceneObject("UINewBuildPopup", typeof(UINewBuildPopup)));
-		RegisterPrefab(UIPaths.PrefabAssetBundleManager, typeof(AssetBundleManager));
 	}
 
 	// Presses the AppStart button named by `server` (Local by default).
