@@ -1,0 +1,62 @@
+using System.IO;
+using Boomlagoon.JSON;
+using UnityEngine;
+using Xunit;
+
+// Store, video ads, asset bundles: the game's hubs on the plug-in stand-ins.
+public class ServicesTests : GameTest
+{
+	public ServicesTests()
+	{
+		EngineHost.RegisterPrefab(UIPaths.PrefabAssetBundleManager, typeof(AssetBundleManager));
+		new GameObject("GameApplication").AddComponent<GameApplication>();
+		new GameObject("Services").AddComponent<StoreHub>().gameObject.AddComponent<VideoAdHub>().gameObject.AddComponent<AudioController>();
+		ConfigManager.HardReset();
+		StateManager.HardReset();
+		GameCommandQueue.Instance.Reset();
+		string sheet = File.ReadAllText(Path.Combine(EngineHost.ResourcesPath, "../../stubs/GameServer/Data/config/StoreProducts.json"));
+		ConfigData.Inst.ApplyConfig(JSONArray.Parse(sheet), ConfigData.ConfigSheet.StoreProducts, ConfigData.Mode.Write, false);
+		EngineHost.Frame();
+	}
+
+	[Fact]
+	public void TheShopListsTheProductsAndAPurchaseEndsUnpaid()
+	{
+		ConfigManager.Instance.LoadingDone();
+		StoreHub store = SingletonMonoPersistent<StoreHub>.Instance;
+		Assert.True(store.CanMakePayments);
+		Assert.Equal(new[] { "premium_small", "premium_large" }, store.ListSkus.ConvertAll(s => s.productId));
+		store.PurchaseProduct("premium_small");
+		Assert.False(StateManager.Instance.Settings.StoreBusy);
+		Assert.False(GameCommandQueue.Instance.HasCommands());
+	}
+
+	[Fact]
+	public void OnlyAPaidPurchaseGoesToTheServerForVerification()
+	{
+		ConfigManager.Instance.LoadingDone();
+		Prime31.GoogleIAB.CompletePurchase("premium_large", "order-1", "signature");
+		Assert.True(GameCommandQueue.Instance.HasCommands());
+	}
+
+	[Fact]
+	public void AskingForAVideoAdReportsNoneAndClaimsNothing()
+	{
+		UIMap map = new GameObject("UIMap").AddComponent<UIMap>();
+		typeof(UIMap).GetField("m_layouts", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(map, new string[0]); // scene data
+		SingletonMonoPersistent<VideoAdHub>.Instance.RequestVideo(MissionType.dailyFight);
+		Assert.Equal("videoNotAvailablePopUp", UIShowHide.CurrentLayout);
+		Assert.False(GameCommandQueue.Instance.HasCommands());
+	}
+
+	[Fact]
+	public void TheBundleListIsReadAndLoadingReachesDone()
+	{
+		AssetBundleManager bundles = SingletonMonoPersistent<GameApplication>.Instance.AssetBundleManager;
+		bundles.SetAssetBundles(JSONArray.Parse("[{\"name\": \"map.android\", \"url\": \"http://localhost:9000/map\", \"assetVersion\": 3}]"));
+		Assert.True(bundles.IsValidBundle("map", "android"));
+		int calls = 1;
+		while (!AssetLoader.InitAssetBundles(Scenes.Map) && calls++ < 10) { }
+		Assert.Equal(3, calls);
+	}
+}
