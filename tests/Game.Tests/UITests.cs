@@ -31,7 +31,7 @@ public class UITests : GameTest
 	{
 		GameObject screen = null;
 		RegisterScene("UI", new SceneObject("Camera", typeof(Camera), typeof(CameraManager)) { Tag = "MainCamera" },
-			new SceneObject("UIMap", typeof(UIMap)), new SceneObject("UICamp", typeof(UICamp)), new SceneObject("MapMain", typeof(MapMain)), new SceneObject("AudioController", typeof(AudioController)),
+			new SceneObject("UIMap", typeof(UIMap)), new SceneObject("UICamp", typeof(UICamp)), new SceneObject("MapMain", typeof(MapMain)), new SceneObject("MapConvoy", typeof(MapConvoy)), new SceneObject("AudioController", typeof(AudioController)),
 			new SceneObject(layout, typeof(UIShowHide), typeof(T)) {
 				Setup = g => Set((screen = g).GetComponent<UIShowHide>(), "m_layouts", new[] { layout }) });
 		LoadScene("UI");
@@ -63,5 +63,21 @@ public class UITests : GameTest
 		screen.ConfirmClicked();
 		Assert.True(((GameObject)Field(screen, "m_waitContainer")).activeSelf);
 		Assert.True(GameCommandQueue.Instance.HasCommands());
+	}
+
+	[Fact]
+	public void OutOfFuelSpendsPremiumForAFullTankOrSendsToTheShopWhenShort()
+	{
+		UIOutOfFuelPopup screen = Screen<UIOutOfFuelPopup>("outOfFuel");
+		UIShowHide.AuxChangeLayout("outOfFuel");
+		StateData.Inst.Convoy.Fuel = 20;
+		StateData.Inst.Wallet.Premium = 30;
+		screen.BuyClicked();
+		Assert.Equal("outOfPremium", UIShowHide.CurrentLayout);
+		Assert.Equal(20, StateData.Inst.Convoy.Fuel);
+		StateData.Inst.Wallet.Premium = 50;
+		screen.BuyClicked();
+		Assert.Equal(100, StateData.Inst.Convoy.Fuel);
+		Assert.Equal(10, StateData.Inst.Wallet.Premium);
 	}
 }
