@@ -59,4 +59,30 @@ public class ServicesTests : GameTest
 		while (!AssetLoader.InitAssetBundles(Scenes.Map) && calls++ < 10) { }
 		Assert.Equal(3, calls);
 	}
+
+	[Fact]
+	public void TheFirstTutorialRunsToItsEndAndIsSaved()
+	{
+		JSONObject player = JSONObject.Parse(File.ReadAllText(Path.Combine(EngineHost.ResourcesPath, "../../stubs/GameServer/Data/newplayer.json")));
+		JSONArray ops = new JSONArray();
+		foreach (var kv in player)
+		{
+			ops.Add(JSONArray.Parse("[\"+\", [\"" + kv.Key + "\"]]"));
+			ops[ops.Length - 1].Array.Add(kv.Value);
+		}
+		JSONObject delta = new JSONObject();
+		delta.Add("operations", ops);
+		StateManager.Instance.ApplyJsonDelta(delta);
+		SingletonMonoPersistent<GameApplication>.Instance.TutorialInEditor = true;
+		EngineHost.RegisterScene("Tutorials", new EngineHost.SceneObject("Tutorials", typeof(TutorialManager), typeof(SharedTutorial), typeof(MapTutorial)));
+		EngineHost.RegisterPrefab(UIPaths.MAP_PREFAB_UI + UIPaths.PrefabUIKenBurnsPopup, typeof(UIKenBurnsPopup));
+		EngineHost.LoadScene("Tutorials");
+		SingletonMono<MapTutorial>.Instance.Init();
+		TutorialEvents.NotifyTutorialPush("tc.map_tutorial");
+		TutorialEvents.NotifyTutorialPush("tc.intro");
+		TutorialEvents.NotifyTutorialTrigger("mt.intro");
+		EngineHost.RunUntil(() => SingletonMono<TutorialManager>.Instance.IsTutorialCompleted("mt.intro"), 40f, 0.1f, false);
+		Assert.Contains("#tc.intro,mt.intro_end", StateData.Inst.CompletedTutorials);
+		Assert.True(GameCommandQueue.Instance.HasCommands());
+	}
 }
