@@ -20,7 +20,8 @@ public static class GameScenes
 	static void AppStart()
 	{
 		RegisterScene("AppStart",
-			new SceneObject("GameApplication", typeof(GameApplication), typeof(AndroidHub)),
+			new SceneObject("GameApplication", typeof(GameApplication)),
+			new SceneObject("AndroidHub", typeof(AndroidHub)),
 			new SceneObject("GameHTTPClient", typeof(GameHTTPClient)),
 			new SceneObject("UIMapEvents", typeof(UIMapEvents)),
 			new SceneObject("AudioController", typeof(AudioController)),

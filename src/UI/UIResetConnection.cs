@@ -7,7 +7,7 @@ public class UIResetConnection : MonoBehaviour
     protected void Update()
     {
         if (!m_shown) {
-            if (SingletonMonoPersistent<GameHTTPClient>.Instance.ClientState != ClientState.Idle) {
+            if (SingletonMonoPersistent<GameHTTPClient>.Instance.ClientState != ClientState.Pending) {
                 GameCommandQueue.Instance.Reset();
                 SingletonMonoPersistent<GameHTTPClient>.Instance.Reset();
                 ConfigManager.HardReset();

@@ -1,5 +1,9 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -17,9 +21,54 @@ public abstract class GameTest : IDisposable
 		EngineHost.Reset();
 	}
 
+	// Boots the game as the example does: the AppStart scene, the button a user presses, frames until the map is up.
+	protected static bool BootToMap(string server = "Local")
+	{
+		GameServer.Start();
+		GameScenes.Register();
+		EngineHost.LoadScene("AppStart");
+		EngineHost.Frame();
+		GameScenes.Press(server);
+		return EngineHost.RunUntil(() => GameScenes.MapUp, 30);
+	}
+
 	public virtual void Dispose()
 	{
 		EngineHost.Reset();
 		try { Directory.Delete(DataPath, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
+	}
+}
+
+// The game server stand-in on the port GameHTTPClient.UrlLocalServer names, started once for the tests that need it.
+public static class GameServer
+{
+	static Process s_server;
+
+	public static void Start()
+	{
+		if (s_server != null && !s_server.HasExited) return;
+		var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "GameServer.dll") + "\" 9000") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
+		// another test run on this machine may hold the port for a while: wait for it
+		for (DateTime until = DateTime.Now.AddMinutes(2); ; Thread.Sleep(1000))
+		{
+			s_server = Process.Start(info);
+			string line = s_server.StandardOutput.ReadLine();
+			if (line != null && line.StartsWith("GameServer listening")) break;
+			s_server.WaitForExit();
+			if (DateTime.Now > until) throw new InvalidOperationException("the game server stand-in did not start: " + s_server.StandardError.ReadToEnd());
+		}
+		AppDomain.CurrentDomain.ProcessExit += (s, e) => Stop();
+	}
+
+	// Stops ours and waits until no other test run on this machine holds the port.
+	public static void Stop()
+	{
+		if (s_server != null && !s_server.HasExited) { s_server.Kill(); s_server.WaitForExit(); }
+		s_server = null;
+		for (DateTime until = DateTime.Now.AddMinutes(2); DateTime.Now < until; Thread.Sleep(1000))
+		{
+			try { var probe = new TcpListener(IPAddress.Loopback, 9000); probe.Start(); probe.Stop(); return; }
+			catch (SocketException) { }
+		}
 	}
 }
