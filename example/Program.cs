@@ -34,7 +34,67 @@ public static class GameScenes
 	{
 		RegisterScene("Map",
 			new SceneObject("Main Camera", typeof(Camera)) { Tag = "MainCamera" },
-			new SceneObject("MapMain", typeof(MapMain), typeof(CombatMapParameters)));
+			new SceneObject("MapMain", typeof(MapMain), typeof(CombatMapParameters)),
+			MapUI());
+	}
+
+	// The map's UI: the camp, and the canvas with each screen under the layouts that show it, its lists made from item prefabs
+	public static SceneObject MapUI()
+	{
+		return new SceneObject("UI", typeof(SpriteStash), typeof(ColorManager), typeof(TutorialManager)) { Children = new[] {
+			new SceneObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem)),
+			new SceneObject("UICamp", typeof(UICamp)),
+			new SceneObject("UIMap", typeof(Canvas), typeof(UIMap)) { Children = new[] {
+				Screen("playerName", typeof(UIPlayerNameLayout)),
+				Screen("outOfFuel", typeof(UIOutOfFuelPopup)),
+				Screen("workshop", typeof(UIWorkshopLayout), List(typeof(UIWorkshopScrollContent), Prefab(typeof(UIWorkshopPanel), "m_healthImages", 3))),
+				Screen("garageWeapon", typeof(UIGarageWeaponLayout), List(typeof(UIWeaponScrollContent), Prefab(typeof(UIGarageItemPanel), "m_upgradeItem", 3, "m_upgradeSpecialist", 7, "m_statUpgradeItem", 3))),
+				Screen("missionRewardPopUp,treasureRewardPopUp", typeof(UIRewardPopup), g => Set(g.GetComponent<UIRewardPopup>(), "m_prefabRewardItem", Prefab(typeof(UIRewardItem)).GetComponent<UIRewardItem>())) } } } };
+	}
+
+	static SceneObject Screen(string layouts, Type part, params SceneObject[] children) { return Screen(layouts, part, null, children); }
+
+	static SceneObject Screen(string layouts, Type part, Action<GameObject> setup, params SceneObject[] children)
+	{
+		return new SceneObject(layouts, typeof(RectTransform), typeof(UIShowHide), part) { Children = children, Setup = g => { Set(g.GetComponent<UIShowHide>(), "m_layouts", layouts.Split(',')); setup?.Invoke(g); } };
+	}
+
+	// a scroll view whose content makes a `panel` prefab an item
+	static SceneObject List(Type content, GameObject panel)
+	{
+		return new SceneObject("Scroll", typeof(RectTransform), typeof(UnityEngine.UI.ScrollRect)) { Children = new[] {
+			new SceneObject("Content", typeof(RectTransform), typeof(UnityEngine.UI.HorizontalLayoutGroup), content) { Setup = g => Set(g.GetComponent(content), "m_prefab", panel) } } };
+	}
+
+	// a prefab of `part`, its arrays (field, length) holding parts of their own
+	static GameObject Prefab(Type part, params object[] arrays)
+	{
+		RegisterPrefab("UI/" + part.Name, () =>
+		{
+			GameObject g = new GameObject(part.Name, typeof(RectTransform), part);
+			for (int i = 0; i < arrays.Length; i += 2)
+			{
+				Type e = Field(part, (string)arrays[i]).FieldType.GetElementType();
+				Array a = Array.CreateInstance(e, (int)arrays[i + 1]);
+				for (int k = 0; k < a.Length; k++)
+				{
+					GameObject c = new GameObject(arrays[i] + "" + k, typeof(RectTransform), e);
+					c.transform.SetParent(g.transform, false);
+					a.SetValue(c.GetComponent(e), k);
+				}
+				Set(g.GetComponent(part), (string)arrays[i], a);
+			}
+			return g;
+		});
+		return Resources.Load<GameObject>("UI/" + part.Name);
+	}
+
+	// a field as the scene file sets it
+	static void Set(object o, string field, object value) { Field(o.GetType(), field).SetValue(o, value); }
+
+	static System.Reflection.FieldInfo Field(Type t, string field)
+	{
+		return t.GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance) ?? Field(t.BaseType, field);
 	}
 
 	static void Combat()
