@@ -48,7 +48,7 @@ public static class GameScenes
 				Screen("playerName", typeof(UIPlayerNameLayout)),
 				Screen("outOfFuel", typeof(UIOutOfFuelPopup)),
 				Screen("workshop", typeof(UIWorkshopLayout), List(typeof(UIWorkshopScrollContent), Prefab(typeof(UIWorkshopPanel), "m_healthImages", 3))),
-				Screen("garageWeapon", typeof(UIGarageWeaponLayout), List(typeof(UIWeaponScrollContent), Prefab(typeof(UIGarageItemPanel), "m_upgradeItem", 3, "m_upgradeSpecialist", 7, "m_statUpgradeItem", 3))),
+				Screen("garage,garageWeapon,garageAbility", typeof(UIGarageLayout), Screen("garageWeapon", typeof(UIGarageWeaponLayout), List(typeof(UIWeaponScrollContent), Prefab(typeof(UIGarageItemPanel), "m_upgradeItem", 3, "m_upgradeSpecialist", 7, "m_statUpgradeItem", 3)))),
 				Screen("missionRewardPopUp,treasureRewardPopUp", typeof(UIRewardPopup), g => Set(g.GetComponent<UIRewardPopup>(), "m_prefabRewardItem", Prefab(typeof(UIRewardItem)).GetComponent<UIRewardItem>())) } } } };
 	}
 

@@ -1,6 +1,9 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Boomlagoon.JSON;
 using UnityEngine;
 using UnityEngine.UI;
@@ -41,6 +44,23 @@ public class UITests : GameTest
 		return screen.GetComponent<T>();
 	}
 
+	// until GameTest.BootToMap lands: the stand-in server (or one already listening) and the example's boot
+	static Process s_server;
+	protected static bool BootToMap(string server = "Local")
+	{
+		for (DateTime until = DateTime.Now.AddMinutes(2); s_server == null || s_server.HasExited; Thread.Sleep(1000)) // another run may hold the port
+		{
+			s_server = Process.Start(new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "GameServer.dll") + "\" 9000") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true });
+			if (s_server.StandardOutput.ReadLine()?.StartsWith("GameServer listening") == true) AppDomain.CurrentDomain.ProcessExit += (o, e) => s_server.Kill();
+			else { s_server.WaitForExit(); Assert.True(DateTime.Now < until); }
+		}
+		GameScenes.Register();
+		LoadScene("AppStart");
+		Frame();
+		GameScenes.Press(server);
+		return RunUntil(() => GameScenes.MapUp, 30);
+	}
+
 	static FieldInfo F(object o, string name) { return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance); }
 	static void Set(object o, string name, object v) { F(o, name).SetValue(o, v); }
 	static object Field(object o, string name) { return F(o, name).GetValue(o); }
@@ -79,5 +99,15 @@ public class UITests : GameTest
 		screen.BuyClicked();
 		Assert.Equal(100, StateData.Inst.Convoy.Fuel);
 		Assert.Equal(10, StateData.Inst.Wallet.Premium);
+	}
+
+	[Fact]
+	public void WorkshopOpenedOnTheMapTheStartReachesListsTheVehicles()
+	{
+		Assert.True(BootToMap());
+		UIShowHide.AuxChangeLayout("workshop");
+		UIWorkshopPanel[] panels = SingletonMonoUI<UIWorkshopLayout>.Instance.GetComponentsInChildren<UIWorkshopPanel>();
+		Assert.True(panels.Length > 1);
+		Assert.Equal(panels.Length, panels.Select(p => ((Text)Field(p, "m_nameText")).text).Distinct().Count());
 	}
 }
