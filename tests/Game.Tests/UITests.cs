@@ -45,22 +45,6 @@ public class UITests : GameTest
 	}
 
 	// until GameTest.BootToMap lands: the stand-in server (or one already listening) and the example's boot
-	static Process s_server;
-	protected static bool BootToMap(string server = "Local")
-	{
-		for (DateTime until = DateTime.Now.AddMinutes(2); s_server == null || s_server.HasExited; Thread.Sleep(1000)) // another run may hold the port
-		{
-			s_server = Process.Start(new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "GameServer.dll") + "\" 9000") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true });
-			if (s_server.StandardOutput.ReadLine()?.StartsWith("GameServer listening") == true) AppDomain.CurrentDomain.ProcessExit += (o, e) => s_server.Kill();
-			else { s_server.WaitForExit(); Assert.True(DateTime.Now < until); }
-		}
-		GameScenes.Register();
-		LoadScene("AppStart");
-		Frame();
-		GameScenes.Press(server);
-		return RunUntil(() => GameScenes.MapUp, 30);
-	}
-
 	static FieldInfo F(object o, string name) { return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance); }
 	static void Set(object o, string name, object v) { F(o, name).SetValue(o, v); }
 	static object Field(object o, string name) { return F(o, name).GetValue(o); }
