@@ -15,6 +15,7 @@ public static class GameScenes
 		RegisterScene("NoNetwork", new SceneObject("UINoNetworkPopup", typeof(UINoNetworkPopup)));
 		RegisterScene("NewBuild", new SceneObject("UINewBuildPopup", typeof(UINewBuildPopup)));
 		RegisterPrefab(UIPaths.PrefabAssetBundleManager, typeof(AssetBundleManager));
+		RegisterAssetFolder("Audio", typeof(AudioClip));
 	}
 
 	static void AppStart()

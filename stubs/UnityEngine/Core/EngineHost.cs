@@ -40,6 +40,7 @@ namespace UnityEngine
 		// Builds the scene now (as a single load at the end of a frame would).
 		public static void LoadScene(string name) => Engine.LoadScene(name, false);
 		public static void RegisterPrefab(string path, params Type[] components) => Resources.Register(path, () => new GameObject(Path.GetFileName(path), components));
+		public static void RegisterAssetFolder(string folder, Type type) => Resources.s_folders[folder.Trim('/') + "/"] = type;
 		public static void RegisterPrefab(string path, Func<GameObject> build) => Resources.Register(path, build);
 
 		public static void PressKey(KeyCode key) => Input.Press(key);

@@ -30,7 +30,9 @@ namespace UnityEngine
 			s_prefabCache.Remove(path);
 			foreach (var k in s_loaded.Keys.Where(k => k.Item1 == path.ToLowerInvariant()).ToList()) s_loaded.Remove(k);
 		}
-		internal static void Clear() { s_prefabs.Clear(); s_loaded.Clear(); s_prefabCache.Clear(); }
+		// Folders the host says hold one kind of art (e.g. "Audio/" holds AudioClips), for untyped loads.
+		internal static readonly Dictionary<string, Type> s_folders = new Dictionary<string, Type>(StringComparer.OrdinalIgnoreCase);
+		internal static void Clear() { s_prefabs.Clear(); s_loaded.Clear(); s_prefabCache.Clear(); s_folders.Clear(); }
 
 		public static Object Load(string path) => Load(path, typeof(Object));
 		public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
@@ -38,6 +40,7 @@ namespace UnityEngine
 		{
 			var type = systemTypeInstance ?? typeof(Object);
 			path = path.Replace('\\', '/').Trim('/');
+			if (type == typeof(Object)) type = s_folders.FirstOrDefault(f => path.StartsWith(f.Key, StringComparison.OrdinalIgnoreCase)).Value ?? type;
 			var key = (path.ToLowerInvariant(), type);
 			if (s_loaded.TryGetValue(key, out var hit) && !Object.IsNull(hit)) return hit;
 			Object r = null;
