@@ -19,6 +19,10 @@ public abstract class GameTest : IDisposable
 		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataPath);
 		EngineHost.LogToConsole = false;
 		EngineHost.Reset();
+		// what the game's own ResetConnection scene resets, so no test sees another's state
+		GameCommandQueue.Instance.Reset();
+		ConfigManager.HardReset();
+		StateManager.HardReset();
 	}
 
 	// Boots the game as the example does: the AppStart scene, the button a user presses, frames until the map is up.
