@@ -40,7 +40,93 @@ public static class GameScenes
 	static void Combat()
 	{
 		RegisterScene("Combat",
-			new SceneObject("CombatMain", typeof(CombatMain)));
+			new SceneObject("Main Camera", typeof(Camera)) { Tag = "MainCamera" },
+			new SceneObject("CameraManager", typeof(CameraManager)) { Setup = go => go.transform.position = new Vector3(140f, 0f, 140f) },
+			new SceneObject("CombatMain", typeof(CombatMain), typeof(CombatBuilder), typeof(CombatUnitManager), typeof(CombatTerrainRaycast), typeof(PathGrid), typeof(PathManager),
+				typeof(ObjectPoolManager), typeof(CombatInput), typeof(CustomInput)) { Setup = go => Set(go.GetComponent<CombatUnitManager>(), "m_prefabRangeEffect",
+					new GameObject("RangeEffect", typeof(MeshFilter), typeof(MeshRenderer), typeof(CombatRangeEffect))) },
+			new SceneObject("UI", typeof(CombatUIController), typeof(ColorManager)) { Setup = go =>
+			{
+				CombatVehiclePanelManager panels = Child(go, "VehiclesPanel", typeof(RectTransform), typeof(CombatVehiclePanelManager)).GetComponent<CombatVehiclePanelManager>();
+				Set(go.GetComponent<CombatUIController>(), "m_vehiclesPanel", panels);
+				Set(panels, "m_panelContainer", Child(panels.gameObject, "Container", typeof(RectTransform)).GetComponent<RectTransform>());
+				Set(panels, "m_vehiclePanelRef", Child(panels.gameObject, "Panel", typeof(RectTransform), typeof(CombatVehiclePanel)).GetComponent<CombatVehiclePanel>());
+			} });
+		foreach (string bb in new[] { UIPaths.PrefabCombatFriendlyBBIndicator, UIPaths.PrefabCombatEnemyBBIndicator })
+			RegisterPrefab(UIPaths.COMBAT_PREFAB_UI + bb, typeof(RectTransform), typeof(UnityEngine.UI.Image));
+		foreach (string map in new[] { "map_desert_1", "map_city_1" })
+			RegisterPrefab(UIPaths.BUNDLED_PREFAB_MAPS + map, () => CombatMap(map));
+		foreach (string veh in new[] { "veh_hq", "veh_truck", "veh_buggy" })
+		{
+			RegisterPrefab(UIPaths.BUNDLED_PREFAB_VEHICLES + veh, () => Turret(new GameObject(veh, typeof(CombatVehicle), typeof(CarPhysics), typeof(CarAIControl), typeof(Rigidbody), typeof(BoxCollider)), UIPaths.ObjectLocationTurret));
+			RegisterPrefab(UIPaths.BUNDLED_VEHICLE_MODELS + veh, () => Mesh(new GameObject("vehicle_" + veh), "Raven/Vehicle-Reflective-Specular"));
+		}
+		foreach (string turret in new[] { "turret_wpn_mg", "turret_wpn_cannon", "turret_wpn_rocket" })
+			RegisterPrefab(UIPaths.BUNDLED_PREFAB_TURRETS + turret, () => Turret(Mesh(new GameObject(turret), "Standard"), UIPaths.ObjectVerticalPart));
+		RegisterPrefab(UIPaths.COMBAT_PREFAB_WEAPONS + UIPaths.PrefabCombatWeapon, typeof(CombatWeapon));
+		RegisterPrefab(UIPaths.COMBAT_PREFAB_WEAPONS + "ammo_mg", typeof(CombatProjectile));
+		RegisterPrefab(UIPaths.COMBAT_PREFAB_WEAPONS + "ammo_cannon", typeof(CombatProjectile));
+		RegisterPrefab(UIPaths.COMBAT_PREFAB_WEAPONS + "ammo_rocket", typeof(CombatRocket));
+		RegisterAsset(UIPaths.COMBAT_UI_TEXTURES + UIPaths.HelperHQ, new Texture2D(1, 1));
+		RegisterPrefab(UIPaths.COMBAT_PREFAB_UI + UIPaths.PrefabCombatUnitRange, typeof(CombatUnitRange), typeof(MeshFilter), typeof(MeshRenderer));
+		RegisterPrefab(UIPaths.COMBAT_PREFAB_UI + UIPaths.PrefabCombatRouteLine2, typeof(CombatRouteLine2), typeof(MeshFilter), typeof(MeshRenderer));
+		RegisterPrefab(UIPaths.COMBAT_PREFAB_UI + UIPaths.PrefabCombatTargetLine, typeof(CombatTargetLine), typeof(MeshFilter), typeof(MeshRenderer));
+		RegisterPrefab(UIPaths.COMBAT_PREFAB_UI + UIPaths.PrefabCombatDamageArc, typeof(CombatDamageArc), typeof(MeshFilter), typeof(MeshRenderer));
+		RegisterPrefab(UIPaths.COMBAT_PREFAB_UI + UIPaths.PrefabCombatWTIndicator, typeof(RectTransform), typeof(CombatWTIndicator));
+		RegisterPrefab(UIPaths.COMBAT_PREFAB_UI + UIPaths.PrefabCombatDamageText, typeof(RectTransform), typeof(CombatDamageText));
+		foreach (string mat in new[] { "visibility_area", UIPaths.MaterialVisibilityAreaNoWeapon, UIPaths.MaterialFriendlyHelper, UIPaths.MaterialVehicleShadow, UIPaths.MaterialFriendlyReticle,
+			UIPaths.MaterialCombatAreaLineYellow, UIPaths.MaterialCombatAreaLineHeal, UIPaths.MaterialCombatAreaLineCamo, UIPaths.MaterialCombatAreaLineCapture, UIPaths.MaterialCombatAreaLineMinefield,
+			UIPaths.MaterialCombatAreaEnergy, UIPaths.MaterialCombatAreaHeal, UIPaths.MaterialCombatAreaLookout, UIPaths.MaterialCombatAreaCapture })
+			RegisterAsset(UIPaths.COMBAT_UI_MATERIALS + mat, new Material(Shader.Find("Standard")));
+		RegisterAsset(UIPaths.COMBAT_MATERIALS + UIPaths.MaterialGenericOutline, new Material(Shader.Find("Standard")));
+		RegisterPrefab(UIPaths.COMBAT_PREFABS + UIPaths.PrefabCombatAIManager, typeof(AIManager));
+		RegisterPrefab(UIPaths.COMBAT_PREFABS + UIPaths.PrefabCombatAIMain, typeof(CAIMain));
+		RegisterPrefab(UIPaths.COMBAT_PREFABS + UIPaths.PrefabCombatAIGroup, typeof(CAIGroup));
+		RegisterPrefab(UIPaths.COMBAT_PREFABS + UIPaths.PrefabCombatAIDrive, typeof(CAIDrive));
+		RegisterPrefab(UIPaths.COMBAT_PREFABS + UIPaths.PrefabCombatFOW, typeof(CombatFOW), typeof(MeshFilter), typeof(MeshRenderer));
+	}
+
+	// A combat map asset: locators for both sides, markers, parameters, a sun and flat ground on the Terrain layer.
+	static GameObject CombatMap(string name)
+	{
+		GameObject map = new GameObject(name, typeof(CombatMap)), places = Child(map, UIPaths.ObjectPlaceholders);
+		map.GetComponent<CombatMap>().costTexture = new Texture2D(1, 1) { wrapMode = TextureWrapMode.Clamp };
+		Child(map, UIPaths.ObjectMarkers);
+		Set(Child(map, UIPaths.ObjectMapParameters, typeof(CombatMapParameters)).GetComponent<CombatMapParameters>(), "m_mainParameters", new CombatMapParameters.MainParameters { vehicleRangeMaterial = "visibility_area" });
+		Child(map, "Sun", typeof(Light)).GetComponent<Light>().type = LightType.Directional;
+		GameObject ground = Child(map, "Ground", typeof(BoxCollider));
+		ground.layer = LayerMask.NameToLayer(UIPaths.LayerTerrain);
+		ground.GetComponent<BoxCollider>().size = new Vector3(280f, 1f, 280f);
+		ground.transform.position = new Vector3(140f, -0.5f, 140f);
+		for (int i = 0; i < 4; i++)
+			Child(places, i < 2 ? "Friendly" + i : "Enemy_ATT", typeof(CombatLocator)).transform.position = new Vector3(120f + 10f * (i % 2), 0f, i < 2 ? 100f : 160f);
+		return map;
+	}
+
+	// a part with its muzzle (a vehicle's turret place, a turret's vertical part)
+	static GameObject Turret(GameObject go, string part)
+	{
+		Child(Child(go, part), UIPaths.ObjectTurretMuzzle);
+		return go;
+	}
+
+	static GameObject Mesh(GameObject go, string shader)
+	{
+		go.AddComponent<MeshFilter>();
+		go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find(shader));
+		return go;
+	}
+
+	static GameObject Child(GameObject parent, string name, params Type[] components)
+	{
+		GameObject go = new GameObject(name, components);
+		go.transform.SetParent(parent.transform, false);
+		return go;
+	}
+
+	static void Set(object target, string field, object value)
+	{
+		target.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(target, value);
 	}
 
 	// Presses the AppStart button named by `server` (Local by default).
