@@ -45,20 +45,27 @@ public static class GameScenes
 			new SceneObject("CombatMain", typeof(CombatMain), typeof(CombatBuilder), typeof(CombatUnitManager), typeof(CombatTerrainRaycast), typeof(PathGrid), typeof(PathManager),
 				typeof(ObjectPoolManager), typeof(CombatInput), typeof(CustomInput)) { Setup = go => Set(go.GetComponent<CombatUnitManager>(), "m_prefabRangeEffect",
 					new GameObject("RangeEffect", typeof(MeshFilter), typeof(MeshRenderer), typeof(CombatRangeEffect))) },
-			new SceneObject("UI", typeof(CombatUIController), typeof(ColorManager)) { Setup = go =>
+			new SceneObject("UI", typeof(CombatUIController), typeof(ColorManager), typeof(UIVehicleRender), typeof(SpriteStash)) { Setup = go =>
 			{
 				CombatVehiclePanelManager panels = Child(go, "VehiclesPanel", typeof(RectTransform), typeof(CombatVehiclePanelManager)).GetComponent<CombatVehiclePanelManager>();
 				Set(go.GetComponent<CombatUIController>(), "m_vehiclesPanel", panels);
 				Set(panels, "m_panelContainer", Child(panels.gameObject, "Container", typeof(RectTransform)).GetComponent<RectTransform>());
 				Set(panels, "m_vehiclePanelRef", Child(panels.gameObject, "Panel", typeof(RectTransform), typeof(CombatVehiclePanel)).GetComponent<CombatVehiclePanel>());
+				Set(go.GetComponent<CombatUIController>(), "m_pauseButton", Child(go, "Pause", typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>());
+				CombatStartPopup start = Child(go, "StartPopup", typeof(RectTransform), typeof(CombatStartPopup)).GetComponent<CombatStartPopup>();
+				start.gameObject.SetActive(false);
+				Set(go.GetComponent<CombatUIController>(), "m_combatStartPopup", start);
+				UnityEngine.UI.Button button = Child(start.gameObject, "Start", typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>();
+				button.onClick.AddListener(start.ClickStart);
+				Set(start, "m_startButton", button);
 			} });
-		foreach (string bb in new[] { UIPaths.PrefabCombatFriendlyBBIndicator, UIPaths.PrefabCombatEnemyBBIndicator })
+		foreach (string bb in new[] { UIPaths.PrefabCombatFriendlyBBIndicator, UIPaths.PrefabCombatEnemyBBIndicator, UIPaths.PrefabCombatFriendlyIndicator, UIPaths.PrefabCombatEnemyIndicator })
 			RegisterPrefab(UIPaths.COMBAT_PREFAB_UI + bb, typeof(RectTransform), typeof(UnityEngine.UI.Image));
 		foreach (string map in new[] { "map_desert_1", "map_city_1" })
 			RegisterPrefab(UIPaths.BUNDLED_PREFAB_MAPS + map, () => CombatMap(map));
 		foreach (string veh in new[] { "veh_hq", "veh_truck", "veh_buggy" })
 		{
-			RegisterPrefab(UIPaths.BUNDLED_PREFAB_VEHICLES + veh, () => Turret(new GameObject(veh, typeof(CombatVehicle), typeof(CarPhysics), typeof(CarAIControl), typeof(Rigidbody), typeof(BoxCollider)), UIPaths.ObjectLocationTurret));
+			RegisterPrefab(UIPaths.BUNDLED_PREFAB_VEHICLES + veh, () => Turret(new GameObject(veh, typeof(CombatVehicle), typeof(CarPhysics), typeof(CarAIControl), typeof(CarAudio), typeof(Rigidbody), typeof(BoxCollider)), UIPaths.ObjectLocationTurret));
 			RegisterPrefab(UIPaths.BUNDLED_VEHICLE_MODELS + veh, () => Mesh(new GameObject("vehicle_" + veh), "Raven/Vehicle-Reflective-Specular"));
 		}
 		foreach (string turret in new[] { "turret_wpn_mg", "turret_wpn_cannon", "turret_wpn_rocket" })
@@ -67,12 +74,15 @@ public static class GameScenes
 		RegisterPrefab(UIPaths.COMBAT_PREFAB_WEAPONS + "ammo_mg", typeof(CombatProjectile));
 		RegisterPrefab(UIPaths.COMBAT_PREFAB_WEAPONS + "ammo_cannon", typeof(CombatProjectile));
 		RegisterPrefab(UIPaths.COMBAT_PREFAB_WEAPONS + "ammo_rocket", typeof(CombatRocket));
+		foreach (string clip in new[] { "small_truck_revving_loop", "medium_truck_revving", "big_truck_revving_short" })
+			RegisterAsset("Audio/Combat/" + clip, new AudioClip());
 		RegisterAsset(UIPaths.COMBAT_UI_TEXTURES + UIPaths.HelperHQ, new Texture2D(1, 1));
 		RegisterPrefab(UIPaths.COMBAT_PREFAB_UI + UIPaths.PrefabCombatUnitRange, typeof(CombatUnitRange), typeof(MeshFilter), typeof(MeshRenderer));
 		RegisterPrefab(UIPaths.COMBAT_PREFAB_UI + UIPaths.PrefabCombatRouteLine2, typeof(CombatRouteLine2), typeof(MeshFilter), typeof(MeshRenderer));
 		RegisterPrefab(UIPaths.COMBAT_PREFAB_UI + UIPaths.PrefabCombatTargetLine, typeof(CombatTargetLine), typeof(MeshFilter), typeof(MeshRenderer));
 		RegisterPrefab(UIPaths.COMBAT_PREFAB_UI + UIPaths.PrefabCombatDamageArc, typeof(CombatDamageArc), typeof(MeshFilter), typeof(MeshRenderer));
 		RegisterPrefab(UIPaths.COMBAT_PREFAB_UI + UIPaths.PrefabCombatWTIndicator, typeof(RectTransform), typeof(CombatWTIndicator));
+		RegisterPrefab(UIPaths.COMBAT_PREFAB_UI + UIPaths.PrefabCombatTalk, typeof(RectTransform), typeof(CombatUIWorldspaceIcon));
 		RegisterPrefab(UIPaths.COMBAT_PREFAB_UI + UIPaths.PrefabCombatDamageText, typeof(RectTransform), typeof(CombatDamageText));
 		foreach (string mat in new[] { "visibility_area", UIPaths.MaterialVisibilityAreaNoWeapon, UIPaths.MaterialFriendlyHelper, UIPaths.MaterialVehicleShadow, UIPaths.MaterialFriendlyReticle,
 			UIPaths.MaterialCombatAreaLineYellow, UIPaths.MaterialCombatAreaLineHeal, UIPaths.MaterialCombatAreaLineCamo, UIPaths.MaterialCombatAreaLineCapture, UIPaths.MaterialCombatAreaLineMinefield,
