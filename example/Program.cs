@@ -196,11 +196,6 @@ public static class GameScenes
 		return go;
 	}
 
-	static void Set(object target, string field, object value)
-	{
-		target.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(target, value);
-	}
-
 	// Presses the AppStart button named by `server` (Local by default).
 	public static void Press(string server)
 	{

@@ -1,8 +1,5 @@
 using System;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 using static UnityEngine.EngineHost;
@@ -10,38 +7,12 @@ using static UnityEngine.EngineHost;
 // Battles as the game reaches them: the example's start, the map, an enemy node, the Combat scene, back to the map.
 public class CombatTests : GameTest
 {
-	Process m_server;
-
-	public CombatTests()
-	{
-		for (DateTime end = DateTime.UtcNow.AddSeconds(120); ; Thread.Sleep(500)) // another test run may hold the port
-		{
-			m_server = Process.Start(new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "GameServer.dll") + "\" 9000") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true });
-			if (m_server.StandardOutput.ReadLine()?.StartsWith("GameServer listening") == true) break;
-			m_server.WaitForExit();
-			Assert.True(DateTime.UtcNow < end, "stand-in server did not start");
-		}
-		m_server.StandardOutput.ReadToEndAsync();
-		m_server.StandardError.ReadToEndAsync();
-	}
-
-	public override void Dispose()
-	{
-		base.Dispose();
-		m_server.StandardInput.Close();
-		if (!m_server.WaitForExit(5000)) m_server.Kill();
-	}
-
 	static CombatUnitManager Units => SingletonMono<CombatUnitManager>.Instance;
 
 	// the example's start to the map, the convoy onto the ambush node, the battle started there
 	static void StartBattle()
 	{
-		GameScenes.Register();
-		LoadScene("AppStart");
-		Frame();
-		GameScenes.Press("Local");
-		Assert.True(RunUntil(() => GameScenes.MapUp, 60f));
+		Assert.True(BootToMap());
 		GameObject[] nodes = new[] { "n_city_a", "n_road_1", "n_ambush_1" }.Select(n => new GameObject(n)).ToArray();
 		Assert.True(GameMoveConvoyCommand.DoIt(nodes.Select(n => { n.SetActive(false); return n.AddComponent<MapNode>(); }).ToList(), 2));
 		Assert.True(GameStartBattleCommand.DoIt(StatePointsOfInterest.Inst.FindFirstEnemy(StateConvoy.Inst.CurrentNode).UID));
