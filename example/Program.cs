@@ -31,12 +31,51 @@ public static class GameScenes
 			new SceneObject("AppStartFlag", typeof(AppStartFlag)));
 	}
 
+	// The map: nodes and roads made from prefabs, the camera rig over the map's middle, the convoy, input and the UI
 	static void Map()
 	{
+		RegisterPrefab(UIPaths.MAP_PREFABS + UIPaths.PrefabMapFOW, typeof(MapFOW), typeof(MeshFilter), typeof(MeshRenderer));
+		RegisterPrefab(UIPaths.MAP_PREFABS + UIPaths.PrefabMapRouteLine, typeof(MapRouteLine), typeof(MeshFilter), typeof(MeshRenderer));
+		RegisterPrefab(UIPaths.MAP_PREFABS + UIPaths.PrefabBigMapStorm, typeof(MapStorm));
 		RegisterScene("Map",
-			new SceneObject("Main Camera", typeof(Camera)) { Tag = "MainCamera" },
-			new SceneObject("MapMain", typeof(MapMain), typeof(CombatMapParameters)),
+			new SceneObject("NodeContainer"),
+			new SceneObject("MapNodeManager", typeof(MapNodeManager)) { Setup = g => {
+				Set(g.GetComponent<MapNodeManager>(), "m_prefabMapNodeConnection", MapPrefab("Connection", typeof(MapNodeConnection), typeof(SplineLine), typeof(MapNodeConnectionSpline)).GetComponent<MapNodeConnection>());
+				foreach (string kind in new[] { "Node", "City", "Shelter" })
+					Set(g.GetComponent<MapNodeManager>(), "m_prefabMap" + kind, MapPrefab(kind, typeof(MapNode)).GetComponent<MapNode>()); } },
+			new SceneObject("MainCamera", typeof(CameraManager)) { Setup = g => {
+				g.transform.position = new Vector3(140f, 0f, 140f);
+				Set(g.GetComponent<CameraManager>(), "m_curveDown", AnimationCurve.Linear(0f, 0f, 1f, 1f));
+				Set(g.GetComponent<CameraManager>(), "m_zoomCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f)); },
+				Children = new[] { new SceneObject("Main Camera", typeof(Camera)) { Tag = "MainCamera" } } },
+			new SceneObject("MapMain", typeof(MapMain), typeof(CombatMapParameters), typeof(AndroidGPHub)),
+			new SceneObject("MapTutorial", typeof(MapTutorial), typeof(SharedTutorial)),
+			new SceneObject("MapConvoy", typeof(MapConvoy)) { Setup = g => Set(g.GetComponent<MapConvoy>(), "m_helperRing", Rendered(g, "m_helperRing")) },
+			new SceneObject("MapInput", typeof(MapInput), typeof(CustomInput), typeof(TweakableUI)) { Setup = g => Set(g.GetComponent<MapInput>(), "m_mapLinePrefab", MapPrefab("MapLine", typeof(MapLine))) },
 			MapUI());
+	}
+
+	// a map prefab with a mesh; nodes get the rendered ring, shadow and icons their code colours
+	static GameObject MapPrefab(string name, params Type[] parts)
+	{
+		RegisterPrefab("Map/" + name, () =>
+		{
+			GameObject g = new GameObject(name, typeof(MeshFilter), typeof(MeshRenderer));
+			foreach (Type t in parts) g.AddComponent(t);
+			if (g.GetComponent<MapNode>() != null)
+				foreach (string part in new[] { "m_ring", "m_shadow", "m_resource", "m_enemy" })
+					Set(g.GetComponent<MapNode>(), part, Rendered(g, part));
+			return g;
+		});
+		return Resources.Load<GameObject>("Map/" + name);
+	}
+
+	static GameObject Rendered(GameObject parent, string name)
+	{
+		GameObject c = new GameObject(name, typeof(MeshRenderer), typeof(UnityEngine.UI.Image));
+		c.transform.SetParent(parent.transform, false);
+		c.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+		return c;
 	}
 
 	// The map's UI: the camp, and the canvas with each screen under the layouts that show it, its lists made from item prefabs
