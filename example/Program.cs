@@ -32,7 +32,7 @@ public static class GameScenes
 			new SceneObject("AppStartFlag", typeof(AppStartFlag)));
 	}
 
-	// The map: nodes and roads made from prefabs, the camera rig over the map's middle, the convoy, input and the UI
+	// The map: nodes and roads made from prefabs, the main camera over the map's middle, the convoy, input and the UI
 	static void Map()
 	{
 		RegisterPrefab(UIPaths.MAP_PREFABS + UIPaths.PrefabMapFOW, typeof(MapFOW), typeof(MeshFilter), typeof(MeshRenderer));
@@ -44,13 +44,14 @@ public static class GameScenes
 				Set(g.GetComponent<MapNodeManager>(), "m_prefabMapNodeConnection", MapPrefab("Connection", typeof(MapNodeConnection), typeof(SplineLine), typeof(MapNodeConnectionSpline)).GetComponent<MapNodeConnection>());
 				foreach (string kind in new[] { "Node", "City", "Shelter" })
 					Set(g.GetComponent<MapNodeManager>(), "m_prefabMap" + kind, MapPrefab(kind, typeof(MapNode)).GetComponent<MapNode>()); } },
-			new SceneObject("MainCamera", typeof(CameraManager)) { Setup = g => {
+			new SceneObject("MainCamera", typeof(Camera), typeof(CameraManager)) { Tag = "MainCamera", Setup = g => {
 				g.transform.position = new Vector3(140f, 0f, 140f);
+				g.transform.rotation = Quaternion.Euler(60f, 0f, 0f);
+				Set(g.GetComponent<CameraManager>(), "m_targetCamera", g.GetComponent<Camera>());
 				Set(g.GetComponent<CameraManager>(), "m_curveDown", AnimationCurve.Linear(0f, 0f, 1f, 1f));
-				Set(g.GetComponent<CameraManager>(), "m_zoomCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f)); },
-				Children = new[] { new SceneObject("Main Camera", typeof(Camera)) { Tag = "MainCamera" } } },
+				Set(g.GetComponent<CameraManager>(), "m_zoomCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f)); } },
 			new SceneObject("MapMain", typeof(MapMain), typeof(CombatMapParameters), typeof(AndroidGPHub)),
-			new SceneObject("MapTutorial", typeof(MapTutorial), typeof(SharedTutorial)),
+			new SceneObject("MapTutorial", typeof(MapTutorial), typeof(SharedTutorial)) { Children = new[] { new SceneObject("UITutorialMsgPopup", typeof(RectTransform), typeof(UITutorialMsgPopup)) } },
 			new SceneObject("MapConvoy", typeof(MapConvoy)) { Setup = g => Set(g.GetComponent<MapConvoy>(), "m_helperRing", Rendered(g, "m_helperRing")) },
 			new SceneObject("MapInput", typeof(MapInput), typeof(CustomInput), typeof(TweakableUI)) { Setup = g => Set(g.GetComponent<MapInput>(), "m_mapLinePrefab", MapPrefab("MapLine", typeof(MapLine))) },
 			MapUI());

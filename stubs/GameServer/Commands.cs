@@ -18,6 +18,7 @@ partial class Server
 
 	readonly Dictionary<string, JsonArray> m_configs = new Dictionary<string, JsonArray>();
 	readonly Dictionary<string, string> m_hashes = new Dictionary<string, string>();
+	readonly int m_startedAt = Now();
 
 	void LoadConfigs()
 	{
@@ -78,7 +79,10 @@ partial class Server
 			break;
 		}
 		case "getStreetMap": result["streetMap"] = ReadData("streetmap.json"); break;
-		case "getWeather": result["weather"] = ReadData("weather.json"); break;
+		case "getWeather":
+			result["weather"] = ReadData("weather.json");
+			foreach (JsonNode storm in (JsonArray)result["weather"]["storms"]) storm["positionAtTS"] = m_startedAt; // the storms set off when the server started
+			break;
 		case "getFullMarketInfo": result["fullMarketInfo"] = ReadData("market.json"); break;
 		case "getAssetBundles": result["assetBundles"] = ReadData("assetbundles.json"); break;
 		case "getDeveloperMagic": break; // no "magic": nobody is a developer

@@ -1,105 +1,129 @@
-using System;
-using System.IO;
 using System.Linq;
-using System.Reflection;
-using Boomlagoon.JSON;
 using UnityEngine;
 using Xunit;
 using static UnityEngine.EngineHost;
 
-// The Map scene built from the server stand-in's street map, config sheets and new player's state.
+// The Map scene the example's start reaches, built from the server stand-in's street map and the new player's state.
 public class MapTests : GameTest
 {
-	static string Data(string file)
+	static MapNodeManager Nodes { get { return MapNodeManager.Instance; } }
+
+	static void Boot()
 	{
-		string dir = AppContext.BaseDirectory;
-		while (!Directory.Exists(Path.Combine(dir, "stubs/GameServer/Data"))) dir = Path.GetDirectoryName(dir);
-		return File.ReadAllText(Path.Combine(dir, "stubs/GameServer/Data", file));
+		Assert.True(BootToMap());
+		RunFrames(5);
 	}
 
-	// Configs and the player's state as the server sends them; edit changes the state first.
-	static void LoadGame(Action<JSONObject> edit = null)
+	// a finger (the mouse) on the ground at `world`: put down, moved there, or lifted
+	static void Finger(Vector3 world, bool? down)
 	{
-		ConfigManager.HardReset();
-		StateManager.HardReset();
-		foreach (ConfigData.ConfigSheet sheet in Enum.GetValues(typeof(ConfigData.ConfigSheet)))
-		{
-			string name = sheet.ToString().StartsWith("Lang") ? "LangEnglish" : sheet.ToString();
-			try { ConfigData.Inst.ApplyConfig(JSONArray.Parse(Data("config/" + name + ".json")), sheet, ConfigData.Mode.Write, false); }
-			catch (FileNotFoundException) { }
-		}
-		ConfigManager.Instance.LoadMapJson(JSONObject.Parse(Data("streetmap.json")));
-		JSONObject state = JSONObject.Parse(Data("newplayer.json"));
-		edit?.Invoke(state);
-		JSONArray ops = new JSONArray();
-		foreach (var pair in state)
-			ops.Add(new JSONArray { "+", new JSONArray { pair.Key }, pair.Value });
-		StateManager.Instance.ApplyJsonDelta(new JSONObject { { "operations", ops } });
+		SetMousePosition(Camera.main.WorldToScreenPoint(world));
+		if (down == true) PressMouseButton(0);
+		if (down == false) ReleaseMouseButton(0);
+		RunFrames(2);
 	}
 
-	// A prefab asset: the component, and children with renderers where the map code reads one.
-	static T Prefab<T>(string name, params string[] rendered) where T : Component
+	// drags the convoy from where it stands to a node, as a player does
+	static void DragConvoyTo(string node)
 	{
-		RegisterPrefab("MapTests/" + name, () =>
-		{
-			GameObject go = new GameObject(name, typeof(T), typeof(MeshFilter), typeof(MeshRenderer));
-			if (typeof(T) == typeof(MapNodeConnection)) { go.AddComponent<SplineLine>(); go.AddComponent<MapNodeConnectionSpline>(); }
-			foreach (string child in rendered)
-			{
-				GameObject c = new GameObject(child, typeof(MeshRenderer));
-				c.transform.SetParent(go.transform, false);
-				c.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
-				typeof(T).GetField(child, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(go.GetComponent<T>(), c);
-			}
-			return go;
-		});
-		return Resources.Load<GameObject>("MapTests/" + name).GetComponent<T>();
+		Finger(MapConvoy.Instance.Position2D, true);
+		Finger(Nodes.FindNode(node).Position2D, null);
+		Finger(Nodes.FindNode(node).Position2D, false);
 	}
 
-	static void Set(object target, string field, object value)
+	static void ApplyState(string ops)
 	{
-		target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
-	}
-
-	static void LoadMap(Action<JSONObject> edit = null)
-	{
-		RegisterPrefab(UIPaths.PrefabAssetBundleManager, typeof(AssetBundleManager));
-		RegisterScene("AppStart", new SceneObject("GameApplication", typeof(GameApplication)), new SceneObject("GameHTTPClient", typeof(GameHTTPClient)));
-		LoadScene("AppStart");
-		LoadGame(edit);
-		RegisterPrefab(UIPaths.MAP_PREFABS + UIPaths.PrefabMapFOW, typeof(MapFOW), typeof(MeshFilter), typeof(MeshRenderer));
-		RegisterPrefab(UIPaths.MAP_PREFABS + UIPaths.PrefabMapRouteLine, typeof(MapRouteLine), typeof(MeshFilter), typeof(MeshRenderer));
-		RegisterPrefab(UIPaths.MAP_PREFABS + UIPaths.PrefabBigMapStorm, typeof(MapStorm));
-		RegisterScene("Map",
-			new SceneObject("NodeContainer"),
-			new SceneObject("MapNodeManager", typeof(MapNodeManager)) { Setup = go =>
-			{
-				MapNodeManager m = go.GetComponent<MapNodeManager>();
-				Set(m, "m_prefabMapNodeConnection", Prefab<MapNodeConnection>("Connection"));
-				Set(m, "m_prefabMapNode", Prefab<MapNode>("Node", "m_ring", "m_shadow"));
-				Set(m, "m_prefabMapCity", Prefab<MapNode>("City", "m_ring", "m_shadow"));
-				Set(m, "m_prefabMapShelter", Prefab<MapNode>("Shelter", "m_ring", "m_shadow"));
-			} },
-			new SceneObject("CameraManager", typeof(CameraManager)) { Setup = go => go.transform.position = new Vector3(140f, 0f, 140f),
-				Children = new[] { new SceneObject("Main Camera", typeof(Camera)) { Tag = "MainCamera" } } },
-			new SceneObject("MapMain", typeof(MapMain), typeof(CombatMapParameters)),
-			new SceneObject("MapConvoy", typeof(MapConvoy)) { Children = new[] { new SceneObject("m_helperRing", typeof(MeshRenderer)) },
-				Setup = go => Set(go.GetComponent<MapConvoy>(), "m_helperRing", go.transform.Find("m_helperRing").gameObject) },
-			new SceneObject("Tutorial", typeof(TutorialManager), typeof(MapTutorial)),
-			new SceneObject("MapInput", typeof(MapInput), typeof(CustomInput), typeof(TweakableUI)) { Setup = go =>
-				Set(go.GetComponent<MapInput>(), "m_mapLinePrefab", Prefab<MapLine>("MapLine").gameObject) });
-		LoadScene("Map");
-		RunFrames(3);
+		StateManager.Instance.ApplyJsonDelta(Boomlagoon.JSON.JSONObject.Parse("{\"operations\": " + ops + "}"));
 	}
 
 	[Fact]
 	public void MapIsBuiltFromStreetMapAndState()
 	{
-		LoadMap();
-		MapNodeManager nodes = MapNodeManager.Instance;
-		Assert.Equal(ConfigMap.Inst.AllNodesSlow.Length, nodes.AllNodes.Count);
-		Assert.Equal(ConfigMap.Inst.AllConnections.Count, nodes.AllConnections.Count);
-		Assert.Contains("n_road_1", nodes.FindAllConnectedSlow("n_city_a"));
-		Assert.Equal(MapConvoy.Instance.Position2D, nodes.FindNode("n_city_a").Position2D);
+		Boot();
+		Assert.Equal(ConfigMap.Inst.AllNodesSlow.Select(n => n.ID).OrderBy(i => i), Nodes.AllNodes.Select(n => n.ID).OrderBy(i => i));
+		Assert.Equal(ConfigMap.Inst.AllConnections.Count, Nodes.AllConnections.Count);
+		Assert.Equal(Nodes.FindNode("n_city_a").Position2D, MapConvoy.Instance.Position2D);
+		Assert.True(Nodes.FindNode("n_city_b").ProbablyLocked);
+		// a node's button opens what its state offers
+		foreach (var (node, layout) in new[] { ("n_ambush_1", "ambushPopUp"), ("n_road_1", "productionPopUp"), ("n_city_a", "cityPopUp") })
+		{
+			Nodes.FindNode(node).ItemClicked();
+			Assert.Equal(layout, UIShowHide.CurrentLayout);
+		}
+		Assert.DoesNotContain(LogLines, l => l.StartsWith("[Exception]") && l.Contains("at Map"));
+	}
+
+	[Fact]
+	public void TapOnTheConvoyOpensItsNode()
+	{
+		Boot();
+		Finger(MapConvoy.Instance.Position2D, true);
+		Finger(MapConvoy.Instance.Position2D, false);
+		Assert.Equal("n_city_a", MapNode.ClickedNode);
+		Assert.Equal("cityPopUp", UIShowHide.CurrentLayout);
+	}
+
+	[Fact]
+	public void ConvoyDraggedToANodeTravelsThereAndIsRefusedLockedNodesAndMovesWithoutFuel()
+	{
+		Boot();
+		int fuel = StateConvoy.Inst.Fuel;
+		DragConvoyTo("n_road_1");
+		Assert.True(MapConvoy.Instance.IsMoving);
+		Assert.True(RunUntil(() => !MapConvoy.Instance.IsMoving && !GameCommandQueue.Instance.HasCommands(), 10f));
+		Assert.Equal("n_road_1", StateConvoy.Inst.CurrentNode);
+		Assert.InRange(Vector3.Distance(Nodes.FindNode("n_road_1").Position2D, MapConvoy.Instance.Position2D), 0f, 0.5f);
+		Assert.True(StateConvoy.Inst.Fuel < fuel);
+
+		DragConvoyTo("n_city_b"); // locked: no route, the quick tap opens the convoy's node instead
+		Assert.False(MapConvoy.Instance.IsMoving);
+		Assert.Equal("productionPopUp", UIShowHide.CurrentLayout);
+		UIShowHide.AuxChangeLayout("map", true);
+
+		ApplyState("[[\"=\", [\"convoy\", \"fuel\"], 0]]");
+		DragConvoyTo("n_city_a");
+		Assert.False(MapConvoy.Instance.IsMoving);
+		Assert.Equal("outOfFuel", UIShowHide.CurrentLayout);
+		Assert.Equal("n_road_1", StateConvoy.Inst.CurrentNode);
+	}
+
+	[Fact]
+	public void FogLiftsFromReachableNodesAndFromANodeOnceUnlocked()
+	{
+		Boot();
+		MapFOW fow = Nodes.FOW;
+		Assert.True(fow.GetFOWVisible(MapConvoy.Instance.Position2D));
+		Assert.False(fow.GetFOWVisible(Nodes.FindNode("n_shelter_2").Position2D));
+		ApplyState("[[\"=\", [\"level\"], 2]]");
+		RunFrames(120); // nodes refresh in turns, one phase a fixed step
+		Assert.True(fow.GetFOWVisible(Nodes.FindNode("n_shelter_2").Position2D));
+	}
+
+	[Fact]
+	public void StormsAppearAndMoveWithTheirTimers()
+	{
+		Boot();
+		MapStorm[] storms = Object.FindObjectsOfType<MapStorm>();
+		Assert.Equal(StateWeather.Inst.Storms.Count, storms.Length);
+		Vector3[] at = storms.Select(s => s.transform.position).ToArray();
+		Assert.True(RunUntil(() => storms[0].transform.position != at[0] && storms[1].transform.position != at[1], 5f));
+	}
+
+	[Fact]
+	public void CameraPansAndZoomsWithinItsBounds()
+	{
+		Boot();
+		Transform cam = Camera.main.transform;
+		Vector3 start = cam.position;
+		PressMouseButton(0);
+		for (int i = 0; i < 40; i++)
+		{
+			SetTouches(new Touch { fingerId = 0, position = new Vector2(900f, 600f - i * 10f), phase = i == 0 ? TouchPhase.Began : TouchPhase.Moved });
+			Frame();
+		}
+		ReleaseMouseButton(0);
+		RunFrames(60);
+		Assert.NotEqual(start.z, cam.position.z);
+		Assert.InRange(cam.position.x, 140f - 1f, 140f + 1f);
 	}
 }
