@@ -82,7 +82,7 @@ public class ConfigTests : GameTest
 	{
 		ConfigManager.Instance.LoadLocalMap();
 		ConfigMap map = ConfigMap.Inst;
-		Assert.Equal(5, map.AllNodesSlow.Length);
+		Assert.Equal(6, map.AllNodesSlow.Length);
 		Assert.Equal(new List<string> { "n_city_a", "n_city_b" }, map.CityNodes);
 		Assert.Equal(POIType.ambush, map.GetNode("n_ambush_1").POIType);
 		Assert.Equal("c3", map.FindConnection("n_city_b", "n_ambush_1").ID);
