@@ -1,48 +1,19 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
 // The client's commands, each through its DoIt and the real queue (GameApplication.Update, GameCommandQueue,
-// GameHTTPClient) against the stand-in server, a child process on the port GameHTTPClient.UrlLocalServer names.
+// GameHTTPClient) against the stand-in server (GameTest's GameServer).
 public class ClientTests : GameTest
 {
-	Process m_server;
-
-	public ClientTests()
-	{
-		for (DateTime end = DateTime.UtcNow.AddSeconds(120); ; Thread.Sleep(500)) // another test run may hold the port
-		{
-			m_server = Process.Start(new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "GameServer.dll") + "\" 9000") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true });
-			if (m_server.StandardOutput.ReadLine()?.StartsWith("GameServer listening") == true) break;
-			m_server.WaitForExit();
-			Assert.True(DateTime.UtcNow < end, "stand-in server did not start: " + m_server.StandardError.ReadToEnd());
-		}
-		m_server.StandardOutput.ReadToEndAsync();
-		m_server.StandardError.ReadToEndAsync();
-	}
-
-	public override void Dispose()
-	{
-		base.Dispose();
-		StopServer();
-	}
-
-	void StopServer()
-	{
-		m_server.StandardInput.Close();
-		if (!m_server.WaitForExit(5000)) m_server.Kill();
-	}
-
 	static GameHTTPClient Client => SingletonMonoPersistent<GameHTTPClient>.Instance;
 
 	// the AppStart scene and its local server button, as a user starts the game, until the map's start-up gets are answered
 	void StartGame()
 	{
+		GameServer.Start();
 		EngineHost.RegisterPrefab(UIPaths.PrefabAssetBundleManager, typeof(AssetBundleManager));
 		EngineHost.RegisterScene("AppStart", new EngineHost.SceneObject("GameApplication", typeof(GameApplication), typeof(AndroidHub)),
 			new EngineHost.SceneObject("GameHTTPClient", typeof(GameHTTPClient)), new EngineHost.SceneObject("UIMapEvents", typeof(UIMapEvents)),
@@ -254,7 +225,7 @@ public class ClientTests : GameTest
 		Assert.True(GameMoveConvoyCommand.DoIt(new List<MapNode> { Node("n_city_a"), Node("n_nowhere") }, 5));
 		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "ResetConnection", 20f));
 		StartGame();
-		StopServer();
+		GameServer.Stop();
 		Assert.True(GameEchoCommand.DoIt("anyone there?"));
 		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "ResetConnection", 20f));
 	}
