@@ -86,3 +86,38 @@ public class ServicesTests : GameTest
 		Assert.True(GameCommandQueue.Instance.HasCommands());
 	}
 }
+
+// The services as the start joins them: booted from AppStart to the map.
+public class ServicesBootTests : GameTest
+{
+	[Fact]
+	public void AtStartHelpAndAttributionAreSetUpASoundPlaysAndStopsAndCheatKeysWork()
+	{
+		Assert.True(BootToMap());
+		Assert.NotNull(GameApplication.Instance.Help);
+		Assert.DoesNotContain(EngineHost.LogLines, l => l.Contains("m_adjust"));
+
+		AudioController audio = SingletonMonoPersistent<AudioController>.Instance;
+		AudioChannel wind = audio.PlayClipLoop(AudioGroupID.Background, AudioID.MapWind, 1f);
+		EngineHost.RunFrames(10);
+		Assert.True(audio.IsChannelPlaying(wind));
+		audio.FadeClip(wind, 0.5f);
+		Assert.True(EngineHost.RunUntil(() => !audio.IsChannelPlaying(wind), 2f, 1f / 60f, false));
+		Assert.False(wind.valid);
+
+		int coins = StateWallet.Inst.Coins;
+		EngineHost.PressKey(KeyCode.Alpha9);
+		EngineHost.Frame();
+		EngineHost.ReleaseKey(KeyCode.Alpha9);
+		Assert.True(EngineHost.RunUntil(() => GameCommandQueue.Instance.Empty, 10));
+		Assert.Equal(coins + 1000, StateWallet.Inst.Coins);
+
+		string fuel = LS.Get("name_fuel");
+		EngineHost.PressKey(KeyCode.Z);
+		EngineHost.Frame();
+		EngineHost.ReleaseKey(KeyCode.Z);
+		Assert.Equal("leuF#0#", LS.Get("name_fuel"));
+		LS.ToggleLocalizationDebug();
+		Assert.Equal("Fuel", fuel);
+	}
+}
