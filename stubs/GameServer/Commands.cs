@@ -14,7 +14,7 @@ partial class Server
 {
 	static readonly string[] Sheets = { "Achievements", "ActionCosts", "Enemies", "GameConstants", "Items", "LootBoxes",
 		"Missions", "NodeSlots", "PlayerLevels", "Production", "Recipes", "StoreProducts", "Tasks", "TimeCosts", "Vehicles",
-		"Zones", "Abilities", "CombatMaps", "CombatTestSetup", "DevicePerfs", "Drivers", "LangEnglish", "Weapons" };
+		"Zones", "Abilities", "CombatMaps", "CombatTestSetup", "DevicePerfs", "Drivers", "LangEnglish", "LangGerman", "Weapons" };
 
 	readonly Dictionary<string, JsonArray> m_configs = new Dictionary<string, JsonArray>();
 	readonly Dictionary<string, string> m_hashes = new Dictionary<string, string>();

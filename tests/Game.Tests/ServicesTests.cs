@@ -120,4 +120,18 @@ public class ServicesBootTests : GameTest
 		LS.ToggleLocalizationDebug();
 		Assert.Equal("Fuel", fuel);
 	}
+
+	[Fact]
+	public void StringsAreInTheDevicesLanguageAndAMissingKeyFallsBack()
+	{
+		System.Environment.SetEnvironmentVariable("UNITY_SYSTEM_LANGUAGE", "German");
+		try
+		{
+			Assert.True(BootToMap());
+			Assert.Equal("Treibstoff", LS.Get("name_fuel"));
+			Assert.Equal("no.such.key", LS.TryGet("no.such.key"));
+			Assert.Equal("", LS.Get("no.such.key"));
+		}
+		finally { System.Environment.SetEnvironmentVariable("UNITY_SYSTEM_LANGUAGE", null); }
+	}
 }
