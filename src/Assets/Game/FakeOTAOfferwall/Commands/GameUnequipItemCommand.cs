@@ -108,6 +108,6 @@ public class GameUnequipItemCommand : GameCommand
             }
         }
 
-        return true;
+        return false;
     }
 }
