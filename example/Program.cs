@@ -49,8 +49,10 @@ public static class GameScenes
 			new SceneObject("UIMap", typeof(Canvas), typeof(UIMap)) { Children = new[] {
 				Screen("playerName", typeof(UIPlayerNameLayout)),
 				Screen("outOfFuel", typeof(UIOutOfFuelPopup)),
-				Screen("workshop", typeof(UIWorkshopLayout), List(typeof(UIWorkshopScrollContent), Prefab(typeof(UIWorkshopPanel), "m_healthImages", 3))),
+				Screen("workshop", typeof(UIWorkshopLayout), List(typeof(UIWorkshopScrollContent), Prefab(typeof(UIWorkshopPanel), "m_healthImages", 3, "m_prefabResourceItem", Prefab(typeof(UIResourceItem))))),
 				Screen("garage,garageWeapon,garageAbility", typeof(UIGarageLayout), Screen("garageWeapon", typeof(UIGarageWeaponLayout), List(typeof(UIWeaponScrollContent), Prefab(typeof(UIGarageItemPanel), "m_upgradeItem", 3, "m_upgradeSpecialist", 7, "m_statUpgradeItem", 3)))),
+				Screen("missingResourcesPopUp", typeof(UIMissingResourcesPopup)),
+				Screen("collectPopUp", typeof(UICollectPopup)),
 				Screen("missionRewardPopUp,treasureRewardPopUp", typeof(UIRewardPopup), g => Set(g.GetComponent<UIRewardPopup>(), "m_prefabRewardItem", Prefab(typeof(UIRewardItem)).GetComponent<UIRewardItem>())) } } } };
 	}
 
@@ -68,7 +70,7 @@ public static class GameScenes
 			new SceneObject("Content", typeof(RectTransform), typeof(UnityEngine.UI.HorizontalLayoutGroup), content) { Setup = g => Set(g.GetComponent(content), "m_prefab", panel) } } };
 	}
 
-	// a prefab of `part`, its arrays (field, length) holding parts of their own
+	// a prefab of `part`, its arrays (field, length) holding parts of their own, its other fields (field, prefab) set to prefabs
 	static GameObject Prefab(Type part, params object[] arrays)
 	{
 		RegisterPrefab("UI/" + part.Name, () =>
@@ -76,6 +78,7 @@ public static class GameScenes
 			GameObject g = new GameObject(part.Name, typeof(RectTransform), part);
 			for (int i = 0; i < arrays.Length; i += 2)
 			{
+				if (arrays[i + 1] is GameObject p) { Set(g.GetComponent(part), (string)arrays[i], p.GetComponent(Field(part, (string)arrays[i]).FieldType)); continue; }
 				Type e = Field(part, (string)arrays[i]).FieldType.GetElementType();
 				Array a = Array.CreateInstance(e, (int)arrays[i + 1]);
 				for (int k = 0; k < a.Length; k++)

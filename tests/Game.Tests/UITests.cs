@@ -41,11 +41,28 @@ public class UITests : GameTest
 	}
 
 	[Fact]
-	public void WorkshopListsTheVehicles()
+	public void WorkshopSendsARecipeShortOfResourcesToTheMissingPopupStartsOneAndCollectsItWhenDone()
 	{
-		UIWorkshopLayout screen = Screen<UIWorkshopLayout>("workshop");
-		UIWorkshopPanel[] panels = screen.GetComponentsInChildren<UIWorkshopPanel>();
+		UIWorkshopPanel[] panels = Screen<UIWorkshopLayout>("workshop").GetComponentsInChildren<UIWorkshopPanel>();
 		Assert.True(panels.Length > 1);
 		Assert.Equal(panels.Length, panels.Select(p => ((Text)Field(p, "m_nameText")).text).Distinct().Count());
+		UIWorkshopPanel buggy = panels.Single(p => (string)Field(p, "m_vehicleBaseID") == "veh_buggy.");
+		buggy.AbilityClicked();
+		Assert.Equal("rc_turbo", Field(buggy, "m_recipeID"));
+		buggy.MissingResClicked();
+		Assert.Equal("missingResourcesPopUp", UIShowHide.CurrentLayout);
+		UIShowHide.AuxChangeLayout("back");
+		GameHackSummonResources.DoIt(10);
+		Assert.True(RunUntil(() => StateInventory.Inst.GetAmount("res_oil") == 12));
+		buggy.ConfirmClicked();
+		Assert.True(RunUntil(() => StateCrafting.Inst.Recipes.Count == 1 && !StateCrafting.Inst.Recipes[0].UID.StartsWith(GameStartRecipeCommand.HackPrefix)));
+		Assert.Equal(9, StateInventory.Inst.GetAmount("res_oil"));
+		GameHackFastForward.DoIt(100);
+		Assert.True(RunUntil(() => UIShowHide.CurrentLayout == "collectPopUp"));
+		SingletonMonoUI<UICollectPopup>.Instance.CloseClicked();
+		GameHackGainCoins.DoIt(1);
+		Assert.True(RunUntil(() => StateWallet.Inst.Coins == 501));
+		Assert.Empty(StateCrafting.Inst.Recipes);
+		Assert.Equal(1, StateInventory.Inst.GetAmount("abi_turbo.1"));
 	}
 }
