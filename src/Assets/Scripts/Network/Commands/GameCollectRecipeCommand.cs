@@ -81,7 +81,7 @@ public class GameCollectRecipeCommand : GameCommand
 			if( vehicle != null && ConfigItem.ParseBaseID( vehicle.GetEquipedAbility()) != ConfigItem.ParseBaseID( configAbility.ID) )
 			{
 				GameUnequipItemCommand.DoIt( vehicle.GetEquipedAbility(), vehicle.VehicleID, InstallationType.ability );
-				GameEquipItemCommand.DoIt( configAbility.ID, vehicle.ID, InstallationType.ability );
+				GameEquipItemCommand.DoIt( configAbility.ID, vehicle.VehicleID, InstallationType.ability );
 			}
 		}
 		ConfigRecipeItem weaponOutput = configRecipe.GetWeaponOutput();
