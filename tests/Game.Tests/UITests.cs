@@ -54,15 +54,16 @@ public class UITests : GameTest
 		UIShowHide.AuxChangeLayout("back");
 		GameHackSummonResources.DoIt(10);
 		Assert.True(RunUntil(() => StateInventory.Inst.GetAmount("res_oil") == 12));
+		buggy.AbilityClicked();
 		buggy.ConfirmClicked();
 		Assert.True(RunUntil(() => StateCrafting.Inst.Recipes.Count == 1 && !StateCrafting.Inst.Recipes[0].UID.StartsWith(GameStartRecipeCommand.HackPrefix)));
 		Assert.Equal(9, StateInventory.Inst.GetAmount("res_oil"));
 		GameHackFastForward.DoIt(100);
 		Assert.True(RunUntil(() => UIShowHide.CurrentLayout == "collectPopUp"));
 		SingletonMonoUI<UICollectPopup>.Instance.CloseClicked();
-		GameHackGainCoins.DoIt(1);
-		Assert.True(RunUntil(() => StateWallet.Inst.Coins == 501));
+		Assert.True(RunUntil(() => !GameCommandQueue.Instance.HasCommands()));
 		Assert.Empty(StateCrafting.Inst.Recipes);
 		Assert.Equal(1, StateInventory.Inst.GetAmount("abi_turbo.1"));
+		Assert.Equal("abi_turbo.1", StateGarage.Inst.FindByID("veh_buggy.1").GetEquipedAbility());
 	}
 }
