@@ -223,16 +223,21 @@ namespace UnityEngine
 			RunCoroutines(Phase.Update);
 			Broadcast("LateUpdate");
 			RunCoroutines(Phase.EndOfFrame);
-			foreach (var d in s_destroys.ToArray())
-				if (d.Value <= Time.s_time) { s_destroys.Remove(d); DestroyNow(d.Key); }
+			DestroyDue();
 			while (s_loads.Count > 0)
 			{
 				var l = s_loads[0];
 				s_loads.RemoveAt(0);
 				LoadScene(l.name, l.additive);
 				if (l.op != null) { l.op.isDone = true; l.op.progress = 1f; }
+				DestroyDue(); // what the new scene's Awake destroyed goes before the next frame, as between Unity's frames
 			}
 			Input.EndFrame();
+		}
+		static void DestroyDue()
+		{
+			foreach (var d in s_destroys.ToArray())
+				if (d.Value <= Time.s_time) { s_destroys.Remove(d); DestroyNow(d.Key); }
 		}
 		static void Broadcast(string name)
 		{
