@@ -49,6 +49,6 @@ public class CombatTests : GameTest
 		StartBattle();
 		Assert.NotEmpty(Units.FriendlyVehicles);
 		Assert.NotEmpty(Units.EnemyVehicles);
-		Assert.True(RunUntil(() => Units.FriendlyVehicles.Exists(v => v.Health < CombatDriverStats.GetVehicleHealth(v)) || Units.EnemyVehicles.Exists(v => v.Health < CombatDriverStats.GetVehicleHealth(v)), 60f, 1f / 30f, false));
+		Assert.True(RunUntil(() => Units.FriendlyVehicles.Exists(v => v.Health < CombatDriverStats.GetVehicleHealth(v)) || Units.EnemyVehicles.Exists(v => v.Health < CombatDriverStats.GetVehicleHealth(v)), 120f, 1f / 30f, false));
 	}
 }

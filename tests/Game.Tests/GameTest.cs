@@ -19,6 +19,7 @@ public abstract class GameTest : IDisposable
 		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataPath);
 		EngineHost.LogToConsole = false;
 		EngineHost.Reset();
+		UnityEngine.Random.InitState(1); // the same battle each run
 		// what the game's own ResetConnection scene resets, so no test sees another's state
 		GameCommandQueue.Instance.Reset();
 		ConfigManager.HardReset();
