@@ -98,6 +98,7 @@ partial class Server
 					player.State["serverTS"] = Now();
 					result["cmdResponse"] = name;
 					Run(player, name, cmd, result);
+					if (name == "saveTutorialState") before["tutorialState"] = player.State["tutorialState"]?.DeepClone(); // the client set it already: no delta
 					JsonObject delta = JsonDiff.Delta(before, player.State);
 					if (delta != null)
 						result["playerStateDelta"] = delta;

@@ -134,4 +134,24 @@ public class ServicesBootTests : GameTest
 		}
 		finally { System.Environment.SetEnvironmentVariable("UNITY_SYSTEM_LANGUAGE", null); }
 	}
+
+	static int IntroItemsActive() { return SingletonMono<TutorialManager>.Instance.Tutorials.Find(t => t.ID == "tc.intro").ActiveItems.Count; }
+
+	[Fact]
+	public void ANewPlayersFirstTutorialStartsOnTheMapIsSavedAndNotShownAgain()
+	{
+		EngineHost.RegisterPrefab(UIPaths.MAP_PREFAB_UI + UIPaths.PrefabUIKenBurnsPopup, typeof(UIKenBurnsPopup));
+		Assert.True(BootToMap());
+		Assert.True(IntroItemsActive() > 0);
+		Assert.True(EngineHost.RunUntil(() => SingletonMono<TutorialManager>.Instance.IsTutorialCompleted("mt.intro_end") && GameCommandQueue.Instance.Empty, 40f, 0.1f, false));
+		EngineHost.RunFrames(30);
+		GameApplication.sm_twReset.Press(); // the debug menu's reset: the client boots again, the state from the server
+		foreach (string scene in new[] { "ResetConnection", "AppStart" })
+			Assert.True(EngineHost.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == scene, 10));
+		EngineHost.Frame();
+		GameScenes.Press("Local");
+		Assert.True(EngineHost.RunUntil(() => GameScenes.MapUp, 30));
+		Assert.Contains("#tc.intro,mt.intro_end", StateData.Inst.CompletedTutorials);
+		Assert.Equal(0, IntroItemsActive());
+	}
 }

@@ -191,6 +191,7 @@ public class StateManager
 	// patches the player's json with the server's delta and rebuilds the typed state from it
 	public void ApplyJsonDelta(JSONObject jsonDelta)
 	{
+		m_jsonDiff.JSONObject.Add("tutorialState", m_stateData.TutorialState); // the tutorial state is set here and saved as set
 		m_jsonDiff.Apply(jsonDelta);
 		object obj = null;
 		SimpleObjectStream.ReadObject(ref obj, typeof(StateData), m_jsonDiff.JSONObject);
