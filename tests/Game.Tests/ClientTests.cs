@@ -143,6 +143,19 @@ public class ClientTests : GameTest
 	}
 
 	[Fact]
+	public void ABattleIsBailedFromTheMap()
+	{
+		Assert.True(BootToMap());
+		Assert.False(GameBailBattleCommand.DoIt("poi_none", "n_city_a")); // no enemy there
+		StatePOI ambush = StatePointsOfInterest.Inst.FindFirstEnemy("n_ambush_1");
+		Assert.True(GameBailBattleCommand.DoIt(ambush.UID, "n_ambush_1"));
+		Assert.False(MapConvoy.Instance.IsMoving);
+		Settle();
+		Assert.Contains("[Log] Analytics: BailBattle n_ambush_1, " + ambush.BattleID + ", 0", EngineHost.LogLines);
+		Assert.True(GameScenes.MapUp);
+	}
+
+	[Fact]
 	public void MissionAndAchievementCommandsChangeTheServersCopy()
 	{
 		StartGame();
