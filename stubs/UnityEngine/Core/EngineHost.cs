@@ -95,7 +95,8 @@ namespace UnityEngine
 		// A fresh engine: every object destroyed (with OnDisable/OnDestroy), registries, time, input, log and PlayerPrefs cache cleared.
 		public static void Reset()
 		{
-			foreach (var root in Engine.s_gameObjects.Where(g => g.transform.m_parent == null).ToArray()) Engine.DestroyNow(root);
+			// the scene first, as a scene unload does, then what DontDestroyOnLoad kept
+			foreach (var root in Engine.s_gameObjects.Where(g => g.transform.m_parent == null).OrderBy(g => g.m_dontDestroy).ToArray()) Engine.DestroyNow(root);
 			Engine.Clear();
 			Engine.s_scenes.Clear();
 			Engine.s_loadedLevelName = "";
