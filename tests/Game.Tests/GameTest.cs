@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using Boomlagoon.JSON;
 using UnityEngine;
 using Xunit;
 
@@ -35,6 +36,21 @@ public abstract class GameTest : IDisposable
 		EngineHost.Frame();
 		GameScenes.Press(server);
 		return EngineHost.RunUntil(() => GameScenes.MapUp, 30);
+	}
+
+	// the authenticate answer: the new player's state as a delta from {}
+	protected static void Authenticate()
+	{
+		JSONObject player = JSONObject.Parse(File.ReadAllText(Path.Combine(EngineHost.ResourcesPath, "../../stubs/GameServer/Data/newplayer.json")));
+		JSONArray ops = new JSONArray();
+		foreach (var kv in player)
+		{
+			ops.Add(JSONArray.Parse("[\"+\", [\"" + kv.Key + "\"]]"));
+			ops[ops.Length - 1].Array.Add(kv.Value);
+		}
+		JSONObject delta = new JSONObject();
+		delta.Add("operations", ops);
+		StateManager.Instance.ApplyJsonDelta(delta);
 	}
 
 	public virtual void Dispose()

@@ -63,16 +63,7 @@ public class ServicesTests : GameTest
 	[Fact]
 	public void TheFirstTutorialRunsToItsEndAndIsSaved()
 	{
-		JSONObject player = JSONObject.Parse(File.ReadAllText(Path.Combine(EngineHost.ResourcesPath, "../../stubs/GameServer/Data/newplayer.json")));
-		JSONArray ops = new JSONArray();
-		foreach (var kv in player)
-		{
-			ops.Add(JSONArray.Parse("[\"+\", [\"" + kv.Key + "\"]]"));
-			ops[ops.Length - 1].Array.Add(kv.Value);
-		}
-		JSONObject delta = new JSONObject();
-		delta.Add("operations", ops);
-		StateManager.Instance.ApplyJsonDelta(delta);
+		Authenticate();
 		SingletonMonoPersistent<GameApplication>.Instance.TutorialInEditor = true;
 		EngineHost.RegisterScene("Tutorials", new EngineHost.SceneObject("Tutorials", typeof(TutorialManager), typeof(SharedTutorial), typeof(MapTutorial)));
 		EngineHost.RegisterPrefab(UIPaths.MAP_PREFAB_UI + UIPaths.PrefabUIKenBurnsPopup, typeof(UIKenBurnsPopup));

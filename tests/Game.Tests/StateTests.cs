@@ -18,21 +18,6 @@ public class StateTests : GameTest
 		}
 	}
 
-	// the authenticate answer: the new player's state as a delta from {}
-	static void Authenticate()
-	{
-		JSONObject player = JSONObject.Parse(File.ReadAllText(Path.Combine(EngineHost.ResourcesPath, "../../stubs/GameServer/Data/newplayer.json")));
-		JSONArray ops = new JSONArray();
-		foreach (var kv in player)
-		{
-			ops.Add(JSONArray.Parse("[\"+\", [\"" + kv.Key + "\"]]"));
-			ops[ops.Length - 1].Array.Add(kv.Value);
-		}
-		JSONObject delta = new JSONObject();
-		delta.Add("operations", ops);
-		StateManager.Instance.ApplyJsonDelta(delta);
-	}
-
 	static void Apply(string operations)
 	{
 		StateManager.Instance.ApplyJsonDelta(JSONObject.Parse("{\"operations\": " + operations + "}"));
