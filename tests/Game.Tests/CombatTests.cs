@@ -51,4 +51,19 @@ public class CombatTests : GameTest
 		Assert.NotEmpty(Units.EnemyVehicles);
 		Assert.True(RunUntil(() => Units.FriendlyVehicles.Exists(v => v.Health < CombatDriverStats.GetVehicleHealth(v)) || Units.EnemyVehicles.Exists(v => v.Health < CombatDriverStats.GetVehicleHealth(v)), 60f, 1f / 30f, false));
 	}
+
+	[Fact]
+	public void LosingAllFriendliesEndsTheBattleLostAndGoesBackToTheMap()
+	{
+		StartBattle();
+				CombatMain.sm_tweakableLose.Press();
+		Assert.True(RunUntil(() => SingletonMono<CombatMain>.Instance.State == CombatMain.CombatState.Finished && GameCommandQueue.Instance.Empty, 20f, 1f / 30f, false));
+		string hq = Units.FriendlyVehicles.First(v => v.ConfigVehicle.Class == VehicleClass.Hq).StateVehicle.ID;
+		CombatResultPopup popup = null;
+		Assert.True(RunUntil(() => (popup = UnityEngine.Object.FindObjectOfType<CombatResultPopup>()) != null, 10f, 1f / 30f, false));
+		popup.ExitClicked();
+		Assert.True(RunUntil(() => GameScenes.MapUp, 30f));
+		Assert.NotNull(StatePointsOfInterest.Inst.FindFirstEnemy("n_ambush_1")); // a lost battle stays on the node
+		Assert.Equal(0, StateData.Inst.Garage.FindByUID(hq).Health); // the server marked the destroyed HQ
+	}
 }
