@@ -66,4 +66,28 @@ public class CombatTests : GameTest
 		Assert.NotNull(StatePointsOfInterest.Inst.FindFirstEnemy("n_ambush_1")); // a lost battle stays on the node
 		Assert.Equal(0, StateData.Inst.Garage.FindByUID(hq).Health); // the server marked the destroyed HQ
 	}
+
+	[Fact]
+	public void DraggingFromAFriendlyVehicleRoutesItAndPathFindingFindsAWayThere()
+	{
+		StartBattle();
+		CombatVehicle v = Units.FriendlyVehicles.First(u => u.Type == UnitType.Vehicle);
+		Vector3 target = v.transform.position.x0z() + v.transform.forward.x0z().normalized * 20f;
+		Camera.main.transform.SetPositionAndRotation(v.transform.position.x0z() + new Vector3(0f, 60f, 0f), Quaternion.Euler(90f, 0f, 0f)); // the camera over the vehicle, looking down
+		SetMousePosition(Camera.main.WorldToScreenPoint(v.transform.position)); // the finger down on the vehicle, then dragged to the target
+		PressMouseButton(0);
+		RunFrames(4);
+		SetMousePosition(Camera.main.WorldToScreenPoint(target));
+		RunFrames(4);
+		ReleaseMouseButton(0);
+		Frame();
+		Assert.Same(v, SingletonMono<CombatInput>.Instance.Selected);
+		Assert.True(v.Route.HasRoute);
+		Assert.True(v.Route.GetEnd().XZDistance(target) < CombatRoute.SegLength * 2f); // the route runs to the finger's end
+		PathClient pc = SingletonMono<PathManager>.Instance.RegisterClient(v, 10f, v.Radius, false, true, true); // path finding gives a way there
+		pc.SetupSearch(target);
+		for (int n = 0; n < 1000 && pc.Result == PathAgent.PathResult.Running; n++)
+			pc.ExecuteImmediateSearch();
+		Assert.Equal(PathAgent.PathResult.Success, pc.Result);
+	}
 }
