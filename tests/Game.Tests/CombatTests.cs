@@ -90,4 +90,14 @@ public class CombatTests : GameTest
 			pc.ExecuteImmediateSearch();
 		Assert.Equal(PathAgent.PathResult.Success, pc.Result);
 	}
+
+	[Fact]
+	public void TheEnemyAIOrdersItsVehiclesTowardsTheClosestFriendly()
+	{
+		StartBattle();
+		CAIDrive[] drives = UnityEngine.Object.FindObjectsOfType<CAIDrive>();
+		Assert.NotEmpty(drives);
+		Func<Vector3, float> closest = p => Units.FriendlyVehicles.Min(f => f.transform.position.XZDistance(p));
+		Assert.True(RunUntil(() => drives.All(d => d.DrvState == CAIDrive.DriveState.WaitingForPath && closest(d.DrvTarget) < closest(d.Vehicle.transform.position) - 20f), 10f, 1f / 30f, false));
+	}
 }
