@@ -93,6 +93,7 @@ public static class GameScenes
 				Screen("garage,garageWeapon,garageAbility", typeof(UIGarageLayout), Screen("garageWeapon", typeof(UIGarageWeaponLayout), List(typeof(UIWeaponScrollContent), Prefab(typeof(UIGarageItemPanel), "m_upgradeItem", 3, "m_upgradeSpecialist", 7, "m_statUpgradeItem", 3)))),
 				Screen("missingResourcesPopUp", typeof(UIMissingResourcesPopup)),
 				Screen("collectPopUp", typeof(UICollectPopup)),
+				Screen("premiumShopScreen", typeof(UIPremiumShopScreen), List(typeof(UIPremiumShopScrollContent), Prefab(typeof(UIPremiumShopPanel)))),
 				Screen("missionRewardPopUp,treasureRewardPopUp", typeof(UIRewardPopup), g => Set(g.GetComponent<UIRewardPopup>(), "m_prefabRewardItem", Prefab(typeof(UIRewardItem)).GetComponent<UIRewardItem>())) } } } };
 	}
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -65,5 +66,14 @@ public class UITests : GameTest
 		Assert.Empty(StateCrafting.Inst.Recipes);
 		Assert.Equal(1, StateInventory.Inst.GetAmount("abi_turbo.1"));
 		Assert.Equal("abi_turbo.1", StateGarage.Inst.FindByID("veh_buggy.1").GetEquipedAbility());
+	}
+
+	[Fact]
+	public void PremiumShopListsTheStoreProducts()
+	{
+		UIPremiumShopPanel[] panels = Screen<UIPremiumShopScreen>("premiumShopScreen").GetComponentsInChildren<UIPremiumShopPanel>();
+		Assert.Equal(ConfigData.Inst.StoreProducts.Count, panels.Length);
+		Assert.True(panels.Length > 1);
+		Assert.Equal(ConfigData.Inst.StoreProducts.Values.Select(p => p.GetPremium().ToString()).OrderBy(x => x), panels.Select(p => ((Text)Field(p, "m_premium")).text).OrderBy(x => x));
 	}
 }
