@@ -83,14 +83,14 @@ public static class GameScenes
 	// The map's UI: the camp, and the canvas with each screen under the layouts that show it, its lists made from item prefabs
 	public static SceneObject MapUI()
 	{
-		return new SceneObject("UI", typeof(SpriteStash), typeof(ColorManager), typeof(TutorialManager)) { Children = new[] {
+		return new SceneObject("UI", typeof(SpriteStash), typeof(ColorManager), typeof(TutorialManager), typeof(UIVehicleRender)) { Children = new[] {
 			new SceneObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem)),
 			new SceneObject("UICamp", typeof(UICamp)),
 			new SceneObject("UIMap", typeof(Canvas), typeof(UIMap)) { Children = new[] {
 				Screen("playerName", typeof(UIPlayerNameLayout)),
 				Screen("outOfFuel", typeof(UIOutOfFuelPopup)),
 				Screen("workshop", typeof(UIWorkshopLayout), List(typeof(UIWorkshopScrollContent), Prefab(typeof(UIWorkshopPanel), "m_healthImages", 3, "m_prefabResourceItem", Prefab(typeof(UIResourceItem))))),
-				Screen("garage,garageWeapon,garageAbility", typeof(UIGarageLayout), Screen("garageWeapon", typeof(UIGarageWeaponLayout), List(typeof(UIWeaponScrollContent), Prefab(typeof(UIGarageItemPanel), "m_upgradeItem", 3, "m_upgradeSpecialist", 7, "m_statUpgradeItem", 3)))),
+				Screen("garage,garageWeapon,garageAbility", typeof(UIGarageLayout), Screen("garageWeapon", typeof(UIGarageWeaponLayout), List(typeof(UIWeaponScrollContent), Prefab(typeof(UIGarageItemPanel), "m_upgradeItem", 3, "m_upgradeSpecialist", 7, "m_statUpgradeItem", 3, "m_buttonOk", new[] { typeof(UnityEngine.UI.Button), typeof(UnityEngine.UI.Image) })))),
 				Screen("missingResourcesPopUp", typeof(UIMissingResourcesPopup)),
 				Screen("collectPopUp", typeof(UICollectPopup)),
 				Screen("premiumShopScreen", typeof(UIPremiumShopScreen), List(typeof(UIPremiumShopScrollContent), Prefab(typeof(UIPremiumShopPanel)))),
@@ -111,7 +111,7 @@ public static class GameScenes
 			new SceneObject("Content", typeof(RectTransform), typeof(UnityEngine.UI.HorizontalLayoutGroup), content) { Setup = g => Set(g.GetComponent(content), "m_prefab", panel) } } };
 	}
 
-	// a prefab of `part`, its arrays (field, length) holding parts of their own, its other fields (field, prefab) set to prefabs
+	// a prefab of `part`, its arrays (field, length) holding parts of their own, its other fields (field, prefab) set to prefabs or (field, types) to a child of those parts
 	static GameObject Prefab(Type part, params object[] arrays)
 	{
 		RegisterPrefab("UI/" + part.Name, () =>
@@ -120,6 +120,7 @@ public static class GameScenes
 			for (int i = 0; i < arrays.Length; i += 2)
 			{
 				if (arrays[i + 1] is GameObject p) { Set(g.GetComponent(part), (string)arrays[i], p.GetComponent(Field(part, (string)arrays[i]).FieldType)); continue; }
+				if (arrays[i + 1] is Type[] parts) { GameObject o = new GameObject((string)arrays[i], parts); o.transform.SetParent(g.transform, false); Set(g.GetComponent(part), (string)arrays[i], o.GetComponent(parts[0])); continue; }
 				Type e = Field(part, (string)arrays[i]).FieldType.GetElementType();
 				Array a = Array.CreateInstance(e, (int)arrays[i + 1]);
 				for (int k = 0; k < a.Length; k++)

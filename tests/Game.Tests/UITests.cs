@@ -69,11 +69,58 @@ public class UITests : GameTest
 	}
 
 	[Fact]
+	public void OutOfFuelOpenedByAMoveShortOfFuelRefusesWithoutPremiumAndFillsUpForPremium()
+	{
+		Assert.True(BootToMap());
+		RunFrames(5);
+		MapNodeManager nodes = MapNodeManager.Instance;
+		int cost;
+		List<MapNode> road = nodes.GetPath(nodes.FindNode("n_city_a"), nodes.FindNode("n_road_1"), out cost);
+		Assert.True(MapConvoy.Instance.StartMove(road, cost)); // as MapInput does on a drag
+		MapConvoy.Instance.SetRoute(road, cost);
+		Assert.True(RunUntil(() => !MapConvoy.Instance.IsMoving && !GameCommandQueue.Instance.HasCommands(), 10));
+		Assert.Equal(95, StateConvoy.Inst.Fuel);
+		Assert.False(MapConvoy.Instance.StartMove(nodes.GetPath(nodes.FindNode("n_road_1"), nodes.FindNode("n_city_a"), out cost), 96));
+		Assert.Equal("outOfFuel", UIShowHide.CurrentLayout);
+		UIOutOfFuelPopup screen = SingletonMono<UIMap>.Instance.GetComponentInChildren<UIOutOfFuelPopup>();
+		StateWallet.Inst.Premium = 2;
+		screen.BuyClicked();
+		Assert.Equal("outOfPremium", UIShowHide.CurrentLayout);
+		Assert.Equal(95, StateConvoy.Inst.Fuel);
+		StateWallet.Inst.Premium = 50;
+		UIShowHide.AuxChangeLayout("back");
+		screen.BuyClicked();
+		Assert.Equal(47, StateWallet.Inst.Premium);
+		Assert.True(RunUntil(() => !MapConvoy.Instance.IsMoving && !GameCommandQueue.Instance.HasCommands(), 10));
+		Assert.Equal("n_city_a", StateConvoy.Inst.CurrentNode);
+		Assert.Equal(95, StateConvoy.Inst.Fuel);
+		Assert.Equal(47, StateWallet.Inst.Premium);
+	}
+
+	[Fact]
 	public void PremiumShopListsTheStoreProducts()
 	{
 		UIPremiumShopPanel[] panels = Screen<UIPremiumShopScreen>("premiumShopScreen").GetComponentsInChildren<UIPremiumShopPanel>();
 		Assert.Equal(ConfigData.Inst.StoreProducts.Count, panels.Length);
 		Assert.True(panels.Length > 1);
 		Assert.Equal(ConfigData.Inst.StoreProducts.Values.Select(p => p.GetPremium().ToString()).OrderBy(x => x), panels.Select(p => ((Text)Field(p, "m_premium")).text).OrderBy(x => x));
+	}
+
+	[Fact]
+	public void GarageWeaponEquipsTheChosenWeaponOnTheVehicle()
+	{
+		Assert.True(BootToMap());
+		RunFrames(2);
+		GameUnequipItemCommand.DoIt("wpn_mg.1", "veh_buggy.1", InstallationType.weapon);
+		Assert.True(RunUntil(() => !GameCommandQueue.Instance.HasCommands()));
+		Assert.True(string.IsNullOrEmpty(StateGarage.Inst.FindByID("veh_buggy.1").GetEquipedWeapon()));
+		SingletonMonoUI<UIGarageLayout>.Instance.Mode = UIGarageLayout.GarageMode.SelectVehicle; // as UICampButtons.WeaponClicked does
+		UIGarageVehiclePanel.SelectedVehicleID = "veh_buggy.1";
+		UIShowHide.AuxChangeLayout("garageWeapon", true);
+		UIGarageItemPanel panel = SingletonMono<UIMap>.Instance.GetComponentInChildren<UIGarageWeaponLayout>().GetComponentInChildren<UIGarageItemPanel>();
+		panel.SelectClicked();
+		Assert.True(GameCommandQueue.Instance.HasCommands());
+		Assert.True(RunUntil(() => !GameCommandQueue.Instance.HasCommands()));
+		Assert.Equal("wpn_mg.1", StateGarage.Inst.FindByID("veh_buggy.1").GetEquipedWeapon());
 	}
 }
