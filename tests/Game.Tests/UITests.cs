@@ -123,4 +123,26 @@ public class UITests : GameTest
 		Assert.True(RunUntil(() => !GameCommandQueue.Instance.HasCommands()));
 		Assert.Equal("wpn_mg.1", StateGarage.Inst.FindByID("veh_buggy.1").GetEquipedWeapon());
 	}
+
+	[Fact]
+	public void MissionRewardPopupCollectsACompletedMissionsReward()
+	{
+		Assert.True(BootToMap());
+		RunFrames(2);
+		GameSetNameCommand.DoIt("Ace" + DataPath.Substring(DataPath.Length - 6)); // else level 2 asks for one
+		GameHackGainXP.DoIt(100); // a new player's mission is collected at once; from level 2 the popup shows it
+		Assert.True(RunUntil(() => StateData.Inst.Level == 2));
+		RunFrames(2);
+		if (UIShowHide.CurrentLayout == "levelupPopUp") UIShowHide.AuxChangeLayout("back");
+		GameCompleteMissionTaskCommand.DoIt("mission_start");
+		GameCompleteMissionTaskCommand.DoIt("mission_start");
+		Assert.True(RunUntil(() => UIShowHide.CurrentLayout == "missionRewardPopUp"));
+		int coins = StateWallet.Inst.Coins;
+		UIRewardPopup popup = SingletonMono<UIMap>.Instance.GetComponentInChildren<UIRewardPopup>();
+		Assert.Equal(2, popup.GetComponentsInChildren<UIRewardItem>().Length);
+		popup.ConfirmClicked();
+		Assert.True(RunUntil(() => !GameCommandQueue.Instance.HasCommands()));
+		Assert.Empty(StateData.Inst.Missions);
+		Assert.Equal(coins + 300, StateWallet.Inst.Coins);
+	}
 }
