@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -65,5 +66,83 @@ public class UITests : GameTest
 		Assert.Empty(StateCrafting.Inst.Recipes);
 		Assert.Equal(1, StateInventory.Inst.GetAmount("abi_turbo.1"));
 		Assert.Equal("abi_turbo.1", StateGarage.Inst.FindByID("veh_buggy.1").GetEquipedAbility());
+	}
+
+	[Fact]
+	public void OutOfFuelOpenedByAMoveShortOfFuelRefusesWithoutPremiumAndFillsUpForPremium()
+	{
+		Assert.True(BootToMap());
+		RunFrames(5);
+		MapNodeManager nodes = MapNodeManager.Instance;
+		int cost;
+		List<MapNode> road = nodes.GetPath(nodes.FindNode("n_city_a"), nodes.FindNode("n_road_1"), out cost);
+		Assert.True(MapConvoy.Instance.StartMove(road, cost)); // as MapInput does on a drag
+		MapConvoy.Instance.SetRoute(road, cost);
+		Assert.True(RunUntil(() => !MapConvoy.Instance.IsMoving && !GameCommandQueue.Instance.HasCommands(), 10));
+		Assert.Equal(95, StateConvoy.Inst.Fuel);
+		Assert.False(MapConvoy.Instance.StartMove(nodes.GetPath(nodes.FindNode("n_road_1"), nodes.FindNode("n_city_a"), out cost), 96));
+		Assert.Equal("outOfFuel", UIShowHide.CurrentLayout);
+		UIOutOfFuelPopup screen = SingletonMono<UIMap>.Instance.GetComponentInChildren<UIOutOfFuelPopup>();
+		StateWallet.Inst.Premium = 2;
+		screen.BuyClicked();
+		Assert.Equal("outOfPremium", UIShowHide.CurrentLayout);
+		Assert.Equal(95, StateConvoy.Inst.Fuel);
+		StateWallet.Inst.Premium = 50;
+		UIShowHide.AuxChangeLayout("back");
+		screen.BuyClicked();
+		Assert.Equal(47, StateWallet.Inst.Premium);
+		Assert.True(RunUntil(() => !MapConvoy.Instance.IsMoving && !GameCommandQueue.Instance.HasCommands(), 10));
+		Assert.Equal("n_city_a", StateConvoy.Inst.CurrentNode);
+		Assert.Equal(95, StateConvoy.Inst.Fuel);
+		Assert.Equal(47, StateWallet.Inst.Premium);
+	}
+
+	[Fact]
+	public void PremiumShopListsTheStoreProducts()
+	{
+		UIPremiumShopPanel[] panels = Screen<UIPremiumShopScreen>("premiumShopScreen").GetComponentsInChildren<UIPremiumShopPanel>();
+		Assert.Equal(ConfigData.Inst.StoreProducts.Count, panels.Length);
+		Assert.True(panels.Length > 1);
+		Assert.Equal(ConfigData.Inst.StoreProducts.Values.Select(p => p.GetPremium().ToString()).OrderBy(x => x), panels.Select(p => ((Text)Field(p, "m_premium")).text).OrderBy(x => x));
+	}
+
+	[Fact]
+	public void GarageWeaponEquipsTheChosenWeaponOnTheVehicle()
+	{
+		Assert.True(BootToMap());
+		RunFrames(2);
+		GameUnequipItemCommand.DoIt("wpn_mg.1", "veh_buggy.1", InstallationType.weapon);
+		Assert.True(RunUntil(() => !GameCommandQueue.Instance.HasCommands()));
+		Assert.True(string.IsNullOrEmpty(StateGarage.Inst.FindByID("veh_buggy.1").GetEquipedWeapon()));
+		SingletonMonoUI<UIGarageLayout>.Instance.Mode = UIGarageLayout.GarageMode.SelectVehicle; // as UICampButtons.WeaponClicked does
+		UIGarageVehiclePanel.SelectedVehicleID = "veh_buggy.1";
+		UIShowHide.AuxChangeLayout("garageWeapon", true);
+		UIGarageItemPanel panel = SingletonMono<UIMap>.Instance.GetComponentInChildren<UIGarageWeaponLayout>().GetComponentInChildren<UIGarageItemPanel>();
+		panel.SelectClicked();
+		Assert.True(GameCommandQueue.Instance.HasCommands());
+		Assert.True(RunUntil(() => !GameCommandQueue.Instance.HasCommands()));
+		Assert.Equal("wpn_mg.1", StateGarage.Inst.FindByID("veh_buggy.1").GetEquipedWeapon());
+	}
+
+	[Fact]
+	public void MissionRewardPopupCollectsACompletedMissionsReward()
+	{
+		Assert.True(BootToMap());
+		RunFrames(2);
+		GameSetNameCommand.DoIt("Ace" + DataPath.Substring(DataPath.Length - 6)); // else level 2 asks for one
+		GameHackGainXP.DoIt(100); // a new player's mission is collected at once; from level 2 the popup shows it
+		Assert.True(RunUntil(() => StateData.Inst.Level == 2));
+		RunFrames(2);
+		if (UIShowHide.CurrentLayout == "levelupPopUp") UIShowHide.AuxChangeLayout("back");
+		GameCompleteMissionTaskCommand.DoIt("mission_start");
+		GameCompleteMissionTaskCommand.DoIt("mission_start");
+		Assert.True(RunUntil(() => UIShowHide.CurrentLayout == "missionRewardPopUp"));
+		int coins = StateWallet.Inst.Coins;
+		UIRewardPopup popup = SingletonMono<UIMap>.Instance.GetComponentInChildren<UIRewardPopup>();
+		Assert.Equal(2, popup.GetComponentsInChildren<UIRewardItem>().Length);
+		popup.ConfirmClicked();
+		Assert.True(RunUntil(() => !GameCommandQueue.Instance.HasCommands()));
+		Assert.Empty(StateData.Inst.Missions);
+		Assert.Equal(coins + 300, StateWallet.Inst.Coins);
 	}
 }
