@@ -94,6 +94,8 @@ public static class GameScenes
 				Screen("missingResourcesPopUp", typeof(UIMissingResourcesPopup)),
 				Screen("collectPopUp", typeof(UICollectPopup)),
 				Screen("premiumShopScreen", typeof(UIPremiumShopScreen), List(typeof(UIPremiumShopScrollContent), Prefab(typeof(UIPremiumShopPanel)))),
+				new SceneObject("UICampButtons", typeof(RectTransform), typeof(UICampButtons)) { Setup = g => { Wire(g, 2); g.SetActive(false); } },
+				Screen("premiumRepairPopUp,finishUpgradePopUp", typeof(UIUsePremiumPopup), g => Wire(g, 2)),
 				Screen("missionRewardPopUp,treasureRewardPopUp", typeof(UIRewardPopup), g => Set(g.GetComponent<UIRewardPopup>(), "m_prefabRewardItem", Prefab(typeof(UIRewardItem)).GetComponent<UIRewardItem>())) } } } };
 	}
 
@@ -102,6 +104,22 @@ public static class GameScenes
 	static SceneObject Screen(string layouts, Type part, Action<GameObject> setup, params SceneObject[] children)
 	{
 		return new SceneObject(layouts, typeof(RectTransform), typeof(UIShowHide), part) { Children = children, Setup = g => { Set(g.GetComponent<UIShowHide>(), "m_layouts", layouts.Split(',')); setup?.Invoke(g); } };
+	}
+
+	// each part's unset fields of parts and objects as children made for them, `depth` levels down
+	static void Wire(GameObject g, int depth)
+	{
+		foreach (Component c in g.GetComponents<Component>())
+			for (Type t = c.GetType(); t != null && t.Assembly != typeof(GameObject).Assembly; t = t.BaseType)
+				foreach (System.Reflection.FieldInfo f in t.GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly))
+				{
+					if (!f.IsDefined(typeof(SerializeField), true) || f.GetValue(c) as UnityEngine.Object != null || !(f.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(f.FieldType)) || f.FieldType.IsAbstract) continue;
+					GameObject o = new GameObject(f.Name, typeof(RectTransform), typeof(CanvasGroup));
+					o.transform.SetParent(g.transform, false);
+					if (f.FieldType != typeof(GameObject) && o.GetComponent(f.FieldType) == null) o.AddComponent(f.FieldType);
+					if (depth > 1) Wire(o, depth - 1);
+					f.SetValue(c, f.FieldType == typeof(GameObject) ? (object)o : o.GetComponent(f.FieldType));
+				}
 	}
 
 	// a scroll view whose content makes a `panel` prefab an item

@@ -145,4 +145,34 @@ public class UITests : GameTest
 		Assert.Empty(StateData.Inst.Missions);
 		Assert.Equal(coins + 300, StateWallet.Inst.Coins);
 	}
+
+	[Fact]
+	public void PremiumRepairRefusesWithoutPremiumAndRepairsAVehicleLostInBattle()
+	{
+		Assert.True(BootToMap());
+		RunFrames(2);
+		StateVehicle buggy = StateGarage.Inst.FindByID("veh_buggy.1");
+		GameFinishBattleCommand.DoIt(new CombatMain.CombatResult { numEnemyVehicles = 1, retreat = true }, new List<string> { buggy.ID }, 0, 0);
+		Assert.True(RunUntil(() => !GameCommandQueue.Instance.HasCommands()));
+		buggy = StateGarage.Inst.FindByUID(buggy.ID);
+		Assert.Equal(0, buggy.TrueHealth);
+		UICampButtons camp = SingletonMonoUI<UICampButtons>.Instance;
+		camp.Init(new UICamp.CampUnit { stateVehicle = buggy }, false); // as UICamp does on the vehicle's pick
+		camp.RepairClicked();
+		Assert.Equal("premiumRepairPopUp", UIShowHide.CurrentLayout);
+		UIUsePremiumPopup popup = SingletonMono<UIMap>.Instance.GetComponentInChildren<UIUsePremiumPopup>();
+		int cost = StateData.SecondsToPremium(buggy.TotalRepairTimeLeft);
+		int premium = StateWallet.Inst.Premium;
+		Assert.True(cost > 0 && premium >= cost);
+		StateWallet.Inst.Premium = cost - 1;
+		popup.BuyClicked();
+		Assert.Equal("outOfPremium", UIShowHide.CurrentLayout);
+		UIShowHide.AuxChangeLayout("back");
+		StateWallet.Inst.Premium = premium;
+		popup.BuyClicked();
+		Assert.Equal(premium - cost, StateWallet.Inst.Premium);
+		Assert.True(RunUntil(() => !GameCommandQueue.Instance.HasCommands()));
+		Assert.Equal(premium - cost, StateWallet.Inst.Premium);
+		Assert.Equal(buggy.MaxHealth, StateGarage.Inst.FindByUID(buggy.ID).TrueHealth);
+	}
 }
