@@ -96,6 +96,7 @@ public static class GameScenes
 				Screen("premiumShopScreen", typeof(UIPremiumShopScreen), List(typeof(UIPremiumShopScrollContent), Prefab(typeof(UIPremiumShopPanel)))),
 				new SceneObject("UICampButtons", typeof(RectTransform), typeof(UICampButtons)) { Setup = g => { Wire(g, 2); g.SetActive(false); } },
 				Screen("premiumRepairPopUp,finishUpgradePopUp", typeof(UIUsePremiumPopup), g => Wire(g, 2)),
+				Screen("driverPopup", typeof(UIDriverPopup), g => { Set(g.GetComponent<UIDriverPopup>(), "m_driverPrefab", Wired("UI/UIDriver", typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button), typeof(UIDriver))); Wire(g, 1); }),
 				Screen("missionRewardPopUp,treasureRewardPopUp", typeof(UIRewardPopup), g => Set(g.GetComponent<UIRewardPopup>(), "m_prefabRewardItem", Prefab(typeof(UIRewardItem)).GetComponent<UIRewardItem>())) } } } };
 	}
 
@@ -120,6 +121,12 @@ public static class GameScenes
 					if (depth > 1) Wire(o, depth - 1);
 					f.SetValue(c, f.FieldType == typeof(GameObject) ? (object)o : o.GetComponent(f.FieldType));
 				}
+	}
+
+	static GameObject Wired(string path, params Type[] parts)
+	{
+		RegisterPrefab(path, () => { GameObject g = new GameObject(path, parts); Wire(g, 1); return g; });
+		return Resources.Load<GameObject>(path);
 	}
 
 	// a scroll view whose content makes a `panel` prefab an item

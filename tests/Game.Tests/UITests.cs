@@ -175,4 +175,19 @@ public class UITests : GameTest
 		Assert.Equal(premium - cost, StateWallet.Inst.Premium);
 		Assert.Equal(buggy.MaxHealth, StateGarage.Inst.FindByUID(buggy.ID).TrueHealth);
 	}
+
+	[Fact]
+	public void DriverPopupPutsTheChosenDriverInTheSlotAndSwapsOneAlreadyInTheConvoy()
+	{
+		UIDriverPopup popup = Screen<UIDriverPopup>("driverPopup");
+		popup.SetSlot(0); // as UICampButtons.DriverClicked does for the unit's slot
+		popup.DriverClicked("drv_joe"); // as its UIDriver's button does
+		Assert.True(RunUntil(() => !GameCommandQueue.Instance.HasCommands()));
+		Assert.Equal(new[] { "drv_joe", "drv_anna" }, StateConvoy.Inst.Drivers.Select(d => d.DriverID));
+		UIShowHide.AuxChangeLayout("driverPopup");
+		popup.SetSlot(0);
+		popup.DriverClicked("drv_anna");
+		Assert.True(RunUntil(() => !GameCommandQueue.Instance.HasCommands()));
+		Assert.Equal(new[] { "drv_anna", "drv_joe" }, StateConvoy.Inst.Drivers.Select(d => d.DriverID));
+	}
 }
