@@ -125,5 +125,19 @@ public class MapTests : GameTest
 		RunFrames(60);
 		Assert.NotEqual(start.z, cam.position.z);
 		Assert.InRange(cam.position.x, 140f - 1f, 140f + 1f);
+		// two fingers spread apart zoom in; let go, the zoom comes back within its bounds
+		CameraManager manager = SingletonMono<CameraManager>.Instance;
+		float zoom = manager.Zoom;
+		PressMouseButton(0);
+		for (int i = 0; i < 30; i++)
+		{
+			TouchPhase phase = i == 0 ? TouchPhase.Began : TouchPhase.Moved;
+			SetTouches(new Touch { fingerId = 0, position = new Vector2(600f - i * 10f, 360f), phase = phase }, new Touch { fingerId = 1, position = new Vector2(700f + i * 10f, 360f), phase = phase });
+			Frame();
+		}
+		ReleaseMouseButton(0);
+		Assert.True(manager.Zoom < zoom);
+		RunFrames(120);
+		Assert.InRange(manager.Zoom, manager.MinZoom - 0.01f, manager.MaxZoom); // it eases back to the bound
 	}
 }
