@@ -206,8 +206,6 @@ public static class GameScenes
 		RegisterPrefab(UIPaths.COMBAT_PREFAB_WEAPONS + "ammo_mg", typeof(CombatProjectile));
 		RegisterPrefab(UIPaths.COMBAT_PREFAB_WEAPONS + "ammo_cannon", typeof(CombatProjectile));
 		RegisterPrefab(UIPaths.COMBAT_PREFAB_WEAPONS + "ammo_rocket", typeof(CombatRocket));
-		foreach (string clip in new[] { "small_truck_revving_loop", "medium_truck_revving", "big_truck_revving_short" })
-			RegisterAsset("Audio/Combat/" + clip, new AudioClip());
 		RegisterAsset(UIPaths.COMBAT_UI_TEXTURES + UIPaths.HelperHQ, new Texture2D(1, 1));
 		RegisterPrefab(UIPaths.COMBAT_PREFAB_UI + UIPaths.PrefabCombatUnitRange, typeof(CombatUnitRange), typeof(MeshFilter), typeof(MeshRenderer));
 		RegisterPrefab(UIPaths.COMBAT_PREFAB_UI + UIPaths.PrefabCombatRouteLine2, typeof(CombatRouteLine2), typeof(MeshFilter), typeof(MeshRenderer));

@@ -10,14 +10,6 @@ public class ClientTests : GameTest
 {
 	static GameHTTPClient Client => SingletonMonoPersistent<GameHTTPClient>.Instance;
 
-	public override void Dispose()
-	{
-		base.Dispose();
-		GameCommandQueue.Instance.Reset(); // the next test boots on a fresh queue, state and configs
-		StateManager.HardReset();
-		ConfigManager.HardReset();
-	}
-
 	// the AppStart scene and its local server button, as a user starts the game, until the map's start-up gets are answered
 	void StartGame()
 	{
