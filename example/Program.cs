@@ -86,18 +86,50 @@ public static class GameScenes
 		return new SceneObject("UI", typeof(SpriteStash), typeof(ColorManager), typeof(TutorialManager), typeof(UIVehicleRender)) { Children = new[] {
 			new SceneObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem)),
 			new SceneObject("UICamp", typeof(UICamp)),
-			new SceneObject("UIMap", typeof(Canvas), typeof(UIMap)) { Children = new[] {
+			new SceneObject("UIMap", typeof(Canvas), typeof(UIMap)) { Setup = g => Layouts(g, ("missingResourcesPopUp,productionMissingResourcesPopUp", typeof(UIMissingResourcesPopup), null),
+				("productionPopUp", typeof(UIProductionPopup), p => Set(p.GetComponent<UIProductionPopup>(), "m_prefabResourceItem", Prefab(typeof(UIResourceItem)).GetComponent<UIResourceItem>()))), Children = new[] {
 				Screen("playerName", typeof(UIPlayerNameLayout)),
 				Screen("outOfFuel", typeof(UIOutOfFuelPopup)),
 				Screen("workshop", typeof(UIWorkshopLayout), List(typeof(UIWorkshopScrollContent), Prefab(typeof(UIWorkshopPanel), "m_healthImages", 3, "m_prefabResourceItem", Prefab(typeof(UIResourceItem))))),
 				Screen("garage,garageWeapon,garageAbility", typeof(UIGarageLayout), Screen("garageWeapon", typeof(UIGarageWeaponLayout), List(typeof(UIWeaponScrollContent), Prefab(typeof(UIGarageItemPanel), "m_upgradeItem", 3, "m_upgradeSpecialist", 7, "m_statUpgradeItem", 3, "m_buttonOk", new[] { typeof(UnityEngine.UI.Button), typeof(UnityEngine.UI.Image) })))),
-				Screen("missingResourcesPopUp", typeof(UIMissingResourcesPopup)),
 				Screen("collectPopUp", typeof(UICollectPopup)),
 				Screen("premiumShopScreen", typeof(UIPremiumShopScreen), List(typeof(UIPremiumShopScrollContent), Prefab(typeof(UIPremiumShopPanel)))),
 				new SceneObject("UICampButtons", typeof(RectTransform), typeof(UICampButtons)) { Setup = g => { Wire(g, 2); g.SetActive(false); } },
 				Screen("premiumRepairPopUp,finishUpgradePopUp", typeof(UIUsePremiumPopup), g => Wire(g, 2)),
 				Screen("driverPopup", typeof(UIDriverPopup), g => { Set(g.GetComponent<UIDriverPopup>(), "m_driverPrefab", Wired("UI/UIDriver", typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button), typeof(UIDriver))); Wire(g, 1); }),
-				Screen("missionRewardPopUp,treasureRewardPopUp", typeof(UIRewardPopup), g => Set(g.GetComponent<UIRewardPopup>(), "m_prefabRewardItem", Prefab(typeof(UIRewardItem)).GetComponent<UIRewardItem>())) } } } };
+				Screen("missionRewardPopUp,treasureRewardPopUp", typeof(UIRewardPopup), g => Set(g.GetComponent<UIRewardPopup>(), "m_prefabRewardItem", Prefab(typeof(UIRewardItem)).GetComponent<UIRewardItem>())),
+				Screen("cityPopUp,battlePopUp,ambushPopUp", typeof(UICityBattlePopup), g => { UICityBattlePopup p = g.GetComponent<UICityBattlePopup>(); UICitySellHelper s = g.GetComponentInChildren<UICitySellHelper>();
+					Set(p, "m_sellPanel", s); Set(s, "m_cityBattlePopup", p); Set(p, "m_prefabRewardItem", Prefab(typeof(UIRewardItem)).GetComponent<UIRewardItem>()); Arrays(g, 3); Arrays(s.gameObject, 7);
+					Wired(UIPaths.MAP_PREFAB_UI + UIPaths.PrefabUIBattleVehicle, typeof(RectTransform), typeof(UIBattleVehicle)); }, new SceneObject("Sell", typeof(RectTransform), typeof(UICitySellHelper))) } } } };
+	}
+
+	// the screens the map makes from prefabs when their layout first shows (UIMap.LoadLayout)
+	static void Layouts(GameObject map, params (string layouts, Type part, Action<GameObject> setup)[] screens)
+	{
+		Set(map.GetComponent<UIMap>(), "m_layouts", Array.ConvertAll(screens, s => s.layouts));
+		Set(map.GetComponent<UIMap>(), "m_layoutPrefabs", Array.ConvertAll(screens, s =>
+		{
+			RegisterPrefab("UI/Layouts/" + s.part.Name, () => { GameObject g = new GameObject(s.part.Name, typeof(RectTransform), typeof(UIShowHide), s.part); Set(g.GetComponent<UIShowHide>(), "m_layouts", s.layouts.Split(',')); s.setup?.Invoke(g); return g; });
+			return Resources.Load<GameObject>("UI/Layouts/" + s.part.Name);
+		}));
+	}
+
+	// each part's arrays of parts or objects made of `n` children
+	static void Arrays(GameObject g, int n)
+	{
+		foreach (Component c in g.GetComponents<MonoBehaviour>())
+			foreach (System.Reflection.FieldInfo f in c.GetType().GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance))
+			{
+				Type e = f.FieldType.GetElementType();
+				if (!f.FieldType.IsArray || !(e == typeof(GameObject) || typeof(Component).IsAssignableFrom(e))) continue;
+				Array a = Array.CreateInstance(e, n);
+				for (int k = 0; k < n; k++)
+				{
+					GameObject o = Child(g, f.Name + k, typeof(RectTransform));
+					a.SetValue(e == typeof(GameObject) ? o : o.GetComponent(e) ?? o.AddComponent(e), k);
+				}
+				f.SetValue(c, a);
+			}
 	}
 
 	static SceneObject Screen(string layouts, Type part, params SceneObject[] children) { return Screen(layouts, part, null, children); }

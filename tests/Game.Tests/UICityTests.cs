@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static UnityEngine.EngineHost;
+
+// Screens of the map reached from its nodes and buttons: the city, production and battle popups, the inventory and missions.
+public class UICityTests : GameTest
+{
+	// Boots to the map and clicks `node` as a tap on it does; the screen's `T` that shows
+	static T Clicked<T>(string node, string layout) where T : Component
+	{
+		if (!GameScenes.MapUp) Assert.True(BootToMap());
+		RunFrames(2);
+		MapNodeManager.Instance.FindNode(node).ItemClicked();
+		Assert.Equal(layout, UIShowHide.CurrentLayout);
+		T screen = SingletonMono<UIMap>.Instance.GetComponentInChildren<T>();
+		Assert.True(RunUntil(() => !GameCommandQueue.Instance.HasCommands()));
+		RunFrames(40);
+		return screen;
+	}
+
+	static object Field(object o, string name) { return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o); }
+
+	[Fact]
+	public void CityPopupListsTheMarketAndSellsOneAndAllOfAnItemButNoneOfOneNotHeld()
+	{
+		UICityBattlePopup popup = Clicked<UICityBattlePopup>("n_city_a", "cityPopUp");
+		UICitySellHelper sell = (UICitySellHelper)Field(popup, "m_sellPanel");
+		Assert.Equal(new[] { true, true, true, false }, sell.Row.Take(4).Select(r => r.activeSelf));
+		Assert.Equal(new[] { "20", "12", "8" }, sell.SellPriceText.Take(3).Select(t => t.text));
+		Assert.Equal(new[] { "0", "2", "5" }, sell.AmountText.Take(3).Select(t => t.text));
+		Assert.Equal(new[] { false, true, true }, sell.SellButton.Take(3).Select(b => b.interactable));
+		int coins = StateWallet.Inst.Coins;
+		sell.SellClicked(0); // none held: nothing sold
+		sell.SellClicked(2);
+		sell.SellAllClicked(1);
+		Assert.True(RunUntil(() => !GameCommandQueue.Instance.HasCommands()));
+		Assert.Equal(coins + 8 + 2 * 12, StateWallet.Inst.Coins);
+		Assert.Equal(4, StateInventory.Inst.GetAmount("res_scrap"));
+		Assert.Equal(0, StateInventory.Inst.GetAmount("res_oil"));
+	}
+
+	// the convoy moved along `path` as a drag on the map moves it
+	static void Move(params string[] path)
+	{
+		Assert.True(GameMoveConvoyCommand.DoIt(path.Select(n => MapNodeManager.Instance.FindNode(n)).ToList(), 5));
+		Assert.True(RunUntil(() => !GameCommandQueue.Instance.HasCommands()));
+	}
+
+	[Fact]
+	public void ProductionPopupCollectsTheStockAndSendsAnUpgradeShortOfResourcesToTheMissingPopup()
+	{
+		Assert.True(BootToMap());
+		RunFrames(2);
+		Move("n_city_a", "n_road_1");
+		UIProductionPopup popup = Clicked<UIProductionPopup>("n_road_1", "productionPopUp");
+		Assert.Equal("10/10", ((Text)Field(popup, "m_stockAmount")).text);
+		Assert.Equal("5", ((Text)Field(popup, "m_youHave")).text);
+		Assert.Subset(popup.Layers, new HashSet<string> { "collectButtons", "cantUpgrade" });
+		popup.CollectClicked();
+		Assert.True(RunUntil(() => !GameCommandQueue.Instance.HasCommands()));
+		Assert.Equal(15, StateInventory.Inst.GetAmount("res_scrap"));
+		Clicked<UIProductionPopup>("n_road_1", "productionPopUp").MissingResClicked();
+		Assert.Equal("productionMissingResourcesPopUp", UIShowHide.CurrentLayout);
+		StateWallet.Inst.Premium = 0;
+		SingletonMono<UIMap>.Instance.GetComponentInChildren<UIMissingResourcesPopup>().GetNowClicked();
+		Assert.Equal("outOfPremium", UIShowHide.CurrentLayout);
+		Assert.Equal(1, StatePointsOfInterest.Inst.FindByNode("n_road_1").Level);
+		UIShowHide.AuxChangeLayout("back");
+		UIShowHide.AuxChangeLayout("back");
+		GameHackSummonResources.DoIt(2);
+		Assert.True(RunUntil(() => popup.Layers.Contains("canUpgrade")));
+		popup.UpgradeClicked();
+		Assert.True(RunUntil(() => !GameCommandQueue.Instance.HasCommands()));
+		Assert.Equal(2, StatePointsOfInterest.Inst.FindByNode("n_road_1").Level);
+		Assert.Equal(0, StateInventory.Inst.GetAmount("res_parts"));
+	}
+}
