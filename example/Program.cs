@@ -54,7 +54,8 @@ public static class GameScenes
 			new SceneObject("MapTutorial", typeof(MapTutorial), typeof(SharedTutorial)) { Children = new[] { new SceneObject("UITutorialMsgPopup", typeof(RectTransform), typeof(UITutorialMsgPopup)) } },
 			new SceneObject("MapConvoy", typeof(MapConvoy)) { Setup = g => Set(g.GetComponent<MapConvoy>(), "m_helperRing", Rendered(g, "m_helperRing")) },
 			new SceneObject("MapInput", typeof(MapInput), typeof(CustomInput), typeof(TweakableUI)) { Setup = g => Set(g.GetComponent<MapInput>(), "m_mapLinePrefab", MapPrefab("MapLine", typeof(MapLine))) },
-			MapUI());
+			MapUI(),
+			new SceneObject("MapAudio", typeof(MapAudio)));
 	}
 
 	// a map prefab with a mesh; nodes get the rendered ring, shadow and icons their code colours
@@ -100,7 +101,9 @@ public static class GameScenes
 				Screen("missionRewardPopUp,treasureRewardPopUp", typeof(UIRewardPopup), g => Set(g.GetComponent<UIRewardPopup>(), "m_prefabRewardItem", Prefab(typeof(UIRewardItem)).GetComponent<UIRewardItem>())),
 				Screen("cityPopUp,battlePopUp,ambushPopUp", typeof(UICityBattlePopup), g => { UICityBattlePopup p = g.GetComponent<UICityBattlePopup>(); UICitySellHelper s = g.GetComponentInChildren<UICitySellHelper>();
 					Set(p, "m_sellPanel", s); Set(s, "m_cityBattlePopup", p); Set(p, "m_prefabRewardItem", Prefab(typeof(UIRewardItem)).GetComponent<UIRewardItem>()); Arrays(g, 3); Arrays(s.gameObject, 7);
-					Wired(UIPaths.MAP_PREFAB_UI + UIPaths.PrefabUIBattleVehicle, typeof(RectTransform), typeof(UIBattleVehicle)); }, new SceneObject("Sell", typeof(RectTransform), typeof(UICitySellHelper))) } } } };
+					GameObject ambush = Child(g, "m_ambushGroup", typeof(RectTransform)); Set(p, "m_ambushGroup", ambush); foreach (string f in new[] { "m_ambushWin", "m_ambushLose", "m_ambushBail" }) Set(p, f, Child(ambush, f, typeof(RectTransform)));
+					Wired(UIPaths.MAP_PREFAB_UI + UIPaths.PrefabUIBattleVehicle, typeof(RectTransform), typeof(UIBattleVehicle)); }, new SceneObject("Sell", typeof(RectTransform), typeof(UICitySellHelper))),
+				new SceneObject("UIHasBlockingCommand", typeof(RectTransform), typeof(UIHasBlockingCommand)) } } } };
 	}
 
 	// the screens the map makes from prefabs when their layout first shows (UIMap.LoadLayout)

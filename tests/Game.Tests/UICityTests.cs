@@ -79,4 +79,19 @@ public class UICityTests : GameTest
 		Assert.Equal(2, StatePointsOfInterest.Inst.FindByNode("n_road_1").Level);
 		Assert.Equal(0, StateInventory.Inst.GetAmount("res_parts"));
 	}
+
+	[Fact]
+	public void AmbushPopupShowsBothSidesAndTheLootAndItsFightButtonStartsTheBattle()
+	{
+		Assert.True(BootToMap());
+		RunFrames(2);
+		Move("n_city_a", "n_road_1", "n_ambush_1");
+		UICityBattlePopup popup = Clicked<UICityBattlePopup>("n_ambush_1", "ambushPopUp");
+		Assert.Equal(2, ((RectTransform)Field(popup, "m_enemiesContainer")).childCount);
+		Assert.Equal(1, ((RectTransform)Field(popup, "m_friendliesContainerAmbush")).childCount); // the truck; the HQ stays out of an ambush
+		Assert.Equal(new[] { "x150", "x2", "x50" }, ((GameObject)Field(popup, "m_ambushWin")).GetComponentsInChildren<UIRewardItem>().Select(r => r.Text.text));
+		popup.FightClicked();
+		Assert.Equal("map", UIShowHide.CurrentLayout);
+		Assert.True(RunUntil(() => SingletonMono<CombatBuilder>.Created && SingletonMono<CombatBuilder>.Instance.MapBuilt, 30f));
+	}
 }
