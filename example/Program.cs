@@ -103,8 +103,19 @@ public static class GameScenes
 					Set(p, "m_sellPanel", s); Set(s, "m_cityBattlePopup", p); Set(p, "m_prefabRewardItem", Prefab(typeof(UIRewardItem)).GetComponent<UIRewardItem>()); Arrays(g, 3); Arrays(s.gameObject, 7);
 					GameObject ambush = Child(g, "m_ambushGroup", typeof(RectTransform)); Set(p, "m_ambushGroup", ambush); foreach (string f in new[] { "m_ambushWin", "m_ambushLose", "m_ambushBail" }) Set(p, f, Child(ambush, f, typeof(RectTransform)));
 					Wired(UIPaths.MAP_PREFAB_UI + UIPaths.PrefabUIBattleVehicle, typeof(RectTransform), typeof(UIBattleVehicle)); }, new SceneObject("Sell", typeof(RectTransform), typeof(UICitySellHelper))),
-				new SceneObject("UIHasBlockingCommand", typeof(RectTransform), typeof(UIHasBlockingCommand)) } } } };
+				new SceneObject("UIHasBlockingCommand", typeof(RectTransform), typeof(UIHasBlockingCommand)),
+				Screen("missions", typeof(UIMissionsLayout), Missions(false)),
+				Screen("missionWelcome", typeof(UIMissionWelcomePopup), Missions(true)) } } } };
 	}
+
+	// a mission list (on the map, or in the welcome popup) making a panel for each mission and an empty one for a daily not there
+	static SceneObject Missions(bool welcome)
+	{
+		return new SceneObject("Content", typeof(RectTransform), typeof(UIMissionsContent), typeof(UIMissionScrollContent)) { Setup = g => { UIMissionScrollContent c = g.GetComponent<UIMissionScrollContent>(); Set(c, "m_welcomePopup", welcome);
+			Set(c, "m_prefabMissionPanel", MissionPanel()); Set(c, "m_prefabEmptyPanel", Prefab(typeof(UIMissionWelcomeEmptyPanel))); } };
+	}
+
+	static GameObject MissionPanel() { return Prefab(typeof(UIMissionPanel), "m_prefabResourceItem", Prefab(typeof(UIResourceItem)), "m_prefabTaskPanel", Prefab(typeof(UITaskPanel)), "m_prefabRewardItem", Prefab(typeof(UIRewardItem))); }
 
 	// the screens the map makes from prefabs when their layout first shows (UIMap.LoadLayout)
 	static void Layouts(GameObject map, params (string layouts, Type part, Action<GameObject> setup)[] screens)

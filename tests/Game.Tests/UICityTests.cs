@@ -23,6 +23,15 @@ public class UICityTests : GameTest
 		return screen;
 	}
 
+	// Boots to the map and opens `layout` as its button does; the screen's `T`
+	static T Screen<T>(string layout) where T : Component
+	{
+		Assert.True(BootToMap());
+		RunFrames(2);
+		UIShowHide.AuxChangeLayout(layout);
+		return SingletonMono<UIMap>.Instance.GetComponentInChildren<T>();
+	}
+
 	static object Field(object o, string name) { return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o); }
 
 	[Fact]
@@ -93,5 +102,38 @@ public class UICityTests : GameTest
 		popup.FightClicked();
 		Assert.Equal("map", UIShowHide.CurrentLayout);
 		Assert.True(RunUntil(() => SingletonMono<CombatBuilder>.Created && SingletonMono<CombatBuilder>.Instance.MapBuilt, 30f));
+	}
+
+	[Fact]
+	public void MissionsListTheStoryMissionAndEmptyDailiesOneBoughtForPremiumButNotWithoutIt()
+	{
+		UIMissionScrollContent list = Screen<UIMissionsLayout>("missions").GetComponentInChildren<UIMissionScrollContent>();
+		UIMissionWelcomeEmptyPanel[] empty = list.GetComponentsInChildren<UIMissionWelcomeEmptyPanel>();
+		Assert.Equal(2, empty.Length);
+		UIMissionPanel story = list.GetComponentInChildren<UIMissionPanel>();
+		Assert.Contains("findOnMap", story.Layers);
+		Assert.Equal(2, ((GameObject)Field(story, "m_tasks")).GetComponentsInChildren<UITaskPanel>().Length);
+		Assert.Equal(2, ((GameObject)Field(story, "m_rewards")).GetComponentsInChildren<UIRewardItem>().Length);
+		StateWallet.Inst.Premium = 9;
+		empty[0].PremiumClicked();
+		Assert.Equal("outOfPremium", UIShowHide.CurrentLayout);
+		UIShowHide.AuxChangeLayout("back");
+		StateWallet.Inst.Premium = 50;
+		empty[0].PremiumClicked();
+		Assert.True(RunUntil(() => !GameCommandQueue.Instance.HasCommands()));
+		Assert.Equal(40, StateWallet.Inst.Premium);
+		Assert.Equal(new[] { "ms_first_trip", "ms_daily_trade" }, StateData.Inst.Missions.Select(m => m.MissionID));
+		RunFrames(2);
+		Assert.Equal(2, list.GetComponentsInChildren<UIMissionPanel>().Length);
+	}
+
+	[Fact]
+	public void MissionWelcomeListsTheMissionsWithoutFindOnMapAndClosesBackToTheMap()
+	{
+		UIMissionWelcomePopup popup = Screen<UIMissionWelcomePopup>("missionWelcome");
+		Assert.Equal(2, popup.GetComponentsInChildren<UIMissionWelcomeEmptyPanel>().Length);
+		Assert.DoesNotContain("findOnMap", popup.GetComponentInChildren<UIMissionPanel>().Layers); // the list in the welcome popup leaves it out
+		popup.CloseClicked();
+		Assert.Equal("map", UIShowHide.CurrentLayout);
 	}
 }
