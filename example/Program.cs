@@ -88,7 +88,9 @@ public static class GameScenes
 			new SceneObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem)),
 			new SceneObject("UICamp", typeof(UICamp)),
 			new SceneObject("UIMap", typeof(Canvas), typeof(UIMap)) { Setup = g => Layouts(g, ("missingResourcesPopUp,productionMissingResourcesPopUp", typeof(UIMissingResourcesPopup), null),
-				("productionPopUp", typeof(UIProductionPopup), p => Set(p.GetComponent<UIProductionPopup>(), "m_prefabResourceItem", Prefab(typeof(UIResourceItem)).GetComponent<UIResourceItem>()))), Children = new[] {
+				("productionPopUp", typeof(UIProductionPopup), p => Set(p.GetComponent<UIProductionPopup>(), "m_prefabResourceItem", Prefab(typeof(UIResourceItem)).GetComponent<UIResourceItem>())),
+				("confirmAidPopUp", typeof(UIConfirmAidMissionPopup), p => { Set(p.GetComponent<UIConfirmAidMissionPopup>(), "m_prefabResourceItem", Prefab(typeof(UIResourceItem)).GetComponent<UIResourceItem>()); Set(p.GetComponent<UIConfirmAidMissionPopup>(), "m_prefabRewardItem", Prefab(typeof(UIRewardItem)).GetComponent<UIRewardItem>()); }),
+				("confirmCollect", typeof(UIConfirmCollectPopup), null)), Children = new[] {
 				Screen("playerName", typeof(UIPlayerNameLayout)),
 				Screen("outOfFuel", typeof(UIOutOfFuelPopup)),
 				Screen("workshop", typeof(UIWorkshopLayout), List(typeof(UIWorkshopScrollContent), Prefab(typeof(UIWorkshopPanel), "m_healthImages", 3, "m_prefabResourceItem", Prefab(typeof(UIResourceItem))))),

@@ -136,4 +136,22 @@ public class UICityTests : GameTest
 		popup.CloseClicked();
 		Assert.Equal("map", UIShowHide.CurrentLayout);
 	}
+
+	[Fact]
+	public void ConfirmAidAtTheShelterOfADailyTradeCompletesItButOnlyWhereTheConvoyIs()
+	{
+		Assert.True(BootToMap());
+		RunFrames(2);
+		Assert.True(GameSpawnDailyMissionForPremium.DoIt(MissionType.dailyTrade)); // as its empty panel's premium button does
+		Clicked<UIProductionPopup>("n_road_1", "productionPopUp"); // the convoy is not there
+		UIShowHide.AuxChangeLayout("back");
+		Move("n_city_a", "n_road_1");
+		UIConfirmAidMissionPopup popup = Clicked<UIConfirmAidMissionPopup>("n_road_1", "confirmAidPopUp");
+		Assert.Equal(1, ((GameObject)Field(popup, "m_needsGroup")).GetComponentsInChildren<UIResourceItem>().Length);
+		Assert.Equal(new[] { "x10", "x5" }, ((GameObject)Field(popup, "m_rewardGroup")).GetComponentsInChildren<UIRewardItem>().Select(r => r.Text.text));
+		popup.ConfirmClicked();
+		Assert.Equal("map", UIShowHide.CurrentLayout);
+		Assert.True(GameCommandQueue.Instance.HasCommands());
+		Assert.True(StateData.Inst.Missions.Single(m => m.MissionType == MissionType.dailyTrade).IsCompleted);
+	}
 }
