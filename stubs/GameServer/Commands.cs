@@ -301,10 +301,10 @@ partial class Server
 			JsonObject prod = Production(poi);
 			int amount = Int(cmd, "amount");
 			int trueAmount = TrueAmount(poi, prod);
-			if (amount <= 0 || amount > trueAmount) throw new Refusal("cannot collect " + amount);
+			if (amount <= 0 || amount > trueAmount && Int(cmd, "maxPremium") <= 0) throw new Refusal("cannot collect " + amount); // premium buys what is not there yet
 			Spend(wallet, Int(cmd, "maxPremium"));
 			if (trueAmount >= Int(prod, "MaxCapacity")) poi["amountAtTS"] = Now();
-			poi["amount"] = trueAmount - amount;
+			poi["amount"] = Math.Max(0, trueAmount - amount);
 			AddItem(st, Str(prod, "ProducedResource"), amount);
 			foreach (var (item, cost) in Pairs(Str(prod, "CollectionCost")))
 				RemoveItem(st, item, cost);

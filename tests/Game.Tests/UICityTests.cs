@@ -87,6 +87,8 @@ public class UICityTests : GameTest
 		Assert.True(RunUntil(() => !GameCommandQueue.Instance.HasCommands()));
 		Assert.Equal(2, StatePointsOfInterest.Inst.FindByNode("n_road_1").Level);
 		Assert.Equal(0, StateInventory.Inst.GetAmount("res_parts"));
+		popup.CloseClicked(); // closed while the map's parts are there (a teardown stops the tutorial manager first and the popup keeps its events)
+		Assert.Equal("map", UIShowHide.CurrentLayout);
 	}
 
 	[Fact]
@@ -153,5 +155,40 @@ public class UICityTests : GameTest
 		Assert.Equal("map", UIShowHide.CurrentLayout);
 		Assert.True(GameCommandQueue.Instance.HasCommands());
 		Assert.True(StateData.Inst.Missions.Single(m => m.MissionType == MissionType.dailyTrade).IsCompleted);
+	}
+
+	[Fact]
+	public void ConfirmCollectFromAnEmptyShelterRefusesWithoutPremiumAndBuysTheNextBatchForIt()
+	{
+		Assert.True(BootToMap());
+		RunFrames(2);
+		GameSetNameCommand.DoIt("Ace" + DataPath.Substring(DataPath.Length - 6)); // else level 2 asks for one
+		GameHackGainXP.DoIt(100); // the shelter's zone opens at level 2
+		Assert.True(RunUntil(() => StateData.Inst.Level == 2 && !GameCommandQueue.Instance.HasCommands()));
+		Move("n_city_a", "n_shelter_1"); // a treasure stops the convoy there
+		Move("n_shelter_1", "n_city_b", "n_shelter_2");
+		UIProductionPopup production = Clicked<UIProductionPopup>("n_shelter_2", "productionPopUp");
+		production.CollectClicked();
+		Assert.True(RunUntil(() => !GameCommandQueue.Instance.HasCommands()));
+		Assert.Equal(8, StateInventory.Inst.GetAmount("rs_prod_craft_1"));
+		production = Clicked<UIProductionPopup>("n_shelter_2", "productionPopUp");
+		Assert.Contains("getNowButtons", production.Layers);
+		production.GetNowClicked();
+		Assert.Equal("confirmCollect", UIShowHide.CurrentLayout);
+		UIConfirmCollectPopup popup = SingletonMono<UIMap>.Instance.GetComponentInChildren<UIConfirmCollectPopup>();
+		RunFrames(1);
+		Assert.Contains("wait", popup.Layers);
+		int cost = StatePointsOfInterest.Inst.FindByNode("n_shelter_2").GetRequiredPremiumForCollect(), premium = StateWallet.Inst.Premium;
+		Assert.True(cost > 0 && premium >= cost);
+		StateWallet.Inst.Premium = cost - 1;
+		popup.CollectClicked();
+		Assert.Equal("outOfPremium", UIShowHide.CurrentLayout);
+		UIShowHide.AuxChangeLayout("back");
+		StateWallet.Inst.Premium = premium;
+		popup.CollectClicked();
+		Assert.Equal("map", UIShowHide.CurrentLayout);
+		Assert.True(RunUntil(() => !GameCommandQueue.Instance.HasCommands()));
+		Assert.Equal(9, StateInventory.Inst.GetAmount("rs_prod_craft_1"));
+		Assert.Equal(premium - cost, StateWallet.Inst.Premium);
 	}
 }
