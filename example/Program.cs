@@ -107,7 +107,8 @@ public static class GameScenes
 					Wired(UIPaths.MAP_PREFAB_UI + UIPaths.PrefabUIBattleVehicle, typeof(RectTransform), typeof(UIBattleVehicle)); }, new SceneObject("Sell", typeof(RectTransform), typeof(UICitySellHelper))),
 				new SceneObject("UIHasBlockingCommand", typeof(RectTransform), typeof(UIHasBlockingCommand)),
 				Screen("missions", typeof(UIMissionsLayout), Missions(false)),
-				Screen("missionWelcome", typeof(UIMissionWelcomePopup), Missions(true)) } } } };
+				Screen("missionWelcome", typeof(UIMissionWelcomePopup), Missions(true)),
+				Screen("taskCompletedPopUp", typeof(UITaskCompletedPopUp), g => Set(g.GetComponent<UITaskCompletedPopUp>(), "m_prefabMissionPanel", MissionPanel().GetComponent<UIMissionPanel>())) } } } };
 	}
 
 	// a mission list (on the map, or in the welcome popup) making a panel for each mission and an empty one for a daily not there

@@ -191,4 +191,22 @@ public class UICityTests : GameTest
 		Assert.Equal(9, StateInventory.Inst.GetAmount("rs_prod_craft_1"));
 		Assert.Equal(premium - cost, StateWallet.Inst.Premium);
 	}
+
+	[Fact]
+	public void TaskCompletedShowsTheMissionWithTheTaskDoneAndGoesBackToTheMap()
+	{
+		Assert.True(BootToMap());
+		RunFrames(2);
+		GameSetNameCommand.DoIt("Ace" + DataPath.Substring(DataPath.Length - 6)); // else level 2 asks for one
+		GameHackGainXP.DoIt(1000); // the popup shows from level 5
+		Assert.True(RunUntil(() => StateData.Inst.Level == 5 && UIShowHide.CurrentLayout == "levelupPopUp"));
+		UIShowHide.AuxChangeLayout("back");
+		Move("n_city_a", "n_road_1");
+		Clicked<UIProductionPopup>("n_road_1", "productionPopUp").CollectClicked(); // the story mission's first task
+		Assert.True(RunUntil(() => UIShowHide.CurrentLayout == "taskCompletedPopUp"));
+		UITaskPanel[] tasks = SingletonMono<UIMap>.Instance.GetComponentInChildren<UITaskCompletedPopUp>().GetComponentsInChildren<UITaskPanel>();
+		Assert.Equal(new[] { "Collect scrap at the road shelter", "Win the ambush" }, tasks.Select(t => t.TaskText.text));
+		Assert.True(RunUntil(() => UIShowHide.CurrentLayout == "map"));
+		Assert.Equal(1, StateData.Inst.Missions[0].CurrentTask);
+	}
 }
