@@ -85,7 +85,7 @@ public static class GameScenes
 	{
 		return new SceneObject("UI", typeof(SpriteStash), typeof(ColorManager), typeof(TutorialManager), typeof(UIVehicleRender)) { Children = new[] {
 			new SceneObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem)),
-			new SceneObject("UICamp", typeof(UICamp)),
+			new SceneObject("UICamp", typeof(UICamp)) { Setup = Camp },
 			new SceneObject("UIMap", typeof(Canvas), typeof(UIMap)) { Children = new[] {
 				Screen("playerName", typeof(UIPlayerNameLayout)),
 				Screen("outOfFuel", typeof(UIOutOfFuelPopup)),
@@ -97,7 +97,41 @@ public static class GameScenes
 				new SceneObject("UICampButtons", typeof(RectTransform), typeof(UICampButtons)) { Setup = g => { Wire(g, 2); g.SetActive(false); } },
 				Screen("premiumRepairPopUp,finishUpgradePopUp", typeof(UIUsePremiumPopup), g => Wire(g, 2)),
 				Screen("driverPopup", typeof(UIDriverPopup), g => { Set(g.GetComponent<UIDriverPopup>(), "m_driverPrefab", Wired("UI/UIDriver", typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button), typeof(UIDriver))); Wire(g, 1); }),
-				Screen("missionRewardPopUp,treasureRewardPopUp", typeof(UIRewardPopup), g => Set(g.GetComponent<UIRewardPopup>(), "m_prefabRewardItem", Prefab(typeof(UIRewardItem)).GetComponent<UIRewardItem>())) } } } };
+				Screen("missionRewardPopUp,treasureRewardPopUp", typeof(UIRewardPopup), g => Set(g.GetComponent<UIRewardPopup>(), "m_prefabRewardItem", Prefab(typeof(UIRewardItem)).GetComponent<UIRewardItem>())),
+				Screen("garage", typeof(UIGarageFilter), List(typeof(UIVehicleScrollContent), Prefab(typeof(UIGarageVehiclePanel), "m_healthImages", 3))),
+				Screen("garageAbility", typeof(UIGarageAbilityLayout), List(typeof(UIAbilityScrollContent), Resources.Load<GameObject>("UI/UIGarageItemPanel"))),
+				Screen("levelupPopUp", typeof(UILevelupPopup), g => Set(g.GetComponent<UILevelupPopup>(), "m_uiLevelUpPrefab", Prefab(typeof(UILevelUpItem)))),
+				new SceneObject("UIAssetLoadingPopup", typeof(RectTransform), typeof(UIAssetLoadingPopup)),
+				new SceneObject("UIXPLevelsPanel", typeof(RectTransform), typeof(UIXPLevelsPanel)),
+				Screen("playerInfo", typeof(UIPlayerInfo), g => { Set(g.GetComponent<UIPlayerInfo>(), "m_prefabLeaderboardEntry", Prefab(typeof(UILeaderboardEntry))); Set(g.GetComponent<UIPlayerInfo>(), "m_prefabBattleLogEntry", Prefab(typeof(UIBattleLogEntry))); }),
+				Screen("settings", typeof(UISettingsLayout), g => Set(g.GetComponent<UISettingsLayout>(), "m_graphicsSelected", Array.ConvertAll(new int[5], i => Child(g, "graphics")))),
+				Screen("credits", typeof(UICreditsLayout)) } } } };
+	}
+
+	// the camp's camera, health bar and lock prefabs, and the camp it loads: three vehicle locators with their frames, and the camera's two paths
+	static void Camp(GameObject g)
+	{
+		Set(g.GetComponent<UICamp>(), "m_healthbar", Prefab(typeof(UICampHealthbar), "m_healthImages", 3).GetComponent<UICampHealthbar>());
+		Set(g.GetComponent<UICamp>(), "m_cameraSnapCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
+		GameObject camera = Child(g, "CampCamera", typeof(Camera));
+		camera.tag = "MainCamera"; // the main one while the camp shows
+		Set(g.GetComponent<UICamp>(), "m_campCamera", camera.GetComponent<Camera>());
+		RegisterPrefab(UIPaths.MAP_PREFAB_UI + UIPaths.PrefabUICampVehicleLevel, typeof(RectTransform), typeof(UICampVehicleLevel));
+		RegisterPrefab(UIPaths.BUNDLED_CAMP_PREFABS + "Camp01", () =>
+		{
+			GameObject camp = new GameObject("Camp01", typeof(UICampSettings)), locators = Child(camp, UIPaths.ObjectCampLocators);
+			for (int i = 1; i <= 3; i++)
+			{
+				GameObject l = Child(locators, UIPaths.CampVehicle + "." + i, typeof(UICampLocator));
+				l.transform.position = new Vector3(10f * i, 0f, 0f);
+				Set(l.GetComponent<UICampLocator>(), "m_frame", Mesh(Child(l, "Frame"), "Standard").GetComponent<MeshRenderer>());
+			}
+			Transform[] Path(float z) { Transform[] p = new Transform[7]; for (int i = 0; i < p.Length; i++) (p[i] = Child(camp, "Point", typeof(UICampSplinePoint)).transform).position = new Vector3(10f * i - 10f, 5f, z); return p; }
+			UICampSettings settings = camp.GetComponent<UICampSettings>();
+			settings.m_cameraPath = Path(-20f);
+			settings.m_cameraTargets = Path(0f);
+			return camp;
+		});
 	}
 
 	static SceneObject Screen(string layouts, Type part, params SceneObject[] children) { return Screen(layouts, part, null, children); }

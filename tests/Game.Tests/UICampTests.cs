@@ -1,0 +1,179 @@
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static UnityEngine.EngineHost;
+
+// The camp and the screens it leads to, the level-up popup, player info (leaderboard, battle log), settings, credits and video ads.
+public class UICampTests : GameTest
+{
+	static T Screen<T>(string layout) where T : Component
+	{
+		Assert.True(BootToMap());
+		RunFrames(2);
+		T screen = SingletonMono<UIMap>.Instance.GetComponentInChildren<T>(true);
+		Assert.False(screen.gameObject.activeInHierarchy);
+		UIShowHide.AuxChangeLayout(layout);
+		Assert.True(screen.gameObject.activeInHierarchy);
+		return screen;
+	}
+
+	static object Field(object o, string name) { return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o); }
+
+	static string Text(object o, string name) { return ((Text)Field(o, name)).text; }
+
+	static bool Done() { return RunUntil(() => !GameCommandQueue.Instance.HasCommands()); }
+
+	// the camp on the first driver's slot, as UIDriverButtons.SelectClicked opens it
+	static UICampButtons Camp()
+	{
+		Assert.True(BootToMap());
+		RunFrames(2);
+		SingletonMono<UICamp>.Instance.SetSelected(0);
+		UIShowHide.AuxChangeLayout("camp");
+		RunFrames(2);
+		return SingletonMonoUI<UICampButtons>.Instance;
+	}
+
+	static void Tap(float x)
+	{
+		SetMousePosition(new Vector3(x, UnityEngine.Screen.height / 2f));
+		PressMouseButton(0);
+		RunFrames(3);
+		ReleaseMouseButton(0);
+		RunFrames(30);
+	}
+
+	[Fact]
+	public void CampShowsTheDrivenTruckAndATapPicksTheNextSlotWhoseEmptyAbilityButtonDoesNothing()
+	{
+		UICampButtons camp = Camp();
+		Assert.Equal("Truck", Text(camp, "m_vehicleNameText"));
+		Assert.Equal("Anna", Text(camp, "m_driverName"));
+		Assert.Single(camp.Healthbars.GetComponentsInChildren<UICampHealthbar>()); // the commander's truck has none
+		Assert.Equal("2", SingletonMono<UICamp>.Instance.IndicatorsContainer.GetComponentInChildren<UICampVehicleLevel>().Level.text); // the third slot opens at level 2
+		Tap(UnityEngine.Screen.width * 0.9f);
+		Assert.False(((GameObject)Field(camp, "m_vehicleName")).activeSelf);
+		camp.AbilityClicked();
+		Assert.Equal("camp", UIShowHide.CurrentLayout);
+		Tap(UnityEngine.Screen.width * 0.1f);
+		Assert.Equal("Truck", Text(camp, "m_vehicleNameText"));
+	}
+
+	[Fact]
+	public void GarageAbilityFromTheCampEquipsTheAbilityOnTheTruck()
+	{
+		UICampButtons camp = Camp();
+		GameUnequipItemCommand.DoIt("abi_selfrepair.1", "veh_truck.1", InstallationType.ability);
+		Assert.True(Done());
+		camp.AbilityClicked();
+		Assert.Equal("garageAbility", UIShowHide.CurrentLayout);
+		UIGarageItemPanel panel = SingletonMono<UIMap>.Instance.GetComponentInChildren<UIGarageAbilityLayout>().GetComponentInChildren<UIGarageItemPanel>();
+		Assert.Equal("Self Repair", Text(panel, "m_text"));
+		panel.SelectClicked();
+		Assert.Equal("camp", UIShowHide.CurrentLayout);
+		Assert.True(Done());
+		Assert.Equal("abi_selfrepair.1", StateGarage.Inst.FindByID("veh_truck.1").GetEquipedAbility());
+	}
+
+	[Fact]
+	public void GarageFromTheCampListsTheConvoysVehiclesAndPutsTheChosenOneUnderTheDriver()
+	{
+		UICampButtons camp = Camp();
+		Assert.True(Done());
+		camp.VehicleClicked();
+		Assert.Equal("garage", UIShowHide.CurrentLayout);
+		UIGarageVehiclePanel[] panels = SingletonMono<UIMap>.Instance.GetComponentInChildren<UIVehicleScrollContent>().GetComponentsInChildren<UIGarageVehiclePanel>();
+		Assert.Equal(new[] { "Truck", "Buggy" }, panels.Select(p => Text(p, "m_nameText")));
+		panels[0].ChooseClicked(); // the one she drives: nothing to send
+		Assert.False(GameCommandQueue.Instance.HasCommands());
+		camp.VehicleClicked();
+		panels[1].ChooseClicked();
+		Assert.True(Done());
+		Assert.Equal("veh_start_buggy", StateConvoy.Inst.Drivers[1].IDVehicle);
+		RunFrames(30);
+		Assert.Equal("Buggy", Text(camp, "m_vehicleNameText"));
+	}
+
+	// level 2 by experience, named so that no name popup comes first
+	static void LevelTwo()
+	{
+		Assert.True(BootToMap());
+		RunFrames(2);
+		GameSetNameCommand.DoIt("Ace" + System.Guid.NewGuid().ToString("N").Substring(0, 6));
+		GameHackGainXP.DoIt(100);
+		Assert.True(RunUntil(() => UIShowHide.CurrentLayout == "levelupPopUp"));
+	}
+
+	[Fact]
+	public void LevelUpPopupListsWhatTheNewLevelBrings()
+	{
+		LevelTwo();
+		UILevelupPopup popup = SingletonMono<UIMap>.Instance.GetComponentInChildren<UILevelupPopup>();
+		Assert.Equal(new[] { "Joe", "Self Repair" }, popup.GetComponentsInChildren<UILevelUpItem>().Select(i => Text(i, "m_name")));
+		Assert.Equal("2", Text(SingletonMono<UIMap>.Instance.GetComponentInChildren<UIXPLevelsPanel>(), "m_levelText"));
+		popup.CloseClicked();
+		Assert.Equal("map", UIShowHide.CurrentLayout);
+	}
+
+	[Fact]
+	public void PlayerInfoListsTheLeaderboardAndFromLevelTwoTheBattleLogWhichItMarksSeen()
+	{
+		LevelTwo();
+		UIShowHide.AuxChangeLayout("back");
+		SingletonMono<UIMap>.Instance.GetComponentInChildren<UIXPLevelsPanel>().XPClicked();
+		UIPlayerInfo info = SingletonMono<UIMap>.Instance.GetComponentInChildren<UIPlayerInfo>();
+		Assert.True(Done());
+		info.LeaderboardTabClicked();
+		RunFrames(2);
+		Assert.Equal(new[] { "Mad Rita", "Grease", "Dusty" }, info.GetComponentsInChildren<UILeaderboardEntry>().Select(e => e.Name.text));
+		info.BattleLogTabClicked();
+		Assert.Equal(new[] { "Mad Rita", "Grease" }, info.GetComponentsInChildren<UIBattleLogEntry>().Select(e => e.Name.text));
+		info.CloseClicked();
+		Assert.True(Done());
+		Assert.Empty(StateManager.Instance.BattleResults.Entries);
+	}
+
+	[Fact]
+	public void BattleLogBeforeLevelTwoSaysItIsComingSoon()
+	{
+		UIPlayerInfo info = Screen<UIPlayerInfo>("playerInfo");
+		info.BattleLogTabClicked();
+		Assert.Empty(info.GetComponentsInChildren<UIBattleLogEntry>());
+		Assert.Contains("battleLogText", info.Layers);
+	}
+
+	[Fact]
+	public void SettingsSaveTheMusicVolumeRefuseAnUnknownLanguageAndResetForAKnownOne()
+	{
+		UISettingsLayout settings = Screen<UISettingsLayout>("settings");
+		((Slider)Field(settings, "m_musicSlider")).value = 0.25f;
+		settings.OnMusicValueChanged();
+		Assert.Equal(0.25f, PlayerPrefs.GetFloat("volume.music"));
+		settings.LanguageSelected("Klingon");
+		Assert.Equal("settings", UIShowHide.CurrentLayout);
+		settings.LanguageSelected("German");
+		Assert.Equal("German", StateManager.Instance.Settings.Language);
+		Assert.True(RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "ResetConnection"));
+	}
+
+	[Fact]
+	public void CreditsCloseOnTheBackKey()
+	{
+		Screen<UICreditsLayout>("credits");
+		PressKey(KeyCode.Escape);
+		RunFrames(1);
+		Assert.Equal("map", UIShowHide.CurrentLayout);
+	}
+
+	[Fact]
+	public void VideoForADailyMissionTellsNoneIsAvailable()
+	{
+		Assert.True(BootToMap());
+		Assert.True(Done());
+		SingletonMonoPersistent<VideoAdHub>.Instance.RequestVideo(MissionType.dailyTrade); // as the daily mission's ad button does
+		Assert.Equal("videoNotAvailablePopUp", UIShowHide.CurrentLayout);
+		Assert.False(GameCommandQueue.Instance.HasCommands());
+	}
+}
