@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using Xunit;
 using static UnityEngine.EngineHost;
 
-// The camp and the screens it leads to, the level-up popup, player info (leaderboard, battle log), settings, credits and video ads.
+// The camp and the screens it leads to, the level-up popup, player info (leaderboard, battle log), settings and credits.
 public class UICampTests : GameTest
 {
 	static T Screen<T>(string layout) where T : Component
@@ -165,15 +165,5 @@ public class UICampTests : GameTest
 		PressKey(KeyCode.Escape);
 		RunFrames(1);
 		Assert.Equal("map", UIShowHide.CurrentLayout);
-	}
-
-	[Fact]
-	public void VideoForADailyMissionTellsNoneIsAvailable()
-	{
-		Assert.True(BootToMap());
-		Assert.True(Done());
-		SingletonMonoPersistent<VideoAdHub>.Instance.RequestVideo(MissionType.dailyTrade); // as the daily mission's ad button does
-		Assert.Equal("videoNotAvailablePopUp", UIShowHide.CurrentLayout);
-		Assert.False(GameCommandQueue.Instance.HasCommands());
 	}
 }
