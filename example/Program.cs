@@ -173,16 +173,20 @@ public static class GameScenes
 	{
 		RegisterScene("Combat",
 			new SceneObject("Main Camera", typeof(Camera)) { Tag = "MainCamera" },
-			new SceneObject("CameraManager", typeof(CameraManager)) { Setup = go => go.transform.position = new Vector3(140f, 0f, 140f) },
+			new SceneObject("CameraManager", typeof(CameraManager)) { Setup = go => { go.transform.position = new Vector3(140f, 0f, 140f);
+				Set(go.GetComponent<CameraManager>(), "m_targetCamera", Camera.main); // the scene's link to its camera, and the curves it eases by
+				foreach (string curve in new[] { "m_curveDown", "m_zoomCurve" })
+					Set(go.GetComponent<CameraManager>(), curve, AnimationCurve.Linear(0f, 0f, 1f, 1f)); } },
 			new SceneObject("CombatMain", typeof(CombatMain), typeof(CombatBuilder), typeof(CombatUnitManager), typeof(CombatTerrainRaycast), typeof(PathGrid), typeof(PathManager),
-				typeof(ObjectPoolManager), typeof(CombatInput), typeof(CustomInput)) { Setup = go => Set(go.GetComponent<CombatUnitManager>(), "m_prefabRangeEffect",
-					new GameObject("RangeEffect", typeof(MeshFilter), typeof(MeshRenderer), typeof(CombatRangeEffect))) },
+				typeof(ObjectPoolManager), typeof(CombatInput), typeof(CustomInput), typeof(TweakableUI)) { Setup = go => { GameObject range = new GameObject("RangeEffect", typeof(MeshFilter), typeof(MeshRenderer), typeof(CombatRangeEffect));
+					Set(range.GetComponent<CombatRangeEffect>(), "m_materials", Array.ConvertAll(new int[5], i => new Material(Shader.Find("Standard")))); // a material for each RangeEffectType
+					Set(go.GetComponent<CombatUnitManager>(), "m_prefabRangeEffect", range); } },
 			new SceneObject("UI", typeof(CombatUIController), typeof(ColorManager), typeof(UIVehicleRender), typeof(SpriteStash)) { Setup = go =>
 			{
 				CombatVehiclePanelManager panels = Child(go, "VehiclesPanel", typeof(RectTransform), typeof(CombatVehiclePanelManager)).GetComponent<CombatVehiclePanelManager>();
 				Set(go.GetComponent<CombatUIController>(), "m_vehiclesPanel", panels);
 				Set(panels, "m_panelContainer", Child(panels.gameObject, "Container", typeof(RectTransform)).GetComponent<RectTransform>());
-				Set(panels, "m_vehiclePanelRef", Child(panels.gameObject, "Panel", typeof(RectTransform), typeof(CombatVehiclePanel)).GetComponent<CombatVehiclePanel>());
+				Set(panels, "m_vehiclePanelRef", Wired("UI/CombatVehiclePanel", typeof(RectTransform), typeof(CombatVehiclePanel)).GetComponent<CombatVehiclePanel>());
 				Set(go.GetComponent<CombatUIController>(), "m_pauseButton", Child(go, "Pause", typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>());
 				CombatStartPopup start = Child(go, "StartPopup", typeof(RectTransform), typeof(CombatStartPopup)).GetComponent<CombatStartPopup>();
 				start.gameObject.SetActive(false);
@@ -224,6 +228,14 @@ public static class GameScenes
 		RegisterPrefab(UIPaths.COMBAT_PREFABS + UIPaths.PrefabCombatAIGroup, typeof(CAIGroup));
 		RegisterPrefab(UIPaths.COMBAT_PREFABS + UIPaths.PrefabCombatAIDrive, typeof(CAIDrive));
 		RegisterPrefab(UIPaths.COMBAT_PREFABS + UIPaths.PrefabCombatFOW, typeof(CombatFOW), typeof(MeshFilter), typeof(MeshRenderer));
+		// abilities: the air strike's plane, its target ring and bombs, the artillery strike's guns, their shells, the ability texts
+		RegisterPrefab(UIPaths.COMBAT_PREFAB_DRONES + UIPaths.PrefabCombatPlane, () => { GameObject g = new GameObject("plane", typeof(CombatPlane)); Child(g, UIPaths.ObjectBombHatch); Set(g.GetComponent<CombatPlane>(), "m_lights", new GameObject[0]); return g; });
+		RegisterPrefab(UIPaths.COMBAT_PREFAB_UI + UIPaths.PrefabCombatASTarget, typeof(CombatAirStrikeTarget), typeof(MeshFilter), typeof(MeshRenderer));
+		foreach (string w in new[] { UIPaths.PrefabCombatPlaneBombs, UIPaths.PrefabCombatArtilleryStrike })
+			RegisterPrefab(UIPaths.COMBAT_PREFAB_WEAPONS + w, () => { GameObject g = new GameObject(w, typeof(CombatWeapon)); Set(g.GetComponent<CombatWeapon>(), "m_cwType", w == UIPaths.PrefabCombatPlaneBombs ? CombatWeapon.CWType.Bomb : CombatWeapon.CWType.ArtilleryStrike); return g; });
+		RegisterPrefab(UIPaths.COMBAT_PREFAB_WEAPONS + "ammo_shell", () => { GameObject g = Mesh(new GameObject("ammo_shell", typeof(CombatArtilleryShell), typeof(Rigidbody)), "Standard"); Child(g, UIPaths.ObjectParticleTrail, typeof(ParticleSystem)); return g; });
+		foreach (string ui in new[] { UIPaths.PrefabCombatAbilityText, UIPaths.PrefabCombatIncoming, UIPaths.PrefabCombatOutOfRange })
+			RegisterPrefab(UIPaths.COMBAT_PREFAB_UI + ui, typeof(RectTransform), typeof(UnityEngine.UI.Text));
 	}
 
 	// A combat map asset: locators for both sides, markers, parameters, a sun and flat ground on the Terrain layer.

@@ -100,4 +100,37 @@ public class CombatTests : GameTest
 		Func<Vector3, float> closest = p => Units.FriendlyVehicles.Min(f => f.transform.position.XZDistance(p));
 		Assert.True(RunUntil(() => drives.All(d => d.DrvState == CAIDrive.DriveState.WaitingForPath && closest(d.DrvTarget) < closest(d.Vehicle.transform.position) - 20f), 10f, 1f / 30f, false));
 	}
+
+	[Fact]
+	public void TheAirStrikeButtonAndATapOnAnEnemySendAPlaneWhoseBombsDamageIt()
+	{
+		StartBattle();
+		CombatVehicle hq = Units.FriendlyVehicles.First(v => v.ConfigAbility?.Type == AbilityType.AirStrike);
+		CombatUnit target = Units.EnemyVehicles[0];
+		Assert.True(RunUntil(() => hq.CombatVehiclePanel != null && hq.CombatVehiclePanel.IsAbilityAvailable(), 10f));
+		hq.CombatVehiclePanel.SendMessage("OnAbilityClick"); // the ability button
+		Assert.True(SingletonMono<CombatInput>.Instance.TargetMode);
+		RunFrames(60); // the camera moves to the vehicle
+		Camera.main.transform.SetPositionAndRotation(target.transform.position.x0z() + new Vector3(0f, 60f, 0f), Quaternion.Euler(90f, 0f, 0f));
+		target.TriggerFOWVisible(); // seen by the convoy
+		SetMousePosition(Camera.main.WorldToScreenPoint(target.transform.position)); // a tap on the enemy
+		PressMouseButton(0);
+		Frame();
+		ReleaseMouseButton(0);
+		RunFrames(2);
+		Assert.NotNull(UnityEngine.Object.FindObjectOfType<CombatPlane>());
+		Assert.True(RunUntil(() => target.Health < CombatDriverStats.GetVehicleHealth(target), 20f, 1f / 30f, false));
+	}
+
+	[Fact]
+	public void AnEnemyArtilleryStrikeShellsTheFriendlyItAimsAtAndNotOneOutsideItsArea()
+	{
+		StartBattle();
+		CombatVehicle gun = Units.EnemyVehicles.First(v => v.ConfigAbility?.Type == AbilityType.ArtilleryStrike);
+		CombatVehicle target = Units.FriendlyVehicles[0], other = Units.FriendlyVehicles[1];
+		gun.PrepareAIAbility(); // as the enemy AI uses its ability on a friendly
+		gun.MapTargetClick(target.transform.position);
+		Assert.True(RunUntil(() => target.Health < CombatDriverStats.GetVehicleHealth(target), 10f, 1f / 30f, false));
+		Assert.Equal(CombatDriverStats.GetVehicleHealth(other), other.Health);
+	}
 }
