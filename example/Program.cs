@@ -86,7 +86,7 @@ public static class GameScenes
 	{
 		return new SceneObject("UI", typeof(SpriteStash), typeof(ColorManager), typeof(TutorialManager), typeof(UIVehicleRender)) { Children = new[] {
 			new SceneObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem)),
-			new SceneObject("UICamp", typeof(UICamp)),
+			new SceneObject("UICamp", typeof(UICamp)) { Setup = Camp },
 			new SceneObject("UIMap", typeof(Canvas), typeof(UIMap)) { Setup = g => Layouts(g, ("missingResourcesPopUp,productionMissingResourcesPopUp", typeof(UIMissingResourcesPopup), null),
 				("productionPopUp", typeof(UIProductionPopup), p => Set(p.GetComponent<UIProductionPopup>(), "m_prefabResourceItem", Prefab(typeof(UIResourceItem)).GetComponent<UIResourceItem>())),
 				("confirmAidPopUp", typeof(UIConfirmAidMissionPopup), p => { Set(p.GetComponent<UIConfirmAidMissionPopup>(), "m_prefabResourceItem", Prefab(typeof(UIResourceItem)).GetComponent<UIResourceItem>()); Set(p.GetComponent<UIConfirmAidMissionPopup>(), "m_prefabRewardItem", Prefab(typeof(UIRewardItem)).GetComponent<UIRewardItem>()); }),
@@ -101,6 +101,14 @@ public static class GameScenes
 				Screen("premiumRepairPopUp,finishUpgradePopUp", typeof(UIUsePremiumPopup), g => Wire(g, 2)),
 				Screen("driverPopup", typeof(UIDriverPopup), g => { Set(g.GetComponent<UIDriverPopup>(), "m_driverPrefab", Wired("UI/UIDriver", typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button), typeof(UIDriver))); Wire(g, 1); }),
 				Screen("missionRewardPopUp,treasureRewardPopUp", typeof(UIRewardPopup), g => Set(g.GetComponent<UIRewardPopup>(), "m_prefabRewardItem", Prefab(typeof(UIRewardItem)).GetComponent<UIRewardItem>())),
+				Screen("garage", typeof(UIGarageFilter), List(typeof(UIVehicleScrollContent), Prefab(typeof(UIGarageVehiclePanel), "m_healthImages", 3))),
+				Screen("garageAbility", typeof(UIGarageAbilityLayout), List(typeof(UIAbilityScrollContent), Resources.Load<GameObject>("UI/UIGarageItemPanel"))),
+				Screen("levelupPopUp", typeof(UILevelupPopup), g => Set(g.GetComponent<UILevelupPopup>(), "m_uiLevelUpPrefab", Prefab(typeof(UILevelUpItem)))),
+				new SceneObject("UIAssetLoadingPopup", typeof(RectTransform), typeof(UIAssetLoadingPopup)),
+				new SceneObject("UIXPLevelsPanel", typeof(RectTransform), typeof(UIXPLevelsPanel)),
+				Screen("playerInfo", typeof(UIPlayerInfo), g => { Set(g.GetComponent<UIPlayerInfo>(), "m_prefabLeaderboardEntry", Prefab(typeof(UILeaderboardEntry))); Set(g.GetComponent<UIPlayerInfo>(), "m_prefabBattleLogEntry", Prefab(typeof(UIBattleLogEntry))); }),
+				Screen("settings", typeof(UISettingsLayout), g => Set(g.GetComponent<UISettingsLayout>(), "m_graphicsSelected", Array.ConvertAll(new int[5], i => Child(g, "graphics")))),
+				Screen("credits", typeof(UICreditsLayout)),
 				Screen("cityPopUp,battlePopUp,ambushPopUp", typeof(UICityBattlePopup), g => { UICityBattlePopup p = g.GetComponent<UICityBattlePopup>(); UICitySellHelper s = g.GetComponentInChildren<UICitySellHelper>();
 					Set(p, "m_sellPanel", s); Set(s, "m_cityBattlePopup", p); Set(p, "m_prefabRewardItem", Prefab(typeof(UIRewardItem)).GetComponent<UIRewardItem>()); Arrays(g, 3); Arrays(s.gameObject, 7);
 					GameObject ambush = Child(g, "m_ambushGroup", typeof(RectTransform)); Set(p, "m_ambushGroup", ambush); foreach (string f in new[] { "m_ambushWin", "m_ambushLose", "m_ambushBail" }) Set(p, f, Child(ambush, f, typeof(RectTransform)));
@@ -109,6 +117,32 @@ public static class GameScenes
 				Screen("missions", typeof(UIMissionsLayout), Missions(false)),
 				Screen("missionWelcome", typeof(UIMissionWelcomePopup), Missions(true)),
 				Screen("taskCompletedPopUp", typeof(UITaskCompletedPopUp), g => Set(g.GetComponent<UITaskCompletedPopUp>(), "m_prefabMissionPanel", MissionPanel().GetComponent<UIMissionPanel>())) } } } };
+	}
+
+	// the camp's camera, health bar and lock prefabs, and the camp it loads: three vehicle locators with their frames, and the camera's two paths
+	static void Camp(GameObject g)
+	{
+		Set(g.GetComponent<UICamp>(), "m_healthbar", Prefab(typeof(UICampHealthbar), "m_healthImages", 3).GetComponent<UICampHealthbar>());
+		Set(g.GetComponent<UICamp>(), "m_cameraSnapCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
+		GameObject camera = Child(g, "CampCamera", typeof(Camera));
+		camera.tag = "MainCamera"; // the main one while the camp shows
+		Set(g.GetComponent<UICamp>(), "m_campCamera", camera.GetComponent<Camera>());
+		RegisterPrefab(UIPaths.MAP_PREFAB_UI + UIPaths.PrefabUICampVehicleLevel, typeof(RectTransform), typeof(UICampVehicleLevel));
+		RegisterPrefab(UIPaths.BUNDLED_CAMP_PREFABS + "Camp01", () =>
+		{
+			GameObject camp = new GameObject("Camp01", typeof(UICampSettings)), locators = Child(camp, UIPaths.ObjectCampLocators);
+			for (int i = 1; i <= 3; i++)
+			{
+				GameObject l = Child(locators, UIPaths.CampVehicle + "." + i, typeof(UICampLocator));
+				l.transform.position = new Vector3(10f * i, 0f, 0f);
+				Set(l.GetComponent<UICampLocator>(), "m_frame", Mesh(Child(l, "Frame"), "Standard").GetComponent<MeshRenderer>());
+			}
+			Transform[] Path(float z) { Transform[] p = new Transform[7]; for (int i = 0; i < p.Length; i++) (p[i] = Child(camp, "Point", typeof(UICampSplinePoint)).transform).position = new Vector3(10f * i - 10f, 5f, z); return p; }
+			UICampSettings settings = camp.GetComponent<UICampSettings>();
+			settings.m_cameraPath = Path(-20f);
+			settings.m_cameraTargets = Path(0f);
+			return camp;
+		});
 	}
 
 	// a mission list (on the map, or in the welcome popup) making a panel for each mission and an empty one for a daily not there
@@ -222,16 +256,20 @@ public static class GameScenes
 	{
 		RegisterScene("Combat",
 			new SceneObject("Main Camera", typeof(Camera)) { Tag = "MainCamera" },
-			new SceneObject("CameraManager", typeof(CameraManager)) { Setup = go => go.transform.position = new Vector3(140f, 0f, 140f) },
+			new SceneObject("CameraManager", typeof(CameraManager)) { Setup = go => { go.transform.position = new Vector3(140f, 0f, 140f);
+				Set(go.GetComponent<CameraManager>(), "m_targetCamera", Camera.main); // the scene's link to its camera, and the curves it eases by
+				foreach (string curve in new[] { "m_curveDown", "m_zoomCurve" })
+					Set(go.GetComponent<CameraManager>(), curve, AnimationCurve.Linear(0f, 0f, 1f, 1f)); } },
 			new SceneObject("CombatMain", typeof(CombatMain), typeof(CombatBuilder), typeof(CombatUnitManager), typeof(CombatTerrainRaycast), typeof(PathGrid), typeof(PathManager),
-				typeof(ObjectPoolManager), typeof(CombatInput), typeof(CustomInput)) { Setup = go => Set(go.GetComponent<CombatUnitManager>(), "m_prefabRangeEffect",
-					new GameObject("RangeEffect", typeof(MeshFilter), typeof(MeshRenderer), typeof(CombatRangeEffect))) },
+				typeof(ObjectPoolManager), typeof(CombatInput), typeof(CustomInput), typeof(TweakableUI)) { Setup = go => { GameObject range = new GameObject("RangeEffect", typeof(MeshFilter), typeof(MeshRenderer), typeof(CombatRangeEffect));
+					Set(range.GetComponent<CombatRangeEffect>(), "m_materials", Array.ConvertAll(new int[5], i => new Material(Shader.Find("Standard")))); // a material for each RangeEffectType
+					Set(go.GetComponent<CombatUnitManager>(), "m_prefabRangeEffect", range); } },
 			new SceneObject("UI", typeof(CombatUIController), typeof(ColorManager), typeof(UIVehicleRender), typeof(SpriteStash)) { Setup = go =>
 			{
 				CombatVehiclePanelManager panels = Child(go, "VehiclesPanel", typeof(RectTransform), typeof(CombatVehiclePanelManager)).GetComponent<CombatVehiclePanelManager>();
 				Set(go.GetComponent<CombatUIController>(), "m_vehiclesPanel", panels);
 				Set(panels, "m_panelContainer", Child(panels.gameObject, "Container", typeof(RectTransform)).GetComponent<RectTransform>());
-				Set(panels, "m_vehiclePanelRef", Child(panels.gameObject, "Panel", typeof(RectTransform), typeof(CombatVehiclePanel)).GetComponent<CombatVehiclePanel>());
+				Set(panels, "m_vehiclePanelRef", Wired("UI/CombatVehiclePanel", typeof(RectTransform), typeof(CombatVehiclePanel)).GetComponent<CombatVehiclePanel>());
 				Set(go.GetComponent<CombatUIController>(), "m_pauseButton", Child(go, "Pause", typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>());
 				CombatStartPopup start = Child(go, "StartPopup", typeof(RectTransform), typeof(CombatStartPopup)).GetComponent<CombatStartPopup>();
 				start.gameObject.SetActive(false);
@@ -273,6 +311,14 @@ public static class GameScenes
 		RegisterPrefab(UIPaths.COMBAT_PREFABS + UIPaths.PrefabCombatAIGroup, typeof(CAIGroup));
 		RegisterPrefab(UIPaths.COMBAT_PREFABS + UIPaths.PrefabCombatAIDrive, typeof(CAIDrive));
 		RegisterPrefab(UIPaths.COMBAT_PREFABS + UIPaths.PrefabCombatFOW, typeof(CombatFOW), typeof(MeshFilter), typeof(MeshRenderer));
+		// abilities: the air strike's plane, its target ring and bombs, the artillery strike's guns, their shells, the ability texts
+		RegisterPrefab(UIPaths.COMBAT_PREFAB_DRONES + UIPaths.PrefabCombatPlane, () => { GameObject g = new GameObject("plane", typeof(CombatPlane)); Child(g, UIPaths.ObjectBombHatch); Set(g.GetComponent<CombatPlane>(), "m_lights", new GameObject[0]); return g; });
+		RegisterPrefab(UIPaths.COMBAT_PREFAB_UI + UIPaths.PrefabCombatASTarget, typeof(CombatAirStrikeTarget), typeof(MeshFilter), typeof(MeshRenderer));
+		foreach (string w in new[] { UIPaths.PrefabCombatPlaneBombs, UIPaths.PrefabCombatArtilleryStrike })
+			RegisterPrefab(UIPaths.COMBAT_PREFAB_WEAPONS + w, () => { GameObject g = new GameObject(w, typeof(CombatWeapon)); Set(g.GetComponent<CombatWeapon>(), "m_cwType", w == UIPaths.PrefabCombatPlaneBombs ? CombatWeapon.CWType.Bomb : CombatWeapon.CWType.ArtilleryStrike); return g; });
+		RegisterPrefab(UIPaths.COMBAT_PREFAB_WEAPONS + "ammo_shell", () => { GameObject g = Mesh(new GameObject("ammo_shell", typeof(CombatArtilleryShell), typeof(Rigidbody)), "Standard"); Child(g, UIPaths.ObjectParticleTrail, typeof(ParticleSystem)); return g; });
+		foreach (string ui in new[] { UIPaths.PrefabCombatAbilityText, UIPaths.PrefabCombatIncoming, UIPaths.PrefabCombatOutOfRange })
+			RegisterPrefab(UIPaths.COMBAT_PREFAB_UI + ui, typeof(RectTransform), typeof(UnityEngine.UI.Text));
 	}
 
 	// A combat map asset: locators for both sides, markers, parameters, a sun and flat ground on the Terrain layer.
