@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -7,7 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 using static UnityEngine.EngineHost;
 
-// Screens of the map reached from its nodes and buttons: the city, production and battle popups, the inventory and missions.
+// Screens of the map reached from its nodes and buttons: the city, production, ambush and confirm popups, and the missions.
 public class UICityTests : GameTest
 {
 	// Boots to the map and clicks `node` as a tap on it does; the screen's `T` that shows
