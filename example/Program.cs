@@ -84,13 +84,13 @@ public static class GameScenes
 	// The map's UI: the camp, and the canvas with each screen under the layouts that show it, its lists made from item prefabs
 	public static SceneObject MapUI()
 	{
-		return new SceneObject("UI", typeof(SpriteStash), typeof(ColorManager), typeof(TutorialManager), typeof(UIVehicleRender)) { Children = new[] {
+		return new SceneObject("UI", typeof(SpriteStash), typeof(ColorManager), typeof(TutorialManager), typeof(UIVehicleRender)) { Setup = Lights, Children = new[] {
 			new SceneObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem)),
 			new SceneObject("UICamp", typeof(UICamp)) { Setup = Camp },
 			new SceneObject("UIMap", typeof(Canvas), typeof(UIMap)) { Setup = g => Layouts(g, ("missingResourcesPopUp,productionMissingResourcesPopUp", typeof(UIMissingResourcesPopup), null),
 				("productionPopUp", typeof(UIProductionPopup), p => Set(p.GetComponent<UIProductionPopup>(), "m_prefabResourceItem", Prefab(typeof(UIResourceItem)).GetComponent<UIResourceItem>())),
 				("confirmAidPopUp", typeof(UIConfirmAidMissionPopup), p => { Set(p.GetComponent<UIConfirmAidMissionPopup>(), "m_prefabResourceItem", Prefab(typeof(UIResourceItem)).GetComponent<UIResourceItem>()); Set(p.GetComponent<UIConfirmAidMissionPopup>(), "m_prefabRewardItem", Prefab(typeof(UIRewardItem)).GetComponent<UIRewardItem>()); }),
-				("confirmCollect", typeof(UIConfirmCollectPopup), null)), Children = new[] {
+				("confirmCollect", typeof(UIConfirmCollectPopup), null), ("premiumRepairPopUp,finishUpgradePopUp", typeof(UIUsePremiumPopup), g => Wire(g, 2))), Children = new[] {
 				Screen("playerName", typeof(UIPlayerNameLayout)),
 				Screen("outOfFuel", typeof(UIOutOfFuelPopup)),
 				Screen("workshop", typeof(UIWorkshopLayout), List(typeof(UIWorkshopScrollContent), Prefab(typeof(UIWorkshopPanel), "m_healthImages", 3, "m_prefabResourceItem", Prefab(typeof(UIResourceItem))))),
@@ -98,7 +98,6 @@ public static class GameScenes
 				Screen("collectPopUp", typeof(UICollectPopup)),
 				Screen("premiumShopScreen", typeof(UIPremiumShopScreen), List(typeof(UIPremiumShopScrollContent), Prefab(typeof(UIPremiumShopPanel)))),
 				new SceneObject("UICampButtons", typeof(RectTransform), typeof(UICampButtons)) { Setup = g => { Wire(g, 2); g.SetActive(false); } },
-				Screen("premiumRepairPopUp,finishUpgradePopUp", typeof(UIUsePremiumPopup), g => Wire(g, 2)),
 				Screen("driverPopup", typeof(UIDriverPopup), g => { Set(g.GetComponent<UIDriverPopup>(), "m_driverPrefab", Wired("UI/UIDriver", typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button), typeof(UIDriver))); Wire(g, 1); }),
 				Screen("missionRewardPopUp,treasureRewardPopUp", typeof(UIRewardPopup), g => Set(g.GetComponent<UIRewardPopup>(), "m_prefabRewardItem", Prefab(typeof(UIRewardItem)).GetComponent<UIRewardItem>())),
 				Screen("garage", typeof(UIGarageFilter), List(typeof(UIVehicleScrollContent), Prefab(typeof(UIGarageVehiclePanel), "m_healthImages", 3))),
@@ -117,6 +116,13 @@ public static class GameScenes
 				Screen("missions", typeof(UIMissionsLayout), Missions(false)),
 				Screen("missionWelcome", typeof(UIMissionWelcomePopup), Missions(true)),
 				Screen("taskCompletedPopUp", typeof(UITaskCompletedPopUp), g => Set(g.GetComponent<UITaskCompletedPopUp>(), "m_prefabMissionPanel", MissionPanel().GetComponent<UIMissionPanel>())) } } } };
+	}
+
+	// the vehicle render's left and right lights
+	static void Lights(GameObject g)
+	{
+		foreach (string side in new[] { "m_leftLights", "m_rightLights" })
+			Set(g.GetComponent<UIVehicleRender>(), side, new[] { Child(g, side, typeof(Light)).GetComponent<Light>() });
 	}
 
 	// the camp's camera, health bar and lock prefabs, and the camp it loads: three vehicle locators with their frames, and the camera's two paths
