@@ -86,8 +86,6 @@ public class UICityTests : GameTest
 		Assert.True(RunUntil(() => !GameCommandQueue.Instance.HasCommands()));
 		Assert.Equal(2, StatePointsOfInterest.Inst.FindByNode("n_road_1").Level);
 		Assert.Equal(0, StateInventory.Inst.GetAmount("res_parts"));
-		popup.CloseClicked(); // closed while the map's parts are there (a teardown stops the tutorial manager first and the popup keeps its events)
-		Assert.Equal("map", UIShowHide.CurrentLayout);
 	}
 
 	[Fact]

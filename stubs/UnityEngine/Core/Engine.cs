@@ -169,7 +169,9 @@ namespace UnityEngine
 			if (obj is GameObject go)
 			{
 				var tree = Tree(go);
-				foreach (var mb in tree.SelectMany(g => g.m_components.OfType<MonoBehaviour>()).ToArray()) DestroyBehaviour(mb);
+				var behaviours = tree.SelectMany(g => g.m_components.OfType<MonoBehaviour>()).ToArray();
+				foreach (var mb in behaviours) Disable(mb); // the whole tree is disabled before any of it is destroyed
+				foreach (var mb in behaviours) DestroyBehaviour(mb);
 				go.transform.m_parent?.m_children.Remove(go.transform);
 				go.transform.m_parent = null;
 				foreach (var g in tree)
@@ -188,10 +190,14 @@ namespace UnityEngine
 			}
 			else obj.m_destroyed = true;
 		}
+		static void Disable(MonoBehaviour mb)
+		{
+			if (!mb.m_destroyed && mb.m_onEnabled) { mb.m_onEnabled = false; Message(mb, "OnDisable"); }
+		}
 		static void DestroyBehaviour(MonoBehaviour mb)
 		{
 			if (mb.m_destroyed) return;
-			if (mb.m_onEnabled) { mb.m_onEnabled = false; Message(mb, "OnDisable"); }
+			Disable(mb);
 			if (mb.m_awoken) Message(mb, "OnDestroy");
 			mb.m_destroyed = true;
 			s_behaviours.Remove(mb);
