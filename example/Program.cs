@@ -284,7 +284,7 @@ public static class GameScenes
 			RegisterPrefab(UIPaths.BUNDLED_PREFAB_MAPS + map, () => CombatMap(map));
 		foreach (string veh in new[] { "veh_hq", "veh_truck", "veh_buggy" })
 		{
-			RegisterPrefab(UIPaths.BUNDLED_PREFAB_VEHICLES + veh, () => Turret(new GameObject(veh, typeof(CombatVehicle), typeof(CarPhysics), typeof(CarAIControl), typeof(CarAudio), typeof(Rigidbody), typeof(BoxCollider)), UIPaths.ObjectLocationTurret));
+			RegisterPrefab(UIPaths.BUNDLED_PREFAB_VEHICLES + veh, () => Turret(new GameObject(veh, typeof(CombatVehicle), typeof(CarPhysics), typeof(CarAIControl), typeof(CarAudio), typeof(Rigidbody)), UIPaths.ObjectLocationTurret));
 			RegisterPrefab(UIPaths.BUNDLED_VEHICLE_MODELS + veh, () => Mesh(new GameObject("vehicle_" + veh), "Raven/Vehicle-Reflective-Specular"));
 		}
 		foreach (string turret in new[] { "turret_wpn_mg", "turret_wpn_cannon", "turret_wpn_rocket" })
@@ -319,6 +319,11 @@ public static class GameScenes
 		RegisterPrefab(UIPaths.COMBAT_PREFAB_WEAPONS + "ammo_shell", () => { GameObject g = Mesh(new GameObject("ammo_shell", typeof(CombatArtilleryShell), typeof(Rigidbody)), "Standard"); Child(g, UIPaths.ObjectParticleTrail, typeof(ParticleSystem)); return g; });
 		foreach (string ui in new[] { UIPaths.PrefabCombatAbilityText, UIPaths.PrefabCombatIncoming, UIPaths.PrefabCombatOutOfRange })
 			RegisterPrefab(UIPaths.COMBAT_PREFAB_UI + ui, typeof(RectTransform), typeof(UnityEngine.UI.Text));
+		// scatter mines: their launcher, the mines it scatters; a combat area's icon; a unit's health bar with its fill
+		RegisterPrefab(UIPaths.COMBAT_PREFAB_WEAPONS + UIPaths.PrefabCombatSMLauncher, () => { GameObject g = new GameObject(UIPaths.PrefabCombatSMLauncher, typeof(CombatWeapon)); Set(g.GetComponent<CombatWeapon>(), "m_cwType", CombatWeapon.CWType.ScatterMines); return g; });
+		RegisterPrefab(UIPaths.COMBAT_PREFAB_WEAPONS + UIPaths.PrefabCombatScatterMine, typeof(CombatMine), typeof(Rigidbody));
+		RegisterPrefab(UIPaths.COMBAT_PREFAB_UI + UIPaths.PrefabCombatAreaIcon, () => Mesh(new GameObject(UIPaths.PrefabCombatAreaIcon), "Standard"));
+		RegisterPrefab(UIPaths.COMBAT_PREFAB_UI + UIPaths.PrefabCombatNewHealthbar, () => { GameObject g = new GameObject(UIPaths.PrefabCombatNewHealthbar); Child(g, UIPaths.ObjectHealthbarFG, typeof(SpriteRenderer)); return g; });
 	}
 
 	// A combat map asset: locators for both sides, markers, parameters, a sun and flat ground on the Terrain layer.
@@ -335,6 +340,10 @@ public static class GameScenes
 		ground.transform.position = new Vector3(140f, -0.5f, 140f);
 		for (int i = 0; i < 4; i++)
 			Child(places, i < 2 ? "Friendly" + i : "Enemy_ATT", typeof(CombatLocator)).transform.position = new Vector3(120f + 10f * (i % 2), 0f, i < 2 ? 100f : 160f);
+		CombatArea heal = Child(map, "HealArea", typeof(CombatArea)).GetComponent<CombatArea>(); // a heal zone on the second friendly place
+		heal.m_type = CombatArea.CombatAreaType.Heal;
+		heal.m_size = new Vector2(8f, 8f);
+		heal.transform.position = new Vector3(130f, 0f, 100f);
 		return map;
 	}
 

@@ -133,4 +133,30 @@ public class CombatTests : GameTest
 		Assert.True(RunUntil(() => target.Health < CombatDriverStats.GetVehicleHealth(target), 10f, 1f / 30f, false));
 		Assert.Equal(CombatDriverStats.GetVehicleHealth(other), other.Health);
 	}
+
+	[Fact]
+	public void AnEnemyScatterMineGoesOffUnderTheFriendlyItIsAimedAtAndNotOneOutOfRange()
+	{
+		StartBattle();
+		CombatVehicle layer = Units.EnemyVehicles.First(v => v.ConfigAbility?.Type == AbilityType.ScatterMines);
+		CombatVehicle target = Units.FriendlyVehicles[0], other = Units.FriendlyVehicles[1];
+		layer.PrepareAIAbility(); // as the enemy AI uses its ability on a friendly
+		layer.MapTargetClick(target.transform.position);
+		Assert.True(RunUntil(() => target.Health < CombatDriverStats.GetVehicleHealth(target), 10f, 1f / 30f, false));
+		Assert.Equal(CombatDriverStats.GetVehicleHealth(other), other.Health);
+	}
+
+	[Fact]
+	public void AHealAreaOnTheMapHealsTheFriendlyInsideItAndNotOneOutside()
+	{
+		StartBattle();
+		CombatArea area = UnityEngine.Object.FindObjectOfType<CombatArea>();
+		CombatVehicle outside = Units.FriendlyVehicles[0], inside = Units.FriendlyVehicles[1];
+		Frame(); // the battle is on
+		inside.SimpleDamage(50f); // both hit
+		outside.SimpleDamage(50f);
+		Assert.True(RunUntil(() => inside.Health == CombatDriverStats.GetVehicleHealth(inside), 10f, 1f / 30f, false));
+		Assert.Equal(new[] { inside }, area.Units);
+		Assert.True(outside.Health < CombatDriverStats.GetVehicleHealth(outside));
+	}
 }

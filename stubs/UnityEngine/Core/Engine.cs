@@ -214,6 +214,7 @@ namespace UnityEngine
 				try
 				{
 					Broadcast("FixedUpdate");
+					Physics.Triggers();
 					RunCoroutines(Phase.Fixed);
 				}
 				finally { Time.s_inFixed = false; }

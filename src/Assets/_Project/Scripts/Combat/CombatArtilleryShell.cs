@@ -267,6 +267,7 @@ public class CombatArtilleryShell : MonoBehaviour
 						GameObject poolObject = SingletonMono<ObjectPoolManager>.Instance.GetPoolObject(m_combatScatterMineID);
 						poolObject.transform.position = base.transform.position + UnityEngine.Random.insideUnitSphere * ConfigConsts.Inst.ScatterMinesExpPosRand;
 						poolObject.GetComponent<CombatMine>().Init(m_combatScatterMineID, m_configAbility, -1f, -1f, m_enemyAttacker, false);
+						poolObject.GetComponent<CombatMine>().Enemy = m_enemyAttacker;
 						Rigidbody component = poolObject.GetComponent<Rigidbody>();
 						if (component != null)
 						{
