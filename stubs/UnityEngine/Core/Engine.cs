@@ -220,6 +220,7 @@ namespace UnityEngine
 				try
 				{
 					Broadcast("FixedUpdate");
+					Physics.Triggers();
 					RunCoroutines(Phase.Fixed);
 				}
 				finally { Time.s_inFixed = false; }
