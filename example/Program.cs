@@ -272,6 +272,7 @@ public static class GameScenes
 					Set(go.GetComponent<CombatUnitManager>(), "m_prefabRangeEffect", range); } },
 			new SceneObject("UI", typeof(CombatUIController), typeof(ColorManager), typeof(UIVehicleRender), typeof(SpriteStash)) { Setup = go =>
 			{
+				Lights(go);
 				CombatVehiclePanelManager panels = Child(go, "VehiclesPanel", typeof(RectTransform), typeof(CombatVehiclePanelManager)).GetComponent<CombatVehiclePanelManager>();
 				Set(go.GetComponent<CombatUIController>(), "m_vehiclesPanel", panels);
 				Set(panels, "m_panelContainer", Child(panels.gameObject, "Container", typeof(RectTransform)).GetComponent<RectTransform>());
