@@ -92,6 +92,9 @@ public static class GameScenes
 				("confirmAidPopUp", typeof(UIConfirmAidMissionPopup), p => { Set(p.GetComponent<UIConfirmAidMissionPopup>(), "m_prefabResourceItem", Prefab(typeof(UIResourceItem)).GetComponent<UIResourceItem>()); Set(p.GetComponent<UIConfirmAidMissionPopup>(), "m_prefabRewardItem", Prefab(typeof(UIRewardItem)).GetComponent<UIRewardItem>()); }),
 				("confirmCollect", typeof(UIConfirmCollectPopup), null), ("premiumRepairPopUp,finishUpgradePopUp", typeof(UIUsePremiumPopup), g => Wire(g, 2))), Children = new[] {
 				Screen("playerName", typeof(UIPlayerNameLayout)),
+				new SceneObject("HUD", typeof(RectTransform), typeof(UICoinsPanel), typeof(UIBigMapButtons), typeof(UIHeaderResourcesHelper)) { Setup = Hud, Children = new[] {
+					new SceneObject("UIFuelBar", typeof(RectTransform), typeof(UIFuelBar)), new SceneObject("UIDriverButtons", typeof(RectTransform), typeof(UIDriverButtons)) } },
+				Screen("outOfPremium", typeof(UIOutOfPremiumPopup)),
 				Screen("outOfFuel", typeof(UIOutOfFuelPopup)),
 				Screen("workshop", typeof(UIWorkshopLayout), List(typeof(UIWorkshopScrollContent), Prefab(typeof(UIWorkshopPanel), "m_healthImages", 3, "m_prefabResourceItem", Prefab(typeof(UIResourceItem))))),
 				Screen("garage,garageWeapon,garageAbility", typeof(UIGarageLayout), Screen("garageWeapon", typeof(UIGarageWeaponLayout), List(typeof(UIWeaponScrollContent), Prefab(typeof(UIGarageItemPanel), "m_upgradeItem", 3, "m_upgradeSpecialist", 7, "m_statUpgradeItem", 3, "m_buttonOk", new[] { typeof(UnityEngine.UI.Button), typeof(UnityEngine.UI.Image) })))),
@@ -116,6 +119,16 @@ public static class GameScenes
 				Screen("missions", typeof(UIMissionsLayout), Missions(false)),
 				Screen("missionWelcome", typeof(UIMissionWelcomePopup), Missions(true)),
 				Screen("taskCompletedPopUp", typeof(UITaskCompletedPopUp), g => Set(g.GetComponent<UITaskCompletedPopUp>(), "m_prefabMissionPanel", MissionPanel().GetComponent<UIMissionPanel>())) } } } };
+	}
+
+	// the map's header: its fuel bar and XP panel, and a row of three driver buttons
+	static void Hud(GameObject g)
+	{
+		Set(g.GetComponent<UIHeaderResourcesHelper>(), "m_fuelBar", g.GetComponentInChildren<UIFuelBar>().gameObject);
+		Set(g.GetComponent<UIHeaderResourcesHelper>(), "m_xpLevelsPanel", g.transform.parent.GetComponentInChildren<UIXPLevelsPanel>().gameObject);
+		UIDriverButtons drivers = g.GetComponentInChildren<UIDriverButtons>();
+		GameObject button = Prefab(typeof(UIDriverButton), "m_healthImages", 3);
+		Set(drivers, "m_driverButtons", Array.ConvertAll(new int[3], i => { GameObject b = UnityEngine.Object.Instantiate(button, drivers.transform); b.name = "UIDriverButton" + i; return b.GetComponent<UIDriverButton>(); }));
 	}
 
 	// the vehicle render's left and right lights

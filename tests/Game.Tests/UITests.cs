@@ -88,7 +88,10 @@ public class UITests : GameTest
 		Assert.Equal("outOfPremium", UIShowHide.CurrentLayout);
 		Assert.Equal(95, StateConvoy.Inst.Fuel);
 		StateWallet.Inst.Premium = 50;
-		UIShowHide.AuxChangeLayout("back");
+		PressKey(KeyCode.Escape); // the out-of-premium popup goes back
+		Frame();
+		ReleaseKey(KeyCode.Escape);
+		Assert.Equal("outOfFuel", UIShowHide.CurrentLayout);
 		screen.BuyClicked();
 		Assert.Equal(47, StateWallet.Inst.Premium);
 		Assert.True(RunUntil(() => !MapConvoy.Instance.IsMoving && !GameCommandQueue.Instance.HasCommands(), 10));
@@ -189,5 +192,21 @@ public class UITests : GameTest
 		popup.DriverClicked("drv_anna");
 		Assert.True(RunUntil(() => !GameCommandQueue.Instance.HasCommands()));
 		Assert.Equal(new[] { "drv_anna", "drv_joe" }, StateConvoy.Inst.Drivers.Select(d => d.DriverID));
+	}
+
+	[Fact]
+	public void MapHeaderShowsTheWalletFuelAndDriversAndADriversButtonOpensTheCamp()
+	{
+		Assert.True(BootToMap());
+		RunFrames(3);
+		UIMap map = SingletonMono<UIMap>.Instance;
+		Assert.Equal(StateWallet.Inst.Coins.ToString(), ((Text)Field(map.GetComponentInChildren<UICoinsPanel>(), "m_coinsText")).text);
+		Assert.Equal(StateWallet.Inst.Premium.ToString(), ((Text)Field(map.GetComponentInChildren<UICoinsPanel>(), "m_premiumText")).text);
+		Assert.Equal(StateConvoy.Inst.Fuel / (float)ConfigConsts.Inst.MaxFuel, ((Image)Field(map.GetComponentInChildren<UIFuelBar>(), "m_bar")).material.GetFloat("_RangeBase"));
+		Assert.Equal(new[] { "Anna" }, map.GetComponentsInChildren<UIDriverButton>().Select(b => b.DriverName.text)); // the HQ's driver has no button
+		map.GetComponentInChildren<UIDriverButtons>().SelectClicked(0);
+		Assert.Equal("camp", UIShowHide.CurrentLayout);
+		RunFrames(2);
+		Assert.False(map.GetComponentInChildren<UIFuelBar>(true).gameObject.activeSelf); // the header hides the fuel bar off the map
 	}
 }
