@@ -99,9 +99,7 @@ partial class Server
 					result["cmdResponse"] = name;
 					Run(player, name, cmd, result);
 					if (name == "saveTutorialState") before["tutorialState"] = player.State["tutorialState"]?.DeepClone(); // the client set it already: no delta
-					JsonObject delta = JsonDiff.Delta(before, player.State);
-					if (delta != null)
-						result["playerStateDelta"] = delta;
+					result["playerStateDelta"] = JsonDiff.Delta(before, player.State) ?? new JsonObject { ["operations"] = new JsonArray() }; // the client reads its state anew on each answer
 				}
 			}
 			catch (Exception ex) when (ex is Refusal || ex is InvalidOperationException || ex is FormatException || ex is NullReferenceException)

@@ -106,8 +106,13 @@ public class StateTests : GameTest
 		StateManager.Instance.RequestCompleteAchievements();
 		Assert.Equal(new[] { "ach_fame", "ach_more" }, StateData.Inst.CollectedAchievements);
 
-		Apply("[]");	// the server has not answered yet: asked for once only
+		Apply("[]");	// another answer while these two are unanswered: the client's state keeps them, and they are not asked for again
+		StateManager.Instance.RequestCompleteAchievements();
+		Assert.Equal(new[] { "ach_fame", "ach_more" }, StateData.Inst.CollectedAchievements);
+		GameCommandQueue.Instance.Reset();
+		Apply("[]");	// all answered: the server's state, which has not collected them; asked for once only
 		StateManager.Instance.RequestCompleteAchievements();
 		Assert.Empty(StateData.Inst.CollectedAchievements);
+		Assert.False(GameCommandQueue.Instance.HasCommands());
 	}
 }

@@ -146,12 +146,16 @@ public class UICityTests : GameTest
 		UIShowHide.AuxChangeLayout("back");
 		Move("n_city_a", "n_road_1");
 		UIConfirmAidMissionPopup popup = Clicked<UIConfirmAidMissionPopup>("n_road_1", "confirmAidPopUp");
-		Assert.Equal(1, ((GameObject)Field(popup, "m_needsGroup")).GetComponentsInChildren<UIResourceItem>().Length);
+		Assert.Single(((GameObject)Field(popup, "m_needsGroup")).GetComponentsInChildren<UIResourceItem>());
 		Assert.Equal(new[] { "x10", "x5" }, ((GameObject)Field(popup, "m_rewardGroup")).GetComponentsInChildren<UIRewardItem>().Select(r => r.Text.text));
 		popup.ConfirmClicked();
 		Assert.Equal("map", UIShowHide.CurrentLayout);
 		Assert.True(GameCommandQueue.Instance.HasCommands());
 		Assert.True(StateData.Inst.Missions.Single(m => m.MissionType == MissionType.dailyTrade).IsCompleted);
+		Assert.True(RunUntil(() => !GameCommandQueue.Instance.HasCommands() && StateData.Inst.Missions.All(m => m.MissionType != MissionType.dailyTrade))); // at level 1 the map collects it once
+		RunFrames(30);
+		Assert.True(GameScenes.MapUp);
+		Assert.False(GameCommandQueue.Instance.HasCommands());
 	}
 
 	[Fact]

@@ -193,6 +193,7 @@ public class StateManager
 	{
 		m_jsonDiff.JSONObject.Add("tutorialState", m_stateData.TutorialState); // the tutorial state is set here and saved as set
 		m_jsonDiff.Apply(jsonDelta);
+		if (GameCommandQueue.Instance.HasCommands()) return; // the client's state holds what its unanswered commands did; the server's is read once it has answered them all
 		object obj = null;
 		SimpleObjectStream.ReadObject(ref obj, typeof(StateData), m_jsonDiff.JSONObject);
 		m_stateData = (StateData)obj;
