@@ -115,7 +115,27 @@ public static class GameScenes
 				new SceneObject("UIHasBlockingCommand", typeof(RectTransform), typeof(UIHasBlockingCommand)),
 				Screen("missions", typeof(UIMissionsLayout), Missions(false)),
 				Screen("missionWelcome", typeof(UIMissionWelcomePopup), Missions(true)),
-				Screen("taskCompletedPopUp", typeof(UITaskCompletedPopUp), g => Set(g.GetComponent<UITaskCompletedPopUp>(), "m_prefabMissionPanel", MissionPanel().GetComponent<UIMissionPanel>())) } } } };
+				Screen("taskCompletedPopUp", typeof(UITaskCompletedPopUp), g => Set(g.GetComponent<UITaskCompletedPopUp>(), "m_prefabMissionPanel", MissionPanel().GetComponent<UIMissionPanel>())),
+				Screen("resources", typeof(UIInventoryLayout), Inventory, List(typeof(UIResourceScrollContent), InventoryItem())) } } } };
+	}
+
+	// an item of the inventory's list: icon, amount, progress circle and its name's text
+	static GameObject InventoryItem()
+	{
+		RegisterPrefab("UI/UIInventoryItemRecipe", () => { GameObject g = new GameObject("UIInventoryItemRecipe", typeof(RectTransform), typeof(UIInventoryItemRecipe));
+			Set(g.GetComponent<UIInventoryItemRecipe>(), "m_description", Child(g, "m_description", typeof(RectTransform), typeof(UnityEngine.UI.Text))); Wire(g, 1); return g; });
+		return Resources.Load<GameObject>("UI/UIInventoryItemRecipe");
+	}
+
+	// the inventory: its trading tab with a row made for each city from a prefab, its crafting tab with the 8 crafting resources
+	static void Inventory(GameObject g)
+	{
+		RegisterPrefab("UI/UIInventoryCity", () => { GameObject c = new GameObject("UIInventoryCity", typeof(RectTransform), typeof(UIInventoryCity)); Arrays(c, 7); Wire(c, 1); return c; });
+		Set(g.GetComponent<UIInventoryLayout>(), "m_uiInventoryCityPrefab", Resources.Load<GameObject>("UI/UIInventoryCity"));
+		Arrays(g, 7);
+		Wire(g, 1);
+		GameObject crafting = (GameObject)Field(typeof(UIInventoryLayout), "m_crafting").GetValue(g.GetComponent<UIInventoryLayout>());
+		for (int i = 0; i < 8; i++) Wire(Child(crafting, "Resource" + i, typeof(RectTransform), typeof(UICraftingResource)), 1);
 	}
 
 	// the vehicle render's left and right lights
