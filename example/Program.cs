@@ -266,6 +266,7 @@ public static class GameScenes
 				Set(go.GetComponent<CameraManager>(), "m_targetCamera", Camera.main); // the scene's link to its camera, and the curves it eases by
 				foreach (string curve in new[] { "m_curveDown", "m_zoomCurve" })
 					Set(go.GetComponent<CameraManager>(), curve, AnimationCurve.Linear(0f, 0f, 1f, 1f)); } },
+			new SceneObject("TutorialManager", typeof(TutorialManager)), // before CombatMain, whose Awake finds it (the stand-in wakes a scene's roots in turn)
 			new SceneObject("CombatMain", typeof(CombatMain), typeof(CombatBuilder), typeof(CombatUnitManager), typeof(CombatTerrainRaycast), typeof(PathGrid), typeof(PathManager),
 				typeof(ObjectPoolManager), typeof(CombatInput), typeof(CustomInput), typeof(TweakableUI)) { Setup = go => { GameObject range = new GameObject("RangeEffect", typeof(MeshFilter), typeof(MeshRenderer), typeof(CombatRangeEffect));
 					Set(range.GetComponent<CombatRangeEffect>(), "m_materials", Array.ConvertAll(new int[5], i => new Material(Shader.Find("Standard")))); // a material for each RangeEffectType
@@ -403,12 +404,16 @@ public static class Program
 		LoadScene("AppStart");
 		Frame(1f / 60f);
 		GameScenes.Press(server);
-		for (int i = 0; i < frames && !GameScenes.MapUp; i++)
+		string what = server == "Spreadsheet" ? "combat" : "map"; // the Spreadsheet button starts the combat test setup
+		Func<bool> up = () => server == "Spreadsheet" ? SingletonMono<CombatBuilder>.Created && SingletonMono<CombatBuilder>.Instance.MapBuilt : GameScenes.MapUp;
+		for (int i = 0; i < frames && !up(); i++)
 		{
 			Frame(1f / 60f);
 			System.Threading.Thread.Sleep(5);
 		}
-		Console.WriteLine(GameScenes.MapUp ? "== the map is up after " + Time.frameCount + " frames" : "== the map is not up after " + frames + " frames");
-		return GameScenes.MapUp ? 0 : 1;
+		Console.WriteLine(up() ? "== the " + what + " is up after " + Time.frameCount + " frames" : "== the " + what + " is not up after " + frames + " frames");
+		bool ok = up();
+		Reset(); // the engine quits: every object disabled (the path search threads end)
+		return ok ? 0 : 1;
 	}
 }

@@ -30,6 +30,11 @@ partial class Server
 		}
 	}
 
+	public JsonArray Sheet(string name)
+	{
+		return m_configs.TryGetValue(name ?? "", out JsonArray rows) ? rows : new JsonArray();
+	}
+
 	JsonObject Row(string sheet, string id, string key = "ID")
 	{
 		return Find(m_configs[sheet], key, id);

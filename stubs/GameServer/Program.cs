@@ -1,6 +1,7 @@
 // Stand-in for the game's server (not in this repository): answers the client's POST /gameapi
 // protocol (GameHTTPClient, GameCommandQueue, the Game*Command classes) on localhost, from the
-// plain JSON files in Data/. Port: first argument, else env GAME_SERVER_PORT, else 9000.
+// plain JSON files in Data/, and GET /macros/s/<id>/exec?sheet=<Name>&action=GetData as the spreadsheet
+// service (SpreadsheetConnector). Port: first argument, else env GAME_SERVER_PORT, else 9000.
 // Stops on Ctrl+C or when its stdin (a pipe or terminal) is closed.
 using System;
 using System.IO;
@@ -66,7 +67,10 @@ static class Program
 	static void Handle(HttpListenerContext ctx, Server server)
 	{
 		string answer;
-		if (ctx.Request.HttpMethod != "POST" || ctx.Request.Url.AbsolutePath.TrimEnd('/') != "/gameapi")
+		// a config sheet's rows; one not held (Battles: ParseBattles reads none) is empty
+		if (ctx.Request.HttpMethod == "GET" && ctx.Request.Url.AbsolutePath.StartsWith("/macros/s/") && ctx.Request.QueryString["action"] == "GetData")
+			answer = server.Sheet(ctx.Request.QueryString["sheet"]).ToJsonString(Plain);
+		else if (ctx.Request.HttpMethod != "POST" || ctx.Request.Url.AbsolutePath.TrimEnd('/') != "/gameapi")
 		{
 			ctx.Response.StatusCode = 404;
 			answer = Server.Error("not found").ToJsonString(Plain);

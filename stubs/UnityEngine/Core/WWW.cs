@@ -23,7 +23,7 @@ namespace UnityEngine
 		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
 		{
 			this.url = url;
-			m_task = Task.Run(() => Fetch(url, postData, headers));
+			m_task = Task.Run(() => Fetch(Rewrite(url), postData, headers));
 		}
 		public static WWW LoadFromCacheOrDownload(string url, int version) => new WWW(url);
 
