@@ -299,7 +299,7 @@ public static class GameScenes
 				Set(go.GetComponent<CameraManager>(), "m_targetCamera", Camera.main); // the scene's link to its camera, and the curves it eases by
 				foreach (string curve in new[] { "m_curveDown", "m_zoomCurve" })
 					Set(go.GetComponent<CameraManager>(), curve, AnimationCurve.Linear(0f, 0f, 1f, 1f)); } },
-			new SceneObject("TutorialManager", typeof(TutorialManager)), // before CombatMain, whose Awake finds it (the stand-in wakes a scene's roots in turn)
+			new SceneObject("TutorialManager", typeof(TutorialManager)),
 			new SceneObject("CombatMain", typeof(CombatMain), typeof(CombatBuilder), typeof(CombatUnitManager), typeof(CombatTerrainRaycast), typeof(PathGrid), typeof(PathManager),
 				typeof(ObjectPoolManager), typeof(CombatInput), typeof(CustomInput), typeof(TweakableUI)) { Setup = go => { GameObject range = new GameObject("RangeEffect", typeof(MeshFilter), typeof(MeshRenderer), typeof(CombatRangeEffect));
 					Set(range.GetComponent<CombatRangeEffect>(), "m_materials", Array.ConvertAll(new int[5], i => new Material(Shader.Find("Standard")))); // a material for each RangeEffectType

@@ -286,7 +286,8 @@ namespace UnityEngine
 				foreach (var go in made) Placeholders.FillTree(go);
 			}
 			finally { s_assetMode--; }
-			foreach (var go in made) { go.m_asset = false; Refresh(go); }
+			foreach (var go in made) go.m_asset = false; // the whole scene is there before any of it wakes
+			foreach (var go in made) Refresh(go);
 			if (!additive) { s_loadedLevelName = name; s_loadedLevel = index; }
 			BroadcastAll("OnLevelWasLoaded", index);
 		}
