@@ -307,6 +307,7 @@ public static class GameScenes
 			new SceneObject("UI", typeof(CombatUIController), typeof(ColorManager), typeof(UIVehicleRender), typeof(SpriteStash)) { Setup = go =>
 			{
 				Lights(go);
+				Set(go.GetComponent<ColorManager>(), "m_targetLineGradient", new Gradient());
 				CombatVehiclePanelManager panels = Child(go, "VehiclesPanel", typeof(RectTransform), typeof(CombatVehiclePanelManager)).GetComponent<CombatVehiclePanelManager>();
 				Set(go.GetComponent<CombatUIController>(), "m_vehiclesPanel", panels);
 				Set(panels, "m_panelContainer", Child(panels.gameObject, "Container", typeof(RectTransform)).GetComponent<RectTransform>());
@@ -325,7 +326,7 @@ public static class GameScenes
 			RegisterPrefab(UIPaths.BUNDLED_PREFAB_MAPS + map, () => CombatMap(map));
 		foreach (string veh in new[] { "veh_hq", "veh_truck", "veh_buggy" })
 		{
-			RegisterPrefab(UIPaths.BUNDLED_PREFAB_VEHICLES + veh, () => Turret(new GameObject(veh, typeof(CombatVehicle), typeof(CarPhysics), typeof(CarAIControl), typeof(CarAudio), typeof(Rigidbody)), UIPaths.ObjectLocationTurret));
+			RegisterPrefab(UIPaths.BUNDLED_PREFAB_VEHICLES + veh, () => Turret(new GameObject(veh, typeof(CombatVehicle), typeof(CarPhysics), typeof(CarAIControl), typeof(CarAudio), typeof(Rigidbody)) { layer = LayerMask.NameToLayer(UIPaths.LayerVehicle) }, UIPaths.ObjectLocationTurret));
 			RegisterPrefab(UIPaths.BUNDLED_VEHICLE_MODELS + veh, () => Mesh(new GameObject("vehicle_" + veh), "Raven/Vehicle-Reflective-Specular"));
 		}
 		foreach (string turret in new[] { "turret_wpn_mg", "turret_wpn_cannon", "turret_wpn_rocket" })
@@ -333,11 +334,11 @@ public static class GameScenes
 		RegisterPrefab(UIPaths.COMBAT_PREFAB_WEAPONS + UIPaths.PrefabCombatWeapon, typeof(CombatWeapon));
 		RegisterPrefab(UIPaths.COMBAT_PREFAB_WEAPONS + "ammo_mg", typeof(CombatProjectile));
 		RegisterPrefab(UIPaths.COMBAT_PREFAB_WEAPONS + "ammo_cannon", typeof(CombatProjectile));
-		RegisterPrefab(UIPaths.COMBAT_PREFAB_WEAPONS + "ammo_rocket", typeof(CombatRocket));
+		RegisterPrefab(UIPaths.COMBAT_PREFAB_WEAPONS + "ammo_rocket", () => { GameObject r = new GameObject("ammo_rocket", typeof(CombatRocket)); Set(r.GetComponent<CombatRocket>(), "m_jetParticleSystem", Child(r, "Jet", typeof(ParticleSystem))); return r; });
 		RegisterAsset(UIPaths.COMBAT_UI_TEXTURES + UIPaths.HelperHQ, new Texture2D(1, 1));
 		RegisterPrefab(UIPaths.COMBAT_PREFAB_UI + UIPaths.PrefabCombatUnitRange, typeof(CombatUnitRange), typeof(MeshFilter), typeof(MeshRenderer));
 		RegisterPrefab(UIPaths.COMBAT_PREFAB_UI + UIPaths.PrefabCombatRouteLine2, typeof(CombatRouteLine2), typeof(MeshFilter), typeof(MeshRenderer));
-		RegisterPrefab(UIPaths.COMBAT_PREFAB_UI + UIPaths.PrefabCombatTargetLine, typeof(CombatTargetLine), typeof(MeshFilter), typeof(MeshRenderer));
+		RegisterPrefab(UIPaths.COMBAT_PREFAB_UI + UIPaths.PrefabCombatTargetLine, () => { GameObject l = new GameObject("TargetLine", typeof(CombatTargetLine), typeof(MeshFilter), typeof(MeshRenderer)); Set(l.GetComponent<CombatTargetLine>(), "m_reticle", Child(l, "Reticle", typeof(MeshRenderer))); return l; });
 		RegisterPrefab(UIPaths.COMBAT_PREFAB_UI + UIPaths.PrefabCombatDamageArc, typeof(CombatDamageArc), typeof(MeshFilter), typeof(MeshRenderer));
 		RegisterPrefab(UIPaths.COMBAT_PREFAB_UI + UIPaths.PrefabCombatWTIndicator, typeof(RectTransform), typeof(CombatWTIndicator));
 		RegisterPrefab(UIPaths.COMBAT_PREFAB_UI + UIPaths.PrefabCombatTalk, typeof(RectTransform), typeof(CombatUIWorldspaceIcon));

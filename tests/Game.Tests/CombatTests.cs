@@ -48,8 +48,9 @@ public class CombatTests : GameTest
 	{
 		StartBattle();
 		Assert.NotEmpty(Units.FriendlyVehicles);
-		Assert.NotEmpty(Units.EnemyVehicles);
-		Assert.True(RunUntil(() => Units.FriendlyVehicles.Exists(v => v.Health < CombatDriverStats.GetVehicleHealth(v)) || Units.EnemyVehicles.Exists(v => v.Health < CombatDriverStats.GetVehicleHealth(v)), 120f, 1f / 30f, false));
+		CombatVehicle enemy = Units.EnemyVehicles.First();
+		enemy.transform.position = Units.FriendlyVehicles[1].transform.position + new Vector3(0f, 0f, 25f); // driven into range (the physics stand-in moves nothing)
+		Assert.True(RunUntil(() => enemy.Health < CombatDriverStats.GetVehicleHealth(enemy), 30f, 1f / 30f, false)); // the convoy's guns find it, fire and hit
 	}
 
 	[Fact]
