@@ -2,6 +2,7 @@
 // protocol (GameHTTPClient, GameCommandQueue, the Game*Command classes) on localhost, from the
 // plain JSON files in Data/, and GET /macros/s/<id>/exec?sheet=<Name>&action=GetData as the spreadsheet
 // service (SpreadsheetConnector). Port: first argument, else env GAME_SERVER_PORT, else 9000.
+// A client build below env GAME_SERVER_MIN_BUILD is refused with the store's address (the new-build popup).
 // Stops on Ctrl+C or when its stdin (a pipe or terminal) is closed.
 using System;
 using System.IO;

@@ -122,6 +122,11 @@ partial class Server
 		string secret = Str(cmd, "secret");
 		if (string.IsNullOrEmpty(key))
 			throw new Refusal("missing keyID");
+		if (Num(cmd, "buildNumber") < double.Parse(Environment.GetEnvironmentVariable("GAME_SERVER_MIN_BUILD") ?? "0")) // an older build is sent to the store
+		{
+			result["debug"] = new JsonObject { ["updateUrl"] = "https://play.google.com/store" };
+			throw new Refusal("build too old");
+		}
 		if (!m_playersByKey.TryGetValue(key, out Player player))
 		{
 			player = new Player { Uid = "player" + m_nextUid++, Secret = secret, State = (JsonObject)ReadData("newplayer.json") };

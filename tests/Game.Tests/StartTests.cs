@@ -42,4 +42,27 @@ public class StartTests : GameTest
 		GameScenes.Press("Local");
 		Assert.True(EngineHost.RunUntil(() => GameScenes.MapUp, 30));
 	}
+
+	[Fact]
+	public void ABuildTheServerNoLongerTakesShowsTheNewBuildPopupWithTheStoresAddress()
+	{
+		GameServer.Stop();
+		Environment.SetEnvironmentVariable("GAME_SERVER_MIN_BUILD", int.MaxValue.ToString());
+		try
+		{
+			GameServer.Start();
+			GameScenes.Register();
+			EngineHost.LoadScene("AppStart");
+			EngineHost.Frame();
+			GameScenes.Press("Local");
+			Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<UINewBuildPopup>() != null, 30));
+			UnityEngine.Object.FindObjectOfType<UINewBuildPopup>().GotoAppStoreClicked();
+			Assert.Contains(EngineHost.LogLines, l => l.Contains("Application.OpenURL: https://play.google.com/store"));
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("GAME_SERVER_MIN_BUILD", null);
+			GameServer.Stop();
+		}
+	}
 }
