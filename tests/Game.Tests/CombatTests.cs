@@ -123,26 +123,17 @@ public class CombatTests : GameTest
 		Assert.True(RunUntil(() => target.Health < CombatDriverStats.GetVehicleHealth(target), 20f, 1f / 30f, false));
 	}
 
-	[Fact]
-	public void AnEnemyArtilleryStrikeShellsTheFriendlyItAimsAtAndNotOneOutsideItsArea()
+	// the enemy AI's artillery strike (shells) and scatter mines: as it uses its ability on a friendly
+	[Theory]
+	[InlineData(AbilityType.ArtilleryStrike)]
+	[InlineData(AbilityType.ScatterMines)]
+	public void AnEnemyStrikeHitsTheFriendlyItAimsAtAndNotOneOutsideItsArea(AbilityType ability)
 	{
 		StartBattle();
-		CombatVehicle gun = Units.EnemyVehicles.First(v => v.ConfigAbility?.Type == AbilityType.ArtilleryStrike);
+		CombatVehicle gun = Units.EnemyVehicles.First(v => v.ConfigAbility?.Type == ability);
 		CombatVehicle target = Units.FriendlyVehicles[0], other = Units.FriendlyVehicles[1];
-		gun.PrepareAIAbility(); // as the enemy AI uses its ability on a friendly
+		gun.PrepareAIAbility();
 		gun.MapTargetClick(target.transform.position);
-		Assert.True(RunUntil(() => target.Health < CombatDriverStats.GetVehicleHealth(target), 10f, 1f / 30f, false));
-		Assert.Equal(CombatDriverStats.GetVehicleHealth(other), other.Health);
-	}
-
-	[Fact]
-	public void AnEnemyScatterMineGoesOffUnderTheFriendlyItIsAimedAtAndNotOneOutOfRange()
-	{
-		StartBattle();
-		CombatVehicle layer = Units.EnemyVehicles.First(v => v.ConfigAbility?.Type == AbilityType.ScatterMines);
-		CombatVehicle target = Units.FriendlyVehicles[0], other = Units.FriendlyVehicles[1];
-		layer.PrepareAIAbility(); // as the enemy AI uses its ability on a friendly
-		layer.MapTargetClick(target.transform.position);
 		Assert.True(RunUntil(() => target.Health < CombatDriverStats.GetVehicleHealth(target), 10f, 1f / 30f, false));
 		Assert.Equal(CombatDriverStats.GetVehicleHealth(other), other.Health);
 	}

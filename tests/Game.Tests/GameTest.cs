@@ -53,6 +53,21 @@ public abstract class GameTest : IDisposable
 		StateManager.Instance.ApplyJsonDelta(delta);
 	}
 
+	// Boots to the map and opens `layout` as its button does; the screen's `T`
+	protected static T Screen<T>(string layout) where T : Component
+	{
+		Assert.True(BootToMap());
+		EngineHost.RunFrames(2);
+		T screen = SingletonMono<UIMap>.Instance.GetComponentInChildren<T>(true);
+		Assert.False(screen.gameObject.activeInHierarchy);
+		UIShowHide.AuxChangeLayout(layout);
+		Assert.True(screen.gameObject.activeInHierarchy);
+		return screen;
+	}
+
+	// a part's private field, as the scene file sets it
+	protected static object Field(object o, string name) { return o.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(o); }
+
 	public virtual void Dispose()
 	{
 		EngineHost.Reset();

@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -8,19 +7,6 @@ using static UnityEngine.EngineHost;
 // The camp and the screens it leads to, the level-up popup, player info (leaderboard, battle log), settings and credits.
 public class UICampTests : GameTest
 {
-	static T Screen<T>(string layout) where T : Component
-	{
-		Assert.True(BootToMap());
-		RunFrames(2);
-		T screen = SingletonMono<UIMap>.Instance.GetComponentInChildren<T>(true);
-		Assert.False(screen.gameObject.activeInHierarchy);
-		UIShowHide.AuxChangeLayout(layout);
-		Assert.True(screen.gameObject.activeInHierarchy);
-		return screen;
-	}
-
-	static object Field(object o, string name) { return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o); }
-
 	static string Text(object o, string name) { return ((Text)Field(o, name)).text; }
 
 	static bool Done() { return RunUntil(() => !GameCommandQueue.Instance.HasCommands()); }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -22,16 +21,14 @@ public class UICityTests : GameTest
 		return screen;
 	}
 
-	// Boots to the map and opens `layout` as its button does; the screen's `T`
-	static T Screen<T>(string layout) where T : Component
+	// Boots to the map and opens `layout` as its button does; the screen's `T`, which the map makes when it first shows
+	static T Shown<T>(string layout) where T : Component
 	{
 		Assert.True(BootToMap());
 		RunFrames(2);
 		UIShowHide.AuxChangeLayout(layout);
 		return SingletonMono<UIMap>.Instance.GetComponentInChildren<T>();
 	}
-
-	static object Field(object o, string name) { return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o); }
 
 	[Fact]
 	public void CityPopupListsTheMarketAndSellsOneAndAllOfAnItemButNoneOfOneNotHeld()
@@ -106,7 +103,7 @@ public class UICityTests : GameTest
 	[Fact]
 	public void MissionsListTheStoryMissionAndEmptyDailiesOneBoughtForPremiumButNotWithoutIt()
 	{
-		UIMissionScrollContent list = Screen<UIMissionsLayout>("missions").GetComponentInChildren<UIMissionScrollContent>();
+		UIMissionScrollContent list = Shown<UIMissionsLayout>("missions").GetComponentInChildren<UIMissionScrollContent>();
 		UIMissionWelcomeEmptyPanel[] empty = list.GetComponentsInChildren<UIMissionWelcomeEmptyPanel>();
 		Assert.Equal(2, empty.Length);
 		UIMissionPanel story = list.GetComponentInChildren<UIMissionPanel>();
@@ -129,7 +126,7 @@ public class UICityTests : GameTest
 	[Fact]
 	public void MissionWelcomeListsTheMissionsWithoutFindOnMapAndClosesBackToTheMap()
 	{
-		UIMissionWelcomePopup popup = Screen<UIMissionWelcomePopup>("missionWelcome");
+		UIMissionWelcomePopup popup = Shown<UIMissionWelcomePopup>("missionWelcome");
 		Assert.Equal(2, popup.GetComponentsInChildren<UIMissionWelcomeEmptyPanel>().Length);
 		Assert.DoesNotContain("findOnMap", popup.GetComponentInChildren<UIMissionPanel>().Layers); // the list in the welcome popup leaves it out
 		popup.CloseClicked();

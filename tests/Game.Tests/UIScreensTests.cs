@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -8,8 +7,6 @@ using static UnityEngine.EngineHost;
 // Screens of the map opened from its buttons and nodes: the inventory with its trading and crafting tabs, the battle popup of an enemy node.
 public class UIScreensTests : GameTest
 {
-	static object Field(object o, string name) { return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o); }
-
 	[Fact]
 	public void InventoryListsTheHeldResourcesAndTheCitiesAndGoesToAnOpenCityButNotALockedOne()
 	{

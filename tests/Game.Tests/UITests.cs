@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -10,20 +9,6 @@ using static UnityEngine.EngineHost;
 // Screens of the map that the start reaches, each opened the way its button opens it, on the served configs and a new player's state.
 public class UITests : GameTest
 {
-	// Boots to the map and opens `layout` as its button does; the screen's `T`
-	static T Screen<T>(string layout) where T : Component
-	{
-		Assert.True(BootToMap());
-		RunFrames(2);
-		T screen = SingletonMono<UIMap>.Instance.GetComponentInChildren<T>(true);
-		Assert.False(screen.gameObject.activeInHierarchy);
-		UIShowHide.AuxChangeLayout(layout);
-		Assert.True(screen.gameObject.activeInHierarchy);
-		return screen;
-	}
-
-	static object Field(object o, string name) { return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o); }
-
 	[Fact]
 	public void PlayerNameRefusesAnEmptyNameAndSendsAGivenOne()
 	{
