@@ -51,7 +51,7 @@ public static class GameScenes
 				Set(g.GetComponent<CameraManager>(), "m_curveDown", AnimationCurve.Linear(0f, 0f, 1f, 1f));
 				Set(g.GetComponent<CameraManager>(), "m_zoomCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f)); } },
 			new SceneObject("MapMain", typeof(MapMain), typeof(CombatMapParameters), typeof(AndroidGPHub)),
-			new SceneObject("MapTutorial", typeof(MapTutorial), typeof(SharedTutorial)) { Children = new[] { new SceneObject("UITutorialMsgPopup", typeof(RectTransform), typeof(UITutorialMsgPopup)) } },
+			new SceneObject("MapTutorial", typeof(MapTutorial), typeof(SharedTutorial)) { Setup = g => Wired(UIPaths.MAP_PREFAB_UI + UIPaths.PrefabUIKenBurnsPopup, typeof(RectTransform), typeof(UIKenBurnsPopup)), Children = new[] { new SceneObject("UITutorialMsgPopup", typeof(RectTransform), typeof(UITutorialMsgPopup)) } }, // the intro's story popup: its picture, frame and text
 			new SceneObject("MapConvoy", typeof(MapConvoy)) { Setup = g => Set(g.GetComponent<MapConvoy>(), "m_helperRing", Rendered(g, "m_helperRing")) },
 			new SceneObject("MapInput", typeof(MapInput), typeof(CustomInput), typeof(TweakableUI)) { Setup = g => Set(g.GetComponent<MapInput>(), "m_mapLinePrefab", MapPrefab("MapLine", typeof(MapLine))) },
 			MapUI(),

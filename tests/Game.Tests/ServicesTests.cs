@@ -59,23 +59,6 @@ public class ServicesTests : GameTest
 		while (!AssetLoader.InitAssetBundles(Scenes.Map) && calls++ < 10) { }
 		Assert.True(calls < 10);
 	}
-
-	[Fact]
-	public void TheFirstTutorialRunsToItsEndAndIsSaved()
-	{
-		Authenticate();
-		SingletonMonoPersistent<GameApplication>.Instance.TutorialInEditor = true;
-		EngineHost.RegisterScene("Tutorials", new EngineHost.SceneObject("Tutorials", typeof(TutorialManager), typeof(SharedTutorial), typeof(MapTutorial)));
-		EngineHost.RegisterPrefab(UIPaths.MAP_PREFAB_UI + UIPaths.PrefabUIKenBurnsPopup, typeof(UIKenBurnsPopup));
-		EngineHost.LoadScene("Tutorials");
-		SingletonMono<MapTutorial>.Instance.Init();
-		TutorialEvents.NotifyTutorialPush("tc.map_tutorial");
-		TutorialEvents.NotifyTutorialPush("tc.intro");
-		TutorialEvents.NotifyTutorialTrigger("mt.intro");
-		EngineHost.RunUntil(() => SingletonMono<TutorialManager>.Instance.IsTutorialCompleted("mt.intro"), 40f, 0.1f, false);
-		Assert.Contains("#tc.intro,mt.intro_end", StateData.Inst.CompletedTutorials);
-		Assert.True(GameCommandQueue.Instance.HasCommands());
-	}
 }
 
 // The services as the start joins them: booted from AppStart to the map.
@@ -131,7 +114,6 @@ public class ServicesBootTests : GameTest
 	[Fact]
 	public void ANewPlayersFirstTutorialStartsOnTheMapIsSavedAndNotShownAgain()
 	{
-		EngineHost.RegisterPrefab(UIPaths.MAP_PREFAB_UI + UIPaths.PrefabUIKenBurnsPopup, typeof(UIKenBurnsPopup));
 		Assert.True(BootToMap());
 		Assert.True(IntroItemsActive() > 0);
 		Assert.True(EngineHost.RunUntil(() => SingletonMono<TutorialManager>.Instance.IsTutorialCompleted("mt.intro_end") && GameCommandQueue.Instance.Empty, 40f, 0.1f, false));
