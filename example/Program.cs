@@ -96,6 +96,7 @@ public static class GameScenes
 					new SceneObject("UIFuelBar", typeof(RectTransform), typeof(UIFuelBar)), new SceneObject("UIDriverButtons", typeof(RectTransform), typeof(UIDriverButtons)) } },
 				Screen("outOfPremium", typeof(UIOutOfPremiumPopup)),
 				Screen("outOfFuel", typeof(UIOutOfFuelPopup)),
+				Screen("videoPopUp,videoNotAvailablePopUp", typeof(UnityEngine.UI.Image), g => Child(g, "Button", typeof(RectTransform), typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => g.GetComponent<UIShowHide>().ChangeLayout(UIShowHide.Back))), // the video ad's popups: a plain panel, its button goes back
 				Screen("workshop", typeof(UIWorkshopLayout), List(typeof(UIWorkshopScrollContent), Prefab(typeof(UIWorkshopPanel), "m_healthImages", 3, "m_prefabResourceItem", Prefab(typeof(UIResourceItem))))),
 				Screen("garage,garageWeapon,garageAbility", typeof(UIGarageLayout), Screen("garageWeapon", typeof(UIGarageWeaponLayout), List(typeof(UIWeaponScrollContent), Prefab(typeof(UIGarageItemPanel), "m_upgradeItem", 3, "m_upgradeSpecialist", 7, "m_statUpgradeItem", 3, "m_buttonOk", new[] { typeof(UnityEngine.UI.Button), typeof(UnityEngine.UI.Image) })))),
 				Screen("collectPopUp", typeof(UICollectPopup)),

@@ -40,16 +40,6 @@ public class ServicesTests : GameTest
 	}
 
 	[Fact]
-	public void AskingForAVideoAdReportsNoneAndClaimsNothing()
-	{
-		UIMap map = new GameObject("UIMap").AddComponent<UIMap>();
-		typeof(UIMap).GetField("m_layouts", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(map, new string[0]); // scene data
-		SingletonMonoPersistent<VideoAdHub>.Instance.RequestVideo(MissionType.dailyFight);
-		Assert.Equal("videoNotAvailablePopUp", UIShowHide.CurrentLayout);
-		Assert.False(GameCommandQueue.Instance.HasCommands());
-	}
-
-	[Fact]
 	public void TheBundleListIsReadAndLoadingReachesDone()
 	{
 		AssetBundleManager bundles = SingletonMonoPersistent<GameApplication>.Instance.AssetBundleManager;
@@ -126,5 +116,22 @@ public class ServicesBootTests : GameTest
 		Assert.True(EngineHost.RunUntil(() => GameScenes.MapUp, 30));
 		Assert.Contains("#tc.intro,mt.intro_end", StateData.Inst.CompletedTutorials);
 		Assert.Equal(0, IntroItemsActive());
+	}
+
+	[Fact]
+	public void AnEmptyDailysWatchAdButtonShowsTheNoAdPopupWhoseButtonGoesBackAndClaimsNothing()
+	{
+		Assert.True(BootToMap());
+		EngineHost.RunFrames(2);
+		UIShowHide.AuxChangeLayout("missions"); // as its map button does
+		Assert.True(EngineHost.RunUntil(() => GameCommandQueue.Instance.Empty, 10));
+		SingletonMono<UIMap>.Instance.GetComponentInChildren<UIMissionWelcomeEmptyPanel>().AdClicked();
+		Assert.Equal("videoNotAvailablePopUp", UIShowHide.CurrentLayout);
+		GameObject button = SingletonMono<UIMap>.Instance.transform.Find("videoPopUp,videoNotAvailablePopUp/Button").gameObject;
+		Assert.True(button.activeInHierarchy);
+		button.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		Assert.Equal("missions", UIShowHide.CurrentLayout);
+		Assert.False(button.activeInHierarchy);
+		Assert.False(GameCommandQueue.Instance.HasCommands());
 	}
 }

@@ -69,7 +69,7 @@ public class VideoAdHub : SingletonMonoPersistent<VideoAdHub>
                     break;
                 }
         }
-        UIShowHide.AuxChangeLayout("videoNotAvailablePopUp", true);
+        UIShowHide.AuxChangeLayout("videoNotAvailablePopUp", false);
     }
 
     private void OnAdStarted(Ad ad)
