@@ -319,8 +319,10 @@ partial class Server
 		{
 			JsonObject poi = Find(Pois(st), "uid", Str(cmd, "productionUid")) ?? throw new Refusal("no production " + Str(cmd, "productionUid"));
 			JsonObject prod = Production(poi);
+			int premium = 0; // premium buys what is missing, as ConfigRecipeItem.GetRequiredPremium prices it
 			foreach (var (item, cost) in Pairs(Str(prod, "UpgradeCost")))
-				if (Have(st, item) < cost) throw new Refusal("not enough " + item);
+				premium += (int)MathF.Ceiling(Math.Max(0, cost - Have(st, item)) * (float)Num(Row("Items", item), "PremiumPrice"));
+			if (premium > Int(cmd, "maxPremium")) throw new Refusal("not enough resources for " + premium + " premium");
 			Spend(wallet, Int(cmd, "maxPremium"));
 			foreach (var (item, cost) in Pairs(Str(prod, "UpgradeCost")))
 				RemoveItem(st, item, cost);

@@ -86,6 +86,24 @@ public class UICityTests : GameTest
 	}
 
 	[Fact]
+	public void MissingResourcesGetNowUpgradesTheShelterWithPremiumForTheMissingParts()
+	{
+		Assert.True(BootToMap());
+		RunFrames(2);
+		Move("n_city_a", "n_road_1");
+		Clicked<UIProductionPopup>("n_road_1", "productionPopUp").MissingResClicked();
+		int premium = StateWallet.Inst.Premium, cost = UIProductionPopup.BuildUpgradeMissingRes.GetRequiredPremium();
+		Assert.True(cost > 0);
+		SingletonMono<UIMap>.Instance.GetComponentInChildren<UIMissingResourcesPopup>().GetNowClicked();
+		Assert.True(RunUntil(() => !GameCommandQueue.Instance.HasCommands()));
+		RunFrames(30);
+		Assert.True(GameScenes.MapUp);
+		Assert.Equal(2, StatePointsOfInterest.Inst.FindByNode("n_road_1").Level);
+		Assert.Equal(premium - cost, StateWallet.Inst.Premium);
+		Assert.Equal(0, StateInventory.Inst.GetAmount("res_parts"));
+	}
+
+	[Fact]
 	public void AmbushPopupShowsBothSidesAndTheLootAndItsFightButtonStartsTheBattle()
 	{
 		Assert.True(BootToMap());
