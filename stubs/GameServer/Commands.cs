@@ -235,6 +235,7 @@ partial class Server
 			if (Have(st, item) < amount) throw new Refusal("not enough " + item);
 			RemoveItem(st, item, amount);
 			AddItem(st, "coins", (int)Arr(market, "buyingPrices")[node][index] * amount);
+			st["items_sold"] = Int(st, "items_sold") + amount; // an Achievements counter
 			break;
 		}
 		case "startRecipe":
@@ -353,6 +354,7 @@ partial class Server
 				AddItem(st, "coins", Int(poi, "coins"));
 				AddItem(st, "xp", Int(poi, "xp"));
 				st["fame"] = Int(st, "fame") + Int(poi, "fame");
+				st["battles_won"] = Int(st, "battles_won") + 1; // an Achievements counter
 				foreach (JsonNode m in Arr(st, "missions"))
 				{
 					string[] tasks = Str(Row("Missions", Str(m, "missionId")), "Tasks").Split(',');

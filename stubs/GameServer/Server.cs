@@ -7,6 +7,7 @@
 //   name, level, xp, fame, tutorialState (string), activeTutorials, completedTutorials,
 //   collectedAchievements (string arrays), serverTS (server time of the last answer, unix seconds),
 //   nextDailyTradeAtTS, nextDailyFightAtTS, nextAdAvailableAtTS (for the SecondsToNext* members),
+//   battles_won, items_sold (no member: the counters the Achievements rows name, read from the JSON),
 //   wallet {coins, premium}, convoy {currentNode, fuel, nextFuelDropAtTS, drivers [{slotIdx, driverId, vehicleId}]},
 //   garage {capacity, vehicles [{id, vehicleId, health, maxHealth, lastRepairAtTS, slots [{weapon|ability|equipment: [ids]}]}]},
 //   inventory {capacity, used, slots [{id, amount, used}]}, crafting {recipes [{uid, recipeId, finishedAtTS}]},

@@ -132,6 +132,7 @@ public class ClientTests : GameTest
 		Assert.True(GameHackSpawnPVEBattle.DoIt("n_ambush_1"));
 		Settle();
 		Assert.NotNull(StatePointsOfInterest.Inst.FindFirstEnemy("n_ambush_1"));
+		Assert.Contains("ach_first_win", StateData.Inst.CollectedAchievements); // on the answer after the win
 	}
 
 	[Fact]

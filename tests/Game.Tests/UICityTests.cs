@@ -49,6 +49,19 @@ public class UICityTests : GameTest
 		Assert.Equal(0, StateInventory.Inst.GetAmount("res_oil"));
 	}
 
+	[Fact]
+	public void SellingTenItemsCompletesTheTraderAchievementOnTheNextAnswer()
+	{
+		Assert.True(BootToMap());
+		GameHackSummonResources.DoIt(10); // 15 scrap
+		UICitySellHelper sell = (UICitySellHelper)Field(Clicked<UICityBattlePopup>("n_city_a", "cityPopUp"), "m_sellPanel");
+		int premium = StateWallet.Inst.Premium;
+		sell.SellAllClicked(2);
+		sell.SellClicked(1); // the answer to this one finds the counter at 15
+		Assert.True(RunUntil(() => !GameCommandQueue.Instance.HasCommands() && StateData.Inst.CollectedAchievements.Contains("ach_trader")));
+		Assert.Equal(premium + ConfigData.Inst.GetAchievement("ach_trader").Reward, StateWallet.Inst.Premium);
+	}
+
 	// the convoy moved along `path` as a drag on the map moves it
 	static void Move(params string[] path)
 	{
