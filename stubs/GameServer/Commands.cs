@@ -264,8 +264,16 @@ partial class Server
 		case "completeMissionTask":
 		{
 			JsonObject m = Mission(st, Str(cmd, "missionUid"));
+			string[] tasks = Str(Row("Missions", Str(m, "missionId")), "Tasks").Split(',');
+			JsonObject task = Int(m, "currentTask") < tasks.Length ? Row("Tasks", tasks[Int(m, "currentTask")].Trim()) : null;
+			List<(string id, int amount)> needs = Pairs(Str(task, "ItemReqs")); // a delivery: the convoy brings them to the task's location
+			if (needs.Count > 0 && Str(convoy, "currentNode") != Str(task, "Location")) throw new Refusal("the convoy is not at " + Str(task, "Location"));
+			foreach (var (item, amount) in needs)
+				if (Have(st, item) < amount) throw new Refusal("not enough " + item);
+			foreach (var (item, amount) in needs)
+				RemoveItem(st, item, amount);
 			m["currentTask"] = Int(m, "currentTask") + 1;
-			m["isCompleted"] = Str(Row("Missions", Str(m, "missionId")), "Tasks").Split(',').Length <= Int(m, "currentTask");
+			m["isCompleted"] = tasks.Length <= Int(m, "currentTask");
 			break;
 		}
 		case "collectMissionReward":

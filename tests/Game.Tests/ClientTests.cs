@@ -172,6 +172,24 @@ public class ClientTests : GameTest
 		Assert.Equal(premium - (int)ConfigConsts.Inst.PremiumCostForDaily + ConfigData.Inst.GetAchievement("ach_first_win").Reward, StateWallet.Inst.Premium);
 	}
 
+	[Theory]
+	[InlineData(true)] // at the trade's shelter, the scrap sold before
+	[InlineData(false)] // with the scrap, still in the city
+	public void AnAidDeliveryIsRefusedWithoutItsItemsOrAwayFromItsShelter(bool sold)
+	{
+		StartGame();
+		if (sold)
+		{
+			Assert.True(GameSellItemCommand.DoIt("res_scrap", 5));
+			Settle();
+			Move(5, "n_city_a", "n_road_1");
+		}
+		Assert.True(GameSpawnDailyMissionForPremium.DoIt(MissionType.dailyTrade));
+		Settle();
+		Assert.True(GameCompleteMissionTaskCommand.DoIt(StateData.Inst.Missions.Single(m => m.MissionType == MissionType.dailyTrade).UID));
+		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "ResetConnection", 20f));
+	}
+
 	[Fact]
 	public void PlayerCommandsChangeTheServersCopyButBuyNothingUnpaid()
 	{

@@ -184,6 +184,7 @@ public class UICityTests : GameTest
 		RunFrames(30);
 		Assert.True(GameScenes.MapUp);
 		Assert.False(GameCommandQueue.Instance.HasCommands());
+		Assert.Equal(0, StateInventory.Inst.GetAmount("res_scrap")); // the 5 the trade took
 	}
 
 	[Fact]
