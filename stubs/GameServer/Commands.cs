@@ -130,16 +130,16 @@ partial class Server
 			foreach (JsonNode r in Arr(Obj(st, "crafting"), "recipes"))
 				r["finishedAtTS"] = Int(r, "finishedAtTS") - Int(cmd, "seconds");
 			break;
-		case "hackForceTreasure":
-			Pois(st).Add(new JsonObject { ["uid"] = NewUid("poi"), ["nodeId"] = Str(convoy, "currentNode"), ["poiType"] = "treasure", ["lootBoxId"] = "lb_treasure_1" });
+		case "hackForceTreasure": // on an ambush node, the only kind that shows a treasure (MapNode)
+			Pois(st).Add(new JsonObject { ["uid"] = NewUid("poi"), ["nodeId"] = Nearest(Str(convoy, "currentNode"), t => t == "Ambush"), ["poiType"] = "treasure", ["lootBoxId"] = "lb_treasure_1" });
 			break;
 		case "hackSpawnPVEBattle":
 		{
 			JsonArray enemies = new JsonArray();
 			foreach (JsonNode e in m_configs["Enemies"]) enemies.Add(JsonNode.Parse(Str(e, "vehicleConfig")));
 			string uid = NewUid("poi");
-			Pois(st).Add(new JsonObject { ["uid"] = uid, ["nodeId"] = Str(cmd, "nodeId"), ["poiType"] = "pve", ["name"] = Str(m_configs["CombatMaps"][0], "Name"), ["level"] = Int(st, "level"),
-				["battleId"] = "bt_" + uid, ["battleType"] = "Normal", ["combatMapId"] = Str(m_configs["CombatMaps"][0], "ID"), ["lootBoxId"] = "lb_battle_1",
+			Pois(st).Add(new JsonObject { ["uid"] = uid, ["nodeId"] = Nearest(Str(cmd, "nodeId"), t => t != "City"), ["poiType"] = "pve", ["name"] = Str(m_configs["CombatMaps"][0], "Name"), ["level"] = Int(st, "level"),
+				["battleId"] = "bt_" + uid, ["battleType"] = "Attack", ["combatMapId"] = Str(m_configs["CombatMaps"][0], "ID"), ["lootBoxId"] = "lb_battle_1",
 				["enemyGroups"] = enemies.ToJsonString(), ["fame"] = 1, ["xp"] = 10, ["coins"] = 20 });
 			break;
 		}
@@ -386,6 +386,24 @@ partial class Server
 	{
 		if (premium < 0 || Int(wallet, "premium") < premium) throw new Refusal("not enough premium");
 		wallet["premium"] = Int(wallet, "premium") - premium;
+	}
+
+	// `from`, else the nearest node to it along the roads, whose nodeType `holds` it
+	string Nearest(string from, Func<string, bool> holds)
+	{
+		JsonNode map = ReadData("streetmap.json")["data"];
+		List<string> near = new List<string> { from };
+		for (int i = 0; i < near.Count; i++)
+		{
+			if (holds(Str(Find((JsonArray)map["nodes"], "id", near[i]), "nodeType"))) return near[i];
+			foreach (JsonNode road in (JsonArray)map["connections"])
+			{
+				JsonArray ends = (JsonArray)road["nodes"];
+				string other = (string)ends[0] == near[i] ? (string)ends[1] : (string)ends[1] == near[i] ? (string)ends[0] : null;
+				if (other != null && !near.Contains(other)) near.Add(other);
+			}
+		}
+		throw new Refusal("no node near " + from + " holds it");
 	}
 
 	static JsonArray Pois(JsonObject st) { return Arr(Obj(st, "pointsOfInterest"), "pois"); }

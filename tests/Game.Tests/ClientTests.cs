@@ -247,7 +247,8 @@ public class ClientTests : GameTest
 		Assert.Equal(coins + 100, StateWallet.Inst.Coins);
 		Assert.Equal(premium + 10, StateWallet.Inst.Premium);
 		Assert.Equal(xp + 5, StateData.Inst.XP);
-		Assert.NotNull(StatePointsOfInterest.Inst.FindByNode(StateConvoy.Inst.CurrentNode));
+		Assert.Null(StatePointsOfInterest.Inst.FindByNode(StateConvoy.Inst.CurrentNode)); // a city shows no treasure: it went to the nearest ambush node
+		Assert.Equal(2, ((List<StatePOI>)Field(StatePointsOfInterest.Inst, "m_pois")).Count(p => p.NodeID == "n_shelter_1" && p.POIType == POIType.treasure));
 	}
 
 	[Fact]

@@ -88,6 +88,21 @@ public class MapTests : GameTest
 	}
 
 	[Fact]
+	public void SpawnCheatsInACityPutTheBattleAndTheTreasureOnTheNearestNodesThatShowThem()
+	{
+		Boot();
+		GameApplication.sm_twSpawnPVE.Press(); // the debug menu's cheats
+		GameApplication.sm_twForceTreasure.Press();
+		Assert.True(RunUntil(() => GameCommandQueue.Instance.Empty, 10f));
+		RunFrames(120); // nodes refresh in turns
+		Assert.Null(StatePointsOfInterest.Inst.FindByNode("n_city_a"));
+		Assert.Equal(BattleType.Attack, StatePointsOfInterest.Inst.FindFirstEnemy("n_road_1").BattleType);
+		Nodes.FindNode("n_road_1").ItemClicked();
+		Assert.Equal("battlePopUp", UIShowHide.CurrentLayout);
+		Assert.DoesNotContain(LogLines, l => l.Contains("ASSERT: node should") || l.Contains("unknown BattleType")); // MapNode's
+	}
+
+	[Fact]
 	public void FogLiftsFromReachableNodesAndFromANodeOnceUnlocked()
 	{
 		Boot();
