@@ -130,16 +130,16 @@ partial class Server
 			foreach (JsonNode r in Arr(Obj(st, "crafting"), "recipes"))
 				r["finishedAtTS"] = Int(r, "finishedAtTS") - Int(cmd, "seconds");
 			break;
-		case "hackForceTreasure":
-			Pois(st).Add(new JsonObject { ["uid"] = NewUid("poi"), ["nodeId"] = Str(convoy, "currentNode"), ["poiType"] = "treasure", ["lootBoxId"] = "lb_treasure_1" });
+		case "hackForceTreasure": // on an ambush node, the only kind that shows a treasure (MapNode)
+			Pois(st).Add(new JsonObject { ["uid"] = NewUid("poi"), ["nodeId"] = Nearest(Str(convoy, "currentNode"), t => t == "Ambush"), ["poiType"] = "treasure", ["lootBoxId"] = "lb_treasure_1" });
 			break;
 		case "hackSpawnPVEBattle":
 		{
 			JsonArray enemies = new JsonArray();
 			foreach (JsonNode e in m_configs["Enemies"]) enemies.Add(JsonNode.Parse(Str(e, "vehicleConfig")));
 			string uid = NewUid("poi");
-			Pois(st).Add(new JsonObject { ["uid"] = uid, ["nodeId"] = Str(cmd, "nodeId"), ["poiType"] = "pve", ["name"] = Str(m_configs["CombatMaps"][0], "Name"), ["level"] = Int(st, "level"),
-				["battleId"] = "bt_" + uid, ["battleType"] = "Normal", ["combatMapId"] = Str(m_configs["CombatMaps"][0], "ID"), ["lootBoxId"] = "lb_battle_1",
+			Pois(st).Add(new JsonObject { ["uid"] = uid, ["nodeId"] = Nearest(Str(cmd, "nodeId"), t => t != "City"), ["poiType"] = "pve", ["name"] = Str(m_configs["CombatMaps"][0], "Name"), ["level"] = Int(st, "level"),
+				["battleId"] = "bt_" + uid, ["battleType"] = "Attack", ["combatMapId"] = Str(m_configs["CombatMaps"][0], "ID"), ["lootBoxId"] = "lb_battle_1",
 				["enemyGroups"] = enemies.ToJsonString(), ["fame"] = 1, ["xp"] = 10, ["coins"] = 20 });
 			break;
 		}
@@ -235,6 +235,7 @@ partial class Server
 			if (Have(st, item) < amount) throw new Refusal("not enough " + item);
 			RemoveItem(st, item, amount);
 			AddItem(st, "coins", (int)Arr(market, "buyingPrices")[node][index] * amount);
+			st["items_sold"] = Int(st, "items_sold") + amount; // an Achievements counter
 			break;
 		}
 		case "startRecipe":
@@ -263,8 +264,16 @@ partial class Server
 		case "completeMissionTask":
 		{
 			JsonObject m = Mission(st, Str(cmd, "missionUid"));
+			string[] tasks = Str(Row("Missions", Str(m, "missionId")), "Tasks").Split(',');
+			JsonObject task = Int(m, "currentTask") < tasks.Length ? Row("Tasks", tasks[Int(m, "currentTask")].Trim()) : null;
+			List<(string id, int amount)> needs = Pairs(Str(task, "ItemReqs")); // a delivery: the convoy brings them to the task's location
+			if (needs.Count > 0 && Str(convoy, "currentNode") != Str(task, "Location")) throw new Refusal("the convoy is not at " + Str(task, "Location"));
+			foreach (var (item, amount) in needs)
+				if (Have(st, item) < amount) throw new Refusal("not enough " + item);
+			foreach (var (item, amount) in needs)
+				RemoveItem(st, item, amount);
 			m["currentTask"] = Int(m, "currentTask") + 1;
-			m["isCompleted"] = Str(Row("Missions", Str(m, "missionId")), "Tasks").Split(',').Length <= Int(m, "currentTask");
+			m["isCompleted"] = tasks.Length <= Int(m, "currentTask");
 			break;
 		}
 		case "collectMissionReward":
@@ -319,8 +328,10 @@ partial class Server
 		{
 			JsonObject poi = Find(Pois(st), "uid", Str(cmd, "productionUid")) ?? throw new Refusal("no production " + Str(cmd, "productionUid"));
 			JsonObject prod = Production(poi);
+			int premium = 0; // premium buys what is missing, as ConfigRecipeItem.GetRequiredPremium prices it
 			foreach (var (item, cost) in Pairs(Str(prod, "UpgradeCost")))
-				if (Have(st, item) < cost) throw new Refusal("not enough " + item);
+				premium += (int)MathF.Ceiling(Math.Max(0, cost - Have(st, item)) * (float)Num(Row("Items", item), "PremiumPrice"));
+			if (premium > Int(cmd, "maxPremium")) throw new Refusal("not enough resources for " + premium + " premium");
 			Spend(wallet, Int(cmd, "maxPremium"));
 			foreach (var (item, cost) in Pairs(Str(prod, "UpgradeCost")))
 				RemoveItem(st, item, cost);
@@ -351,6 +362,7 @@ partial class Server
 				AddItem(st, "coins", Int(poi, "coins"));
 				AddItem(st, "xp", Int(poi, "xp"));
 				st["fame"] = Int(st, "fame") + Int(poi, "fame");
+				st["battles_won"] = Int(st, "battles_won") + 1; // an Achievements counter
 				foreach (JsonNode m in Arr(st, "missions"))
 				{
 					string[] tasks = Str(Row("Missions", Str(m, "missionId")), "Tasks").Split(',');
@@ -374,6 +386,24 @@ partial class Server
 	{
 		if (premium < 0 || Int(wallet, "premium") < premium) throw new Refusal("not enough premium");
 		wallet["premium"] = Int(wallet, "premium") - premium;
+	}
+
+	// `from`, else the nearest node to it along the roads, whose nodeType `holds` it
+	string Nearest(string from, Func<string, bool> holds)
+	{
+		JsonNode map = ReadData("streetmap.json")["data"];
+		List<string> near = new List<string> { from };
+		for (int i = 0; i < near.Count; i++)
+		{
+			if (holds(Str(Find((JsonArray)map["nodes"], "id", near[i]), "nodeType"))) return near[i];
+			foreach (JsonNode road in (JsonArray)map["connections"])
+			{
+				JsonArray ends = (JsonArray)road["nodes"];
+				string other = (string)ends[0] == near[i] ? (string)ends[1] : (string)ends[1] == near[i] ? (string)ends[0] : null;
+				if (other != null && !near.Contains(other)) near.Add(other);
+			}
+		}
+		throw new Refusal("no node near " + from + " holds it");
 	}
 
 	static JsonArray Pois(JsonObject st) { return Arr(Obj(st, "pointsOfInterest"), "pois"); }

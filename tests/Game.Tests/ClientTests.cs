@@ -132,6 +132,7 @@ public class ClientTests : GameTest
 		Assert.True(GameHackSpawnPVEBattle.DoIt("n_ambush_1"));
 		Settle();
 		Assert.NotNull(StatePointsOfInterest.Inst.FindFirstEnemy("n_ambush_1"));
+		Assert.Contains("ach_first_win", StateData.Inst.CollectedAchievements); // on the answer after the win
 	}
 
 	[Fact]
@@ -169,6 +170,24 @@ public class ClientTests : GameTest
 		Assert.Single(StateData.Inst.Missions);
 		Assert.Contains("ach_first_win", StateData.Inst.CollectedAchievements);
 		Assert.Equal(premium - (int)ConfigConsts.Inst.PremiumCostForDaily + ConfigData.Inst.GetAchievement("ach_first_win").Reward, StateWallet.Inst.Premium);
+	}
+
+	[Theory]
+	[InlineData(true)] // at the trade's shelter, the scrap sold before
+	[InlineData(false)] // with the scrap, still in the city
+	public void AnAidDeliveryIsRefusedWithoutItsItemsOrAwayFromItsShelter(bool sold)
+	{
+		StartGame();
+		if (sold)
+		{
+			Assert.True(GameSellItemCommand.DoIt("res_scrap", 5));
+			Settle();
+			Move(5, "n_city_a", "n_road_1");
+		}
+		Assert.True(GameSpawnDailyMissionForPremium.DoIt(MissionType.dailyTrade));
+		Settle();
+		Assert.True(GameCompleteMissionTaskCommand.DoIt(StateData.Inst.Missions.Single(m => m.MissionType == MissionType.dailyTrade).UID));
+		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "ResetConnection", 20f));
 	}
 
 	[Fact]
@@ -228,7 +247,8 @@ public class ClientTests : GameTest
 		Assert.Equal(coins + 100, StateWallet.Inst.Coins);
 		Assert.Equal(premium + 10, StateWallet.Inst.Premium);
 		Assert.Equal(xp + 5, StateData.Inst.XP);
-		Assert.NotNull(StatePointsOfInterest.Inst.FindByNode(StateConvoy.Inst.CurrentNode));
+		Assert.Null(StatePointsOfInterest.Inst.FindByNode(StateConvoy.Inst.CurrentNode)); // a city shows no treasure: it went to the nearest ambush node
+		Assert.Equal(2, ((List<StatePOI>)Field(StatePointsOfInterest.Inst, "m_pois")).Count(p => p.NodeID == "n_shelter_1" && p.POIType == POIType.treasure));
 	}
 
 	[Fact]

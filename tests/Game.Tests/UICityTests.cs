@@ -49,6 +49,19 @@ public class UICityTests : GameTest
 		Assert.Equal(0, StateInventory.Inst.GetAmount("res_oil"));
 	}
 
+	[Fact]
+	public void SellingTenItemsCompletesTheTraderAchievementOnTheNextAnswer()
+	{
+		Assert.True(BootToMap());
+		GameHackSummonResources.DoIt(10); // 15 scrap
+		UICitySellHelper sell = (UICitySellHelper)Field(Clicked<UICityBattlePopup>("n_city_a", "cityPopUp"), "m_sellPanel");
+		int premium = StateWallet.Inst.Premium;
+		sell.SellAllClicked(2);
+		sell.SellClicked(1); // the answer to this one finds the counter at 15
+		Assert.True(RunUntil(() => !GameCommandQueue.Instance.HasCommands() && StateData.Inst.CollectedAchievements.Contains("ach_trader")));
+		Assert.Equal(premium + ConfigData.Inst.GetAchievement("ach_trader").Reward, StateWallet.Inst.Premium);
+	}
+
 	// the convoy moved along `path` as a drag on the map moves it
 	static void Move(params string[] path)
 	{
@@ -82,6 +95,24 @@ public class UICityTests : GameTest
 		popup.UpgradeClicked();
 		Assert.True(RunUntil(() => !GameCommandQueue.Instance.HasCommands()));
 		Assert.Equal(2, StatePointsOfInterest.Inst.FindByNode("n_road_1").Level);
+		Assert.Equal(0, StateInventory.Inst.GetAmount("res_parts"));
+	}
+
+	[Fact]
+	public void MissingResourcesGetNowUpgradesTheShelterWithPremiumForTheMissingParts()
+	{
+		Assert.True(BootToMap());
+		RunFrames(2);
+		Move("n_city_a", "n_road_1");
+		Clicked<UIProductionPopup>("n_road_1", "productionPopUp").MissingResClicked();
+		int premium = StateWallet.Inst.Premium, cost = UIProductionPopup.BuildUpgradeMissingRes.GetRequiredPremium();
+		Assert.True(cost > 0);
+		SingletonMono<UIMap>.Instance.GetComponentInChildren<UIMissingResourcesPopup>().GetNowClicked();
+		Assert.True(RunUntil(() => !GameCommandQueue.Instance.HasCommands()));
+		RunFrames(30);
+		Assert.True(GameScenes.MapUp);
+		Assert.Equal(2, StatePointsOfInterest.Inst.FindByNode("n_road_1").Level);
+		Assert.Equal(premium - cost, StateWallet.Inst.Premium);
 		Assert.Equal(0, StateInventory.Inst.GetAmount("res_parts"));
 	}
 
@@ -153,6 +184,7 @@ public class UICityTests : GameTest
 		RunFrames(30);
 		Assert.True(GameScenes.MapUp);
 		Assert.False(GameCommandQueue.Instance.HasCommands());
+		Assert.Equal(0, StateInventory.Inst.GetAmount("res_scrap")); // the 5 the trade took
 	}
 
 	[Fact]
