@@ -55,10 +55,9 @@ public class StateTests : GameTest
 	public void AClientTaskCompletesTheMissionsCurrentTask()
 	{
 		Authenticate();
-		Apply("[[\"=\", [\"missions\", 0, \"missionId\"], \"ms_daily_trade\"]]");
-		StateData.Inst.TryCompleteClientTask("tk_sell_item.res_oil");
+		StateData.Inst.TryCompleteClientTask("tk_collect_production.res_oil"); // the story mission's first task is collecting scrap
 		Assert.Equal(0, StateData.Inst.Missions[0].CurrentTask);
-		StateData.Inst.TryCompleteClientTask("tk_sell_item.res_scrap");
+		StateData.Inst.TryCompleteClientTask("tk_collect_production.res_scrap");
 		Assert.Equal(1, StateData.Inst.Missions[0].CurrentTask);
 		Assert.Equal(StateData.Inst.Missions[0].UID, StateManager.Instance.Memento.TaskCompletedForMission);
 	}
