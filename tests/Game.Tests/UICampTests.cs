@@ -82,6 +82,36 @@ public class UICampTests : GameTest
 		Assert.Equal("Buggy", Text(camp, "m_vehicleNameText"));
 	}
 
+	// the truck's (the first slot's) and the buggy's (put under the same driver) weapon and ability screens: each weapon and ability
+	// of the vehicle's size shows with the recipe that builds or upgrades it
+	[Theory]
+	[InlineData(0, "rc_cannon_2 rc_scattermines", "rc_selfrepair_2")]
+	[InlineData(1, "rc_mg_2", "rc_turbo")]
+	public void WeaponAndAbilityScreensShowEachItemTheVehicleCanEquipWithItsRecipe(int garagePanel, string weapons, string abilities)
+	{
+		UICampButtons camp = Camp();
+		camp.VehicleClicked();
+		SingletonMono<UIMap>.Instance.GetComponentInChildren<UIVehicleScrollContent>().GetComponentsInChildren<UIGarageVehiclePanel>()[garagePanel].ChooseClicked();
+		Assert.True(Done());
+		RunFrames(30);
+		ConfigVehicle vehicle = ConfigData.Inst.GetVehicle(StateGarage.Inst.FindByUID(StateConvoy.Inst.Drivers[1].IDVehicle).VehicleID);
+		camp.WeaponClicked();
+		Assert.Equal("garageWeapon", UIShowHide.CurrentLayout);
+		UIGarageItemPanel panel = SingletonMono<UIMap>.Instance.GetComponentInChildren<UIGarageWeaponLayout>().GetComponentInChildren<UIGarageItemPanel>();
+		Assert.Equal(weapons, Recipes(panel, InstallationType.weapon, ConfigData.Inst.Weapons.Values.Where(w => w.Size == vehicle.Size).Select(w => w.ID)));
+		UIShowHide.AuxChangeLayout("back");
+		camp.AbilityClicked();
+		Assert.Equal("garageAbility", UIShowHide.CurrentLayout);
+		panel = SingletonMono<UIMap>.Instance.GetComponentInChildren<UIGarageAbilityLayout>().GetComponentInChildren<UIGarageItemPanel>();
+		Assert.Equal(abilities, Recipes(panel, InstallationType.ability, ConfigData.Inst.Abilities.Values.Where(a => a.Size == vehicle.Size).Select(a => a.ID)));
+	}
+
+	// the panel shown for each item's first level, as the screen shows its top one: the recipe it reads
+	static string Recipes(UIGarageItemPanel panel, InstallationType type, System.Collections.Generic.IEnumerable<string> ids)
+	{
+		return string.Join(" ", ids.Where(id => id.EndsWith(".1")).Select(id => { panel.Init(type, ConfigItem.ParseBaseID(id)); return (string)Field(panel, "m_recipeID"); }));
+	}
+
 	// level 2 by experience, named so that no name popup comes first
 	static void LevelTwo()
 	{

@@ -304,7 +304,6 @@ public class StateVehicle : IComparable<StateVehicle>
             if (!string.IsNullOrEmpty(wpn))
             {
                 // can be built / upgraded?
-                string     _;
                 ConfigItem.ItemState state = ConfigItem.GetItemState(wpn, out _, out _, out _, out _);
                 missingResources = (state & (ConfigItem.ItemState.BuildMissingRes | 
                                              ConfigItem.ItemState.UpgradeMissingRes))            != 0 
@@ -338,7 +337,6 @@ public class StateVehicle : IComparable<StateVehicle>
             if (!string.IsNullOrEmpty(wpn))
             {
                 // can be bought with credits?
-                string _;
                 string abtestGroup;
                 string salesheetID;
                 ConfigItem.ItemState state = ConfigItem.GetItemState(wpn, out _, out _, out abtestGroup, out salesheetID);
@@ -394,7 +392,6 @@ public class StateVehicle : IComparable<StateVehicle>
             if (!string.IsNullOrEmpty(abi))
             {
                 // can be built / upgraded?
-                string     _;
                 ConfigItem.ItemState state = ConfigItem.GetItemState(abi, out _, out _, out _, out _);
                 missingResources = (state & (ConfigItem.ItemState.BuildMissingRes | 
                                              ConfigItem.ItemState.UpgradeMissingRes))            != 0 
@@ -425,7 +422,6 @@ public class StateVehicle : IComparable<StateVehicle>
             if (!string.IsNullOrEmpty(abi))
             {
                 // can be bought with credits?
-                string _;
                 string abtestGroup;
                 string salesheetID;
                 ConfigItem.ItemState state = ConfigItem.GetItemState(abi, out _, out _, out abtestGroup, out salesheetID);
