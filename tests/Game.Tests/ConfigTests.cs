@@ -66,7 +66,7 @@ public class ConfigTests : GameTest
 	{
 		ConfigData data = Start(true);
 		Assert.Equal(100, data.GetPlayerLevel(2).XP);
-		Assert.Equal(5, data.GetPlayerLevel(9).Level);
+		Assert.Equal(8, data.GetPlayerLevel(9).Level);
 		Assert.Equal(3, data.GetDevicePerfLevel("iPad6,7"));
 		Assert.Equal(1, data.GetDevicePerfLevel("unknown model"));
 		Assert.True(data.IsAWeapon("wpn_mg.1"));

@@ -112,20 +112,37 @@ public class UICampTests : GameTest
 		return string.Join(" ", ids.Where(id => id.EndsWith(".1")).Select(id => { panel.Init(type, ConfigItem.ParseBaseID(id)); return (string)Field(panel, "m_recipeID"); }));
 	}
 
-	// level 2 by experience, named so that no name popup comes first
-	static void LevelTwo()
+	// a level by experience, named so that no name popup comes first
+	static void LevelUp(int xp = 100)
 	{
 		Assert.True(BootToMap());
 		RunFrames(2);
 		GameSetNameCommand.DoIt("Ace" + System.Guid.NewGuid().ToString("N").Substring(0, 6));
-		GameHackGainXP.DoIt(100);
+		GameHackGainXP.DoIt(xp);
 		Assert.True(RunUntil(() => UIShowHide.CurrentLayout == "levelupPopUp"));
+	}
+
+	// the Driver button opens the driver popup only above the third vehicle's level (6): level 6 by 1500 XP, level 7 by 2100
+	[Theory]
+	[InlineData(1500, "camp")]
+	[InlineData(2100, "driverPopup")]
+	public void DriverButtonOpensTheDriverPopupAboveTheThirdVehiclesLevel(int xp, string layout)
+	{
+		LevelUp(xp);
+		SingletonMono<UIMap>.Instance.GetComponentInChildren<UILevelupPopup>().CloseClicked();
+		SingletonMono<UICamp>.Instance.SetSelected(0);
+		UIShowHide.AuxChangeLayout("camp");
+		RunFrames(2);
+		SingletonMonoUI<UICampButtons>.Instance.DriverClicked();
+		Assert.Equal(layout, UIShowHide.CurrentLayout);
+		if (layout == "driverPopup")
+			Assert.Equal(new[] { "Max", "Anna", "Joe" }, SingletonMono<UIMap>.Instance.GetComponentInChildren<UIDriverPopup>().GetComponentsInChildren<UIDriver>().Select(d => d.Name.text));
 	}
 
 	[Fact]
 	public void LevelUpPopupListsWhatTheNewLevelBrings()
 	{
-		LevelTwo();
+		LevelUp();
 		UILevelupPopup popup = SingletonMono<UIMap>.Instance.GetComponentInChildren<UILevelupPopup>();
 		Assert.Equal(new[] { "Joe", "Self Repair" }, popup.GetComponentsInChildren<UILevelUpItem>().Select(i => Text(i, "m_name")));
 		Assert.Equal("2", Text(SingletonMono<UIMap>.Instance.GetComponentInChildren<UIXPLevelsPanel>(), "m_levelText"));
@@ -136,7 +153,7 @@ public class UICampTests : GameTest
 	[Fact]
 	public void PlayerInfoListsTheLeaderboardAndFromLevelTwoTheBattleLogWhichItMarksSeen()
 	{
-		LevelTwo();
+		LevelUp();
 		UIShowHide.AuxChangeLayout("back");
 		SingletonMono<UIMap>.Instance.GetComponentInChildren<UIXPLevelsPanel>().XPClicked();
 		UIPlayerInfo info = SingletonMono<UIMap>.Instance.GetComponentInChildren<UIPlayerInfo>();
