@@ -7,6 +7,28 @@ using static UnityEngine.EngineHost;
 // Screens of the map opened from its buttons and nodes: the inventory with its trading and crafting tabs, the battle popup of an enemy node.
 public class UIScreensTests : GameTest
 {
+	// the map for some hundred frames (its vehicles' upgrade checks run), then its screens opened as their buttons open them:
+	// every item, recipe, level and text they look up is in the served sheets
+	[Fact]
+	public void MapAndItsScreensFindEveryConfigRowAndTextTheyRead()
+	{
+		Assert.True(BootToMap());
+		RunFrames(600);
+		foreach (string layout in new[] { "outOfFuel", "premiumShopScreen", "missions", "resources", "playerInfo", "workshop", "settings" })
+		{
+			UIShowHide.AuxChangeLayout(layout);
+			RunFrames(5);
+			UIShowHide.AuxChangeLayout("map");
+		}
+		foreach (string node in new[] { "n_city_a", "n_road_1" })
+		{
+			MapNodeManager.Instance.FindNode(node).ItemClicked();
+			RunFrames(5);
+			UIShowHide.AuxChangeLayout("map");
+		}
+		Assert.Empty(LogLines.Where(l => l.Contains("DEV ASSERT") || l.StartsWith("[Exception]")));
+	}
+
 	[Fact]
 	public void InventoryListsTheHeldResourcesAndTheCitiesAndGoesToAnOpenCityButNotALockedOne()
 	{
