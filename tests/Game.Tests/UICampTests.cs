@@ -82,20 +82,67 @@ public class UICampTests : GameTest
 		Assert.Equal("Buggy", Text(camp, "m_vehicleNameText"));
 	}
 
-	// level 2 by experience, named so that no name popup comes first
-	static void LevelTwo()
+	// the truck's (the first slot's) and the buggy's (put under the same driver) weapon and ability screens: each weapon and ability
+	// of the vehicle's size shows with the recipe that builds or upgrades it
+	[Theory]
+	[InlineData(0, "rc_cannon_2 rc_scattermines", "rc_selfrepair_2")]
+	[InlineData(1, "rc_mg_2", "rc_turbo")]
+	public void WeaponAndAbilityScreensShowEachItemTheVehicleCanEquipWithItsRecipe(int garagePanel, string weapons, string abilities)
+	{
+		UICampButtons camp = Camp();
+		camp.VehicleClicked();
+		SingletonMono<UIMap>.Instance.GetComponentInChildren<UIVehicleScrollContent>().GetComponentsInChildren<UIGarageVehiclePanel>()[garagePanel].ChooseClicked();
+		Assert.True(Done());
+		RunFrames(30);
+		ConfigVehicle vehicle = ConfigData.Inst.GetVehicle(StateGarage.Inst.FindByUID(StateConvoy.Inst.Drivers[1].IDVehicle).VehicleID);
+		camp.WeaponClicked();
+		Assert.Equal("garageWeapon", UIShowHide.CurrentLayout);
+		UIGarageItemPanel panel = SingletonMono<UIMap>.Instance.GetComponentInChildren<UIGarageWeaponLayout>().GetComponentInChildren<UIGarageItemPanel>();
+		Assert.Equal(weapons, Recipes(panel, InstallationType.weapon, ConfigData.Inst.Weapons.Values.Where(w => w.Size == vehicle.Size).Select(w => w.ID)));
+		UIShowHide.AuxChangeLayout("back");
+		camp.AbilityClicked();
+		Assert.Equal("garageAbility", UIShowHide.CurrentLayout);
+		panel = SingletonMono<UIMap>.Instance.GetComponentInChildren<UIGarageAbilityLayout>().GetComponentInChildren<UIGarageItemPanel>();
+		Assert.Equal(abilities, Recipes(panel, InstallationType.ability, ConfigData.Inst.Abilities.Values.Where(a => a.Size == vehicle.Size).Select(a => a.ID)));
+	}
+
+	// the panel shown for each item's first level, as the screen shows its top one: the recipe it reads
+	static string Recipes(UIGarageItemPanel panel, InstallationType type, System.Collections.Generic.IEnumerable<string> ids)
+	{
+		return string.Join(" ", ids.Where(id => id.EndsWith(".1")).Select(id => { panel.Init(type, ConfigItem.ParseBaseID(id)); return (string)Field(panel, "m_recipeID"); }));
+	}
+
+	// a level by experience, named so that no name popup comes first
+	static void LevelUp(int xp = 100)
 	{
 		Assert.True(BootToMap());
 		RunFrames(2);
 		GameSetNameCommand.DoIt("Ace" + System.Guid.NewGuid().ToString("N").Substring(0, 6));
-		GameHackGainXP.DoIt(100);
+		GameHackGainXP.DoIt(xp);
 		Assert.True(RunUntil(() => UIShowHide.CurrentLayout == "levelupPopUp"));
+	}
+
+	// the Driver button opens the driver popup only above the third vehicle's level (6): level 6 by 1500 XP, level 7 by 2100
+	[Theory]
+	[InlineData(1500, "camp")]
+	[InlineData(2100, "driverPopup")]
+	public void DriverButtonOpensTheDriverPopupAboveTheThirdVehiclesLevel(int xp, string layout)
+	{
+		LevelUp(xp);
+		SingletonMono<UIMap>.Instance.GetComponentInChildren<UILevelupPopup>().CloseClicked();
+		SingletonMono<UICamp>.Instance.SetSelected(0);
+		UIShowHide.AuxChangeLayout("camp");
+		RunFrames(2);
+		SingletonMonoUI<UICampButtons>.Instance.DriverClicked();
+		Assert.Equal(layout, UIShowHide.CurrentLayout);
+		if (layout == "driverPopup")
+			Assert.Equal(new[] { "Max", "Anna", "Joe" }, SingletonMono<UIMap>.Instance.GetComponentInChildren<UIDriverPopup>().GetComponentsInChildren<UIDriver>().Select(d => d.Name.text));
 	}
 
 	[Fact]
 	public void LevelUpPopupListsWhatTheNewLevelBrings()
 	{
-		LevelTwo();
+		LevelUp();
 		UILevelupPopup popup = SingletonMono<UIMap>.Instance.GetComponentInChildren<UILevelupPopup>();
 		Assert.Equal(new[] { "Joe", "Self Repair" }, popup.GetComponentsInChildren<UILevelUpItem>().Select(i => Text(i, "m_name")));
 		Assert.Equal("2", Text(SingletonMono<UIMap>.Instance.GetComponentInChildren<UIXPLevelsPanel>(), "m_levelText"));
@@ -106,7 +153,7 @@ public class UICampTests : GameTest
 	[Fact]
 	public void PlayerInfoListsTheLeaderboardAndFromLevelTwoTheBattleLogWhichItMarksSeen()
 	{
-		LevelTwo();
+		LevelUp();
 		UIShowHide.AuxChangeLayout("back");
 		SingletonMono<UIMap>.Instance.GetComponentInChildren<UIXPLevelsPanel>().XPClicked();
 		UIPlayerInfo info = SingletonMono<UIMap>.Instance.GetComponentInChildren<UIPlayerInfo>();
