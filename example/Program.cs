@@ -319,6 +319,9 @@ public static class GameScenes
 				UnityEngine.UI.Button button = Child(start.gameObject, "Start", typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>();
 				button.onClick.AddListener(start.ClickStart);
 				Set(start, "m_startButton", button);
+				CombatResultPopup result = Child(go, "ResultPopup", typeof(RectTransform), typeof(CombatResultPopup)).GetComponent<CombatResultPopup>(); // the result's three stars
+				Set(go.GetComponent<CombatUIController>(), "m_combatResultPopup", result);
+				Set(result, "m_stars", Array.ConvertAll(new int[3], i => Child(result.gameObject, "Star" + i, typeof(RectTransform), typeof(UnityEngine.UI.Image)).GetComponent<UnityEngine.UI.Image>()));
 			} });
 		foreach (string bb in new[] { UIPaths.PrefabCombatFriendlyBBIndicator, UIPaths.PrefabCombatEnemyBBIndicator, UIPaths.PrefabCombatFriendlyIndicator, UIPaths.PrefabCombatEnemyIndicator })
 			RegisterPrefab(UIPaths.COMBAT_PREFAB_UI + bb, typeof(RectTransform), typeof(UnityEngine.UI.Image));
@@ -366,6 +369,10 @@ public static class GameScenes
 		RegisterPrefab(UIPaths.COMBAT_PREFAB_WEAPONS + UIPaths.PrefabCombatScatterMine, typeof(CombatMine), typeof(Rigidbody));
 		RegisterPrefab(UIPaths.COMBAT_PREFAB_UI + UIPaths.PrefabCombatAreaIcon, () => Mesh(new GameObject(UIPaths.PrefabCombatAreaIcon), "Standard"));
 		RegisterPrefab(UIPaths.COMBAT_PREFAB_UI + UIPaths.PrefabCombatNewHealthbar, () => { GameObject g = new GameObject(UIPaths.PrefabCombatNewHealthbar); Child(g, UIPaths.ObjectHealthbarFG, typeof(SpriteRenderer)); return g; });
+		// a damaged vehicle's smoke and fire
+		foreach (string ps in new[] { UIPaths.PrefabVehicleStateSmoke, UIPaths.PrefabVehicleStateFire })
+			RegisterPrefab(UIPaths.COMBAT_PREFAB_PARTICLES + ps, typeof(ParticleSystem));
+		RegisterPrefab(UIPaths.COMBAT_PREFAB_UI + UIPaths.PrefabCombatRewardItem, typeof(RectTransform), typeof(CombatRewardItem)); // a reward on the result popup
 	}
 
 	// A combat map asset: locators for both sides, markers, parameters, a sun and flat ground on the Terrain layer.
