@@ -151,4 +151,51 @@ public class CombatTests : GameTest
 		Assert.Equal(new[] { inside }, area.Units);
 		Assert.True(outside.Health < CombatDriverStats.GetVehicleHealth(outside));
 	}
+
+	// the convoy's guns, the enemy's guns, its strikes: through the server's constants and weapon rows
+	[Fact]
+	public void AnEnemyInRangePicksAFriendlyAndItsGunDamagesIt()
+	{
+		StartBattle();
+		CombatVehicle enemy = Units.EnemyVehicles[0];
+		enemy.transform.position = Units.FriendlyVehicles[1].transform.position + new Vector3(0f, 0f, 25f); // driven into range
+		Assert.True(RunUntil(() => enemy.WeaponTarget is CombatVehicle f && !f.Enemy && f.Health < CombatDriverStats.GetVehicleHealth(f), 30f, 1f / 30f, false));
+	}
+
+	[Fact]
+	public void AVehicleBelowHalfHealthSmokesAndFurtherHitsDestroyIt()
+	{
+		StartBattle();
+		CombatVehicle enemy = Units.EnemyVehicles[0];
+		enemy.transform.position = Units.FriendlyVehicles[1].transform.position + new Vector3(0f, 0f, 25f);
+		ParticleSystem smoke = null;
+		Assert.True(RunUntil(() => (smoke = enemy.ParentedEffects.FirstOrDefault()?.GetComponent<ParticleSystem>()) != null && smoke.isPlaying, 30f, 1f / 30f, false));
+		Assert.True(enemy.NormalizedHealth < 0.5f);
+		Assert.True(RunUntil(() => enemy.UnState == CombatUnit.UnitState.Killed, 30f, 1f / 30f, false));
+		Assert.DoesNotContain(LogLines, l => l.StartsWith("[Exception]"));
+	}
+
+	[Fact]
+	public void TheEnemyAIStrikesTheConvoyWithItsArtilleryOrMinesOnItsOwn()
+	{
+		StartBattle(); // both sides where they spawn: out of each other's guns
+		Assert.True(RunUntil(() => Units.EnemyVehicles.Any(v => v.NumAIAbilitiesAvail == 0), 60f, 1f / 30f, false));
+		Assert.True(RunUntil(() => Units.FriendlyVehicles.Any(f => f.Health < CombatDriverStats.GetVehicleHealth(f)), 30f, 1f / 30f, false));
+	}
+
+	[Fact]
+	public void DestroyingTheAmbushWinsTheBattleWithItsStarsAndRewards()
+	{
+		StartBattle();
+		int coins = StateWallet.Inst.Coins;
+		foreach (CombatVehicle enemy in Units.EnemyVehicles)
+			enemy.transform.position = Units.FriendlyVehicles[1].transform.position + new Vector3(0f, 0f, 25f);
+		Assert.True(RunUntil(() => SingletonMono<CombatMain>.Instance.State == CombatMain.CombatState.Finished && GameCommandQueue.Instance.Empty, 60f, 1f / 30f, false));
+		Assert.All(Units.EnemyVehicles, v => Assert.Equal(CombatUnit.UnitState.Killed, v.UnState));
+		Assert.True(RunUntil(() => UnityEngine.Object.FindObjectsOfType<CombatRewardItem>().Length > 0, 10f, 1f / 30f, false)); // the result popup's stars, then its rewards
+		Assert.True(Units.FriendlyVehicles.All(v => v.UnState == CombatUnit.UnitState.Alive));
+		Assert.Null(StatePointsOfInterest.Inst.FindFirstEnemy("n_ambush_1")); // finishBattle won: the server took the battle off the node
+		Assert.True(StateWallet.Inst.Coins > coins); // its rewards
+		Assert.DoesNotContain(LogLines, l => l.StartsWith("[Exception]"));
+	}
 }
