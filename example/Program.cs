@@ -324,9 +324,10 @@ public static class GameScenes
 			RegisterPrefab(UIPaths.COMBAT_PREFAB_UI + bb, typeof(RectTransform), typeof(UnityEngine.UI.Image));
 		foreach (string map in new[] { "map_desert_1", "map_city_1" })
 			RegisterPrefab(UIPaths.BUNDLED_PREFAB_MAPS + map, () => CombatMap(map));
+		RegisterPrefab(UIPaths.COMBAT_PREFABS + "skid_trail", () => Mesh(new GameObject("skid_trail", typeof(CarSkidTrail)), "Standard"));
 		foreach (string veh in new[] { "veh_hq", "veh_truck", "veh_buggy" })
 		{
-			RegisterPrefab(UIPaths.BUNDLED_PREFAB_VEHICLES + veh, () => Turret(new GameObject(veh, typeof(CombatVehicle), typeof(CarPhysics), typeof(CarAIControl), typeof(CarAudio), typeof(Rigidbody)) { layer = LayerMask.NameToLayer(UIPaths.LayerVehicle) }, UIPaths.ObjectLocationTurret));
+			RegisterPrefab(UIPaths.BUNDLED_PREFAB_VEHICLES + veh, () => Vehicle(veh));
 			RegisterPrefab(UIPaths.BUNDLED_VEHICLE_MODELS + veh, () => Mesh(new GameObject("vehicle_" + veh), "Raven/Vehicle-Reflective-Specular"));
 		}
 		foreach (string turret in new[] { "turret_wpn_mg", "turret_wpn_cannon", "turret_wpn_rocket" })
@@ -358,7 +359,8 @@ public static class GameScenes
 		RegisterPrefab(UIPaths.COMBAT_PREFAB_UI + UIPaths.PrefabCombatASTarget, typeof(CombatAirStrikeTarget), typeof(MeshFilter), typeof(MeshRenderer));
 		foreach (string w in new[] { UIPaths.PrefabCombatPlaneBombs, UIPaths.PrefabCombatArtilleryStrike })
 			RegisterPrefab(UIPaths.COMBAT_PREFAB_WEAPONS + w, () => { GameObject g = new GameObject(w, typeof(CombatWeapon)); Set(g.GetComponent<CombatWeapon>(), "m_cwType", w == UIPaths.PrefabCombatPlaneBombs ? CombatWeapon.CWType.Bomb : CombatWeapon.CWType.ArtilleryStrike); return g; });
-		RegisterPrefab(UIPaths.COMBAT_PREFAB_WEAPONS + "ammo_shell", () => { GameObject g = Mesh(new GameObject("ammo_shell", typeof(CombatArtilleryShell), typeof(Rigidbody)), "Standard"); Child(g, UIPaths.ObjectParticleTrail, typeof(ParticleSystem)); return g; });
+		// a shell flies by its own code: its rigidbody has no gravity until a gas canister lands (its code turns gravity on)
+		RegisterPrefab(UIPaths.COMBAT_PREFAB_WEAPONS + "ammo_shell", () => { GameObject g = Mesh(new GameObject("ammo_shell", typeof(CombatArtilleryShell), typeof(Rigidbody)), "Standard"); g.GetComponent<Rigidbody>().useGravity = false; Child(g, UIPaths.ObjectParticleTrail, typeof(ParticleSystem)); return g; });
 		foreach (string ui in new[] { UIPaths.PrefabCombatAbilityText, UIPaths.PrefabCombatIncoming, UIPaths.PrefabCombatOutOfRange })
 			RegisterPrefab(UIPaths.COMBAT_PREFAB_UI + ui, typeof(RectTransform), typeof(UnityEngine.UI.Text));
 		// scatter mines: their launcher, the mines it scatters; a combat area's icon; a unit's health bar with its fill
@@ -387,6 +389,22 @@ public static class GameScenes
 		heal.m_size = new Vector2(8f, 8f);
 		heal.transform.position = new Vector3(130f, 0f, 100f);
 		return map;
+	}
+
+	// a vehicle: its rigidbody and box (CarPhysics requires them), four wheels (the front two steer) under it, the turret's place on top, its skid trail
+	static GameObject Vehicle(string name)
+	{
+		GameObject go = Turret(new GameObject(name, typeof(CombatVehicle), typeof(CarPhysics), typeof(CarAIControl), typeof(CarAudio)) { layer = LayerMask.NameToLayer(UIPaths.LayerVehicle) }, UIPaths.ObjectLocationTurret);
+		BoxCollider box = go.GetComponent<BoxCollider>();
+		box.size = new Vector3(2.4f, 1.6f, 4.8f);
+		box.center = new Vector3(0f, 0.8f, 0f);
+		go.transform.Find(UIPaths.ObjectLocationTurret).localPosition = new Vector3(0f, 1.4f, 0f);
+		for (int i = 0; i < 4; i++)
+			Child(go, "wheel_" + (i + 1)).transform.localPosition = new Vector3(i % 2 == 0 ? -1.1f : 1.1f, 0f, i < 2 ? 1.6f : -1.6f);
+		Set(go.GetComponent<CarPhysics>(), "m_wheelRadius", 0.4f);
+		Set(go.GetComponent<CombatVehicle>(), "m_radius", box.size.z / 2f); // the room its path keeps (at the code's 10 the AI's path searches flood and never end)
+		Set(go.GetComponent<CarPhysics>(), "m_prefabSkidTrail", Resources.Load<GameObject>(UIPaths.COMBAT_PREFABS + "skid_trail").transform);
+		return go;
 	}
 
 	// a part with its muzzle (a vehicle's turret place, a turret's vertical part)

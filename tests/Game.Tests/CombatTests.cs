@@ -69,7 +69,7 @@ public class CombatTests : GameTest
 	}
 
 	[Fact]
-	public void DraggingFromAFriendlyVehicleRoutesItAndPathFindingFindsAWayThere()
+	public void DraggingFromAFriendlyVehicleRoutesItAndItDrivesThere()
 	{
 		StartBattle();
 		CombatVehicle v = Units.FriendlyVehicles.First(u => u.Type == UnitType.Vehicle);
@@ -85,11 +85,7 @@ public class CombatTests : GameTest
 		Assert.Same(v, SingletonMono<CombatInput>.Instance.Selected);
 		Assert.True(v.Route.HasRoute);
 		Assert.True(v.Route.GetEnd().XZDistance(target) < CombatRoute.SegLength * 2f); // the route runs to the finger's end
-		PathClient pc = SingletonMono<PathManager>.Instance.RegisterClient(v, 10f, v.Radius, false, true, true); // path finding gives a way there
-		pc.SetupSearch(target);
-		for (int n = 0; n < 1000 && pc.Result == PathAgent.PathResult.Running; n++)
-			pc.ExecuteImmediateSearch();
-		Assert.Equal(PathAgent.PathResult.Success, pc.Result);
+		Assert.True(RunUntil(() => v.transform.position.XZDistance(target) < CombatRoute.SegLength * 2f, 20f, 1f / 30f, false)); // and the vehicle drives it there
 	}
 
 	[Fact]

@@ -1,4 +1,5 @@
-// Stand-in for Unity's colliders, rigidbodies and physics queries: forces are kept, not simulated; ray and sphere
+// Stand-in for Unity's colliders, rigidbodies and physics queries: each physics step moves the rigidbodies on active objects
+// by the forces and torques added to them since the last (plain rigid-body motion, no collisions); ray and sphere
 // queries are answered from the enabled box, sphere and capsule colliders on active objects, in world space.
 using System.Collections.Generic;
 
@@ -90,15 +91,37 @@ namespace UnityEngine
         public Vector3 worldCenterOfMass => transform.TransformPoint(centerOfMass);
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
-        // Forces are taken and not simulated.
-        public void AddForce(Vector3 force) { }
-        public void AddTorque(Vector3 torque) { }
-        public void AddRelativeTorque(Vector3 torque) { }
-        public void AddForceAtPosition(Vector3 force, Vector3 position) { }
+        Vector3 m_force, m_torque;
+        public void AddForce(Vector3 force) { m_force += force; }
+        public void AddTorque(Vector3 torque) { m_torque += torque; }
+        public void AddRelativeTorque(Vector3 torque) { m_torque += transform.rotation * torque; }
+        public void AddForceAtPosition(Vector3 force, Vector3 position) { m_force += force; m_torque += Vector3.Cross(position - worldCenterOfMass, force); }
         public void AddExplosionForce(float force, Vector3 position, float radius, float upwardsModifier = 0f) { }
         public Vector3 GetPointVelocity(Vector3 worldPoint) => velocity + Vector3.Cross(angularVelocity, worldPoint - worldCenterOfMass);
         public void MovePosition(Vector3 position) { transform.position = position; }
         public void MoveRotation(Quaternion rotation) { transform.rotation = rotation; }
+
+        // One explicit step: the summed force and gravity change the velocity, the summed torque (through the inertia of the
+        // body's box, a unit box without one) the angular velocity, each less its drag; the centre of mass moves and the body
+        // turns about it. A kinematic body does not move.
+        internal void Step(float dt)
+        {
+            if (!isKinematic)
+            {
+                velocity = (velocity + (m_force / mass + (useGravity ? Physics.gravity : Vector3.zero)) * dt) * Mathf.Clamp01(1f - drag * dt);
+                var box = GetComponent<BoxCollider>();
+                var s = box != null ? Vector3.Scale(box.size, transform.lossyScale) : Vector3.one;
+                var inertia = new Vector3(s.y * s.y + s.z * s.z, s.x * s.x + s.z * s.z, s.x * s.x + s.y * s.y) * (mass / 12f);
+                var r = transform.rotation;
+                var t = Quaternion.Inverse(r) * m_torque;
+                angularVelocity = (angularVelocity + r * new Vector3(t.x / inertia.x, t.y / inertia.y, t.z / inertia.z) * dt) * Mathf.Clamp01(1f - angularDrag * dt);
+                var com = worldCenterOfMass + velocity * dt;
+                float w = angularVelocity.magnitude;
+                if (w > 0f) transform.rotation = Quaternion.AngleAxis(w * dt * Mathf.Rad2Deg, angularVelocity / w) * r;
+                transform.position += com - worldCenterOfMass;
+            }
+            m_force = m_torque = Vector3.zero;
+        }
     }
 
     public partial struct ContactPoint
@@ -131,6 +154,12 @@ namespace UnityEngine
     {
         public const int DefaultRaycastLayers = ~(1 << 2);
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
+
+        // The physics step's motion, after the behaviours' FixedUpdate.
+        internal static void Simulate()
+        {
+            foreach (var rb in Object.FindObjectsOfType<Rigidbody>()) rb.Step(Time.fixedDeltaTime);
+        }
 
         // The shapes a query looks at: enabled colliders on active objects whose layer is in the mask (triggers too).
         static IEnumerable<(Collider, PhysicsShape)> Candidates(int layerMask)

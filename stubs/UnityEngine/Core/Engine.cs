@@ -220,6 +220,7 @@ namespace UnityEngine
 				try
 				{
 					Broadcast("FixedUpdate");
+					Physics.Simulate();
 					Physics.Triggers();
 					RunCoroutines(Phase.Fixed);
 				}
