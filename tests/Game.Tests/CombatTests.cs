@@ -48,9 +48,8 @@ public class CombatTests : GameTest
 	{
 		StartBattle();
 		Assert.NotEmpty(Units.FriendlyVehicles);
-		CombatVehicle enemy = Units.EnemyVehicles.First();
-		enemy.transform.position = Units.FriendlyVehicles[1].transform.position + new Vector3(0f, 0f, 25f); // driven into range (the physics stand-in moves nothing)
-		Assert.True(RunUntil(() => enemy.Health < CombatDriverStats.GetVehicleHealth(enemy), 30f, 1f / 30f, false)); // the convoy's guns find it, fire and hit
+		CombatVehicle[] enemies = Units.EnemyVehicles.ToArray();
+		Assert.True(RunUntil(() => enemies.Any(e => e.Health < CombatDriverStats.GetVehicleHealth(e)), 30f, 1f / 30f, false)); // they drive into range; the convoy's guns find one, fire and hit
 	}
 
 	[Fact]
@@ -89,13 +88,15 @@ public class CombatTests : GameTest
 	}
 
 	[Fact]
-	public void TheEnemyAIOrdersItsVehiclesTowardsTheClosestFriendly()
+	public void TheEnemyAIOrdersItsVehiclesTowardsTheClosestFriendlyAndTheyDriveThere()
 	{
 		StartBattle();
 		CAIDrive[] drives = UnityEngine.Object.FindObjectsOfType<CAIDrive>();
 		Assert.NotEmpty(drives);
 		Func<Vector3, float> closest = p => Units.FriendlyVehicles.Min(f => f.transform.position.XZDistance(p));
+		float[] from = drives.Select(d => closest(d.Vehicle.transform.position)).ToArray();
 		Assert.True(RunUntil(() => drives.All(d => d.DrvState == CAIDrive.DriveState.WaitingForPath && closest(d.DrvTarget) < closest(d.Vehicle.transform.position) - 20f), 10f, 1f / 30f, false));
+		Assert.True(RunUntil(() => drives.Select((d, i) => closest(d.Vehicle.transform.position) < from[i] - 20f).All(b => b), 20f, 1f / 30f, false)); // each gets a path and drives it
 	}
 
 	[Fact]
