@@ -48,9 +48,8 @@ public class CombatTests : GameTest
 	{
 		StartBattle();
 		Assert.NotEmpty(Units.FriendlyVehicles);
-		CombatVehicle enemy = Units.EnemyVehicles.First();
-		enemy.transform.position = Units.FriendlyVehicles[1].transform.position + new Vector3(0f, 0f, 25f); // driven into range (the physics stand-in moves nothing)
-		Assert.True(RunUntil(() => enemy.Health < CombatDriverStats.GetVehicleHealth(enemy), 30f, 1f / 30f, false)); // the convoy's guns find it, fire and hit
+		CombatVehicle[] enemies = Units.EnemyVehicles.ToArray();
+		Assert.True(RunUntil(() => enemies.Any(e => e.Health < CombatDriverStats.GetVehicleHealth(e)), 30f, 1f / 30f, false)); // they drive into range; the convoy's guns find one, fire and hit
 	}
 
 	[Fact]
@@ -69,7 +68,7 @@ public class CombatTests : GameTest
 	}
 
 	[Fact]
-	public void DraggingFromAFriendlyVehicleRoutesItAndPathFindingFindsAWayThere()
+	public void DraggingFromAFriendlyVehicleRoutesItAndItDrivesThere()
 	{
 		StartBattle();
 		CombatVehicle v = Units.FriendlyVehicles.First(u => u.Type == UnitType.Vehicle);
@@ -85,21 +84,19 @@ public class CombatTests : GameTest
 		Assert.Same(v, SingletonMono<CombatInput>.Instance.Selected);
 		Assert.True(v.Route.HasRoute);
 		Assert.True(v.Route.GetEnd().XZDistance(target) < CombatRoute.SegLength * 2f); // the route runs to the finger's end
-		PathClient pc = SingletonMono<PathManager>.Instance.RegisterClient(v, 10f, v.Radius, false, true, true); // path finding gives a way there
-		pc.SetupSearch(target);
-		for (int n = 0; n < 1000 && pc.Result == PathAgent.PathResult.Running; n++)
-			pc.ExecuteImmediateSearch();
-		Assert.Equal(PathAgent.PathResult.Success, pc.Result);
+		Assert.True(RunUntil(() => v.transform.position.XZDistance(target) < CombatRoute.SegLength * 2f, 20f, 1f / 30f, false)); // and the vehicle drives it there
 	}
 
 	[Fact]
-	public void TheEnemyAIOrdersItsVehiclesTowardsTheClosestFriendly()
+	public void TheEnemyAIOrdersItsVehiclesTowardsTheClosestFriendlyAndTheyDriveThere()
 	{
 		StartBattle();
 		CAIDrive[] drives = UnityEngine.Object.FindObjectsOfType<CAIDrive>();
 		Assert.NotEmpty(drives);
 		Func<Vector3, float> closest = p => Units.FriendlyVehicles.Min(f => f.transform.position.XZDistance(p));
+		float[] from = drives.Select(d => closest(d.Vehicle.transform.position)).ToArray();
 		Assert.True(RunUntil(() => drives.All(d => d.DrvState == CAIDrive.DriveState.WaitingForPath && closest(d.DrvTarget) < closest(d.Vehicle.transform.position) - 20f), 10f, 1f / 30f, false));
+		Assert.True(RunUntil(() => drives.Select((d, i) => closest(d.Vehicle.transform.position) < from[i] - 20f).All(b => b), 20f, 1f / 30f, false)); // each gets a path and drives it
 	}
 
 	[Fact]
