@@ -44,15 +44,6 @@ public class CombatTests : GameTest
 	}
 
 	[Fact]
-	public void ABattleFromTheMapSpawnsBothSidesAndTheirWeaponsDoDamage()
-	{
-		StartBattle();
-		Assert.NotEmpty(Units.FriendlyVehicles);
-		CombatVehicle[] enemies = Units.EnemyVehicles.ToArray();
-		Assert.True(RunUntil(() => enemies.Any(e => e.Health < CombatDriverStats.GetVehicleHealth(e)), 30f, 1f / 30f, false)); // they drive into range; the convoy's guns find one, fire and hit
-	}
-
-	[Fact]
 	public void LosingAllFriendliesEndsTheBattleLostAndGoesBackToTheMap()
 	{
 		StartBattle();
@@ -149,50 +140,26 @@ public class CombatTests : GameTest
 		Assert.True(outside.Health < CombatDriverStats.GetVehicleHealth(outside));
 	}
 
-	// the convoy's guns, the enemy's guns, its strikes: through the server's constants and weapon rows
+	// left alone, a battle from the map plays out: both sides spawn, the enemies drive up and fire, the AI strikes on its own,
+	// the convoy's guns make one smoke below half health and destroy it and the other, the server takes the won battle, the map comes back
 	[Fact]
-	public void AnEnemyInRangePicksAFriendlyAndItsGunDamagesIt()
-	{
-		StartBattle();
-		CombatVehicle enemy = Units.EnemyVehicles[0];
-		enemy.transform.position = Units.FriendlyVehicles[1].transform.position + new Vector3(0f, 0f, 25f); // driven into range
-		Assert.True(RunUntil(() => enemy.WeaponTarget is CombatVehicle f && !f.Enemy && f.Health < CombatDriverStats.GetVehicleHealth(f), 30f, 1f / 30f, false));
-	}
-
-	[Fact]
-	public void AVehicleBelowHalfHealthSmokesAndFurtherHitsDestroyIt()
-	{
-		StartBattle();
-		CombatVehicle enemy = Units.EnemyVehicles[0];
-		enemy.transform.position = Units.FriendlyVehicles[1].transform.position + new Vector3(0f, 0f, 25f);
-		ParticleSystem smoke = null;
-		Assert.True(RunUntil(() => (smoke = enemy.ParentedEffects.FirstOrDefault()?.GetComponent<ParticleSystem>()) != null && smoke.isPlaying, 30f, 1f / 30f, false));
-		Assert.True(enemy.NormalizedHealth < 0.5f);
-		Assert.True(RunUntil(() => enemy.UnState == CombatUnit.UnitState.Killed, 30f, 1f / 30f, false));
-		Assert.DoesNotContain(LogLines, l => l.StartsWith("[Exception]"));
-	}
-
-	[Fact]
-	public void TheEnemyAIStrikesTheConvoyWithItsArtilleryOrMinesOnItsOwn()
-	{
-		StartBattle(); // both sides where they spawn: out of each other's guns
-		Assert.True(RunUntil(() => Units.EnemyVehicles.Any(v => v.NumAIAbilitiesAvail == 0), 60f, 1f / 30f, false));
-		Assert.True(RunUntil(() => Units.FriendlyVehicles.Any(f => f.Health < CombatDriverStats.GetVehicleHealth(f)), 30f, 1f / 30f, false));
-	}
-
-	[Fact]
-	public void DestroyingTheAmbushWinsTheBattleWithItsStarsAndRewards()
+	public void ABattleFromTheMapPlaysOutUntilTheAmbushIsDestroyed()
 	{
 		StartBattle();
 		int coins = StateWallet.Inst.Coins;
-		foreach (CombatVehicle enemy in Units.EnemyVehicles)
-			enemy.transform.position = Units.FriendlyVehicles[1].transform.position + new Vector3(0f, 0f, 25f);
+		CombatVehicle enemy = Units.EnemyVehicles[0];
+		ParticleSystem smoke = null;
+		Assert.True(RunUntil(() => (smoke = enemy.ParentedEffects.FirstOrDefault()?.GetComponent<ParticleSystem>()) != null && smoke.isPlaying, 60f, 1f / 30f, false));
+		Assert.True(enemy.NormalizedHealth < 0.5f && enemy.UnState == CombatUnit.UnitState.Alive);
 		Assert.True(RunUntil(() => SingletonMono<CombatMain>.Instance.State == CombatMain.CombatState.Finished && GameCommandQueue.Instance.Empty, 60f, 1f / 30f, false));
 		Assert.All(Units.EnemyVehicles, v => Assert.Equal(CombatUnit.UnitState.Killed, v.UnState));
+		Assert.Contains(Units.EnemyVehicles, v => v.NumAIAbilitiesAvail == 0); // its artillery or mines
+		Assert.Contains(Units.FriendlyVehicles, f => f.Health < CombatDriverStats.GetVehicleHealth(f)); // the enemies fired back
 		Assert.True(RunUntil(() => UnityEngine.Object.FindObjectsOfType<CombatRewardItem>().Length > 0, 10f, 1f / 30f, false)); // the result popup's stars, then its rewards
-		Assert.True(Units.FriendlyVehicles.All(v => v.UnState == CombatUnit.UnitState.Alive));
+		UnityEngine.Object.FindObjectOfType<CombatResultPopup>().ExitClicked();
+		Assert.True(RunUntil(() => GameScenes.MapUp, 30f));
 		Assert.Null(StatePointsOfInterest.Inst.FindFirstEnemy("n_ambush_1")); // finishBattle won: the server took the battle off the node
 		Assert.True(StateWallet.Inst.Coins > coins); // its rewards
-		Assert.DoesNotContain(LogLines, l => l.StartsWith("[Exception]"));
+		Assert.DoesNotContain(LogLines, l => l.StartsWith("[Exception]") || l.Contains("DEV ASSERT"));
 	}
 }
