@@ -264,7 +264,7 @@ partial class Server
 		case "completeMissionTask":
 		{
 			JsonObject m = Mission(st, Str(cmd, "missionUid"));
-			string[] tasks = Str(Row("Missions", Str(m, "missionId")), "Tasks").Split(',');
+			string[] tasks = Tasks(m);
 			JsonObject task = Int(m, "currentTask") < tasks.Length ? Row("Tasks", tasks[Int(m, "currentTask")].Trim()) : null;
 			List<(string id, int amount)> needs = Pairs(Str(task, "ItemReqs")); // a delivery: the convoy brings them to the task's location
 			if (needs.Count > 0 && Str(convoy, "currentNode") != Str(task, "Location")) throw new Refusal("the convoy is not at " + Str(task, "Location"));
@@ -365,7 +365,7 @@ partial class Server
 				st["battles_won"] = Int(st, "battles_won") + 1; // an Achievements counter
 				foreach (JsonNode m in Arr(st, "missions"))
 				{
-					string[] tasks = Str(Row("Missions", Str(m, "missionId")), "Tasks").Split(',');
+					string[] tasks = Tasks(m);
 					int current = Int(m, "currentTask");
 					if (current < tasks.Length && Str(Row("Tasks", tasks[current].Trim()), "BattleReq") == Str(poi, "battleId"))
 					{
@@ -428,6 +428,12 @@ partial class Server
 	static JsonObject Mission(JsonObject st, string uid)
 	{
 		return Find(Arr(st, "missions"), "uid", uid) ?? throw new Refusal("no mission " + uid);
+	}
+
+	// a mission's task ids, in order
+	string[] Tasks(JsonNode mission)
+	{
+		return Str(Row("Missions", Str(mission, "missionId")), "Tasks").Split(',');
 	}
 
 	JsonObject Production(JsonObject poi)
