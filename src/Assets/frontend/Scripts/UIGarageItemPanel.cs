@@ -165,7 +165,7 @@ public class UIGarageItemPanel : MonoBehaviour
             if ((state & ConfigItem.ItemState.Locked) != 0 && (state & ConfigItem.ItemState.Have) == 0)
             {
                 ConfigItem item = ConfigData.Inst.GetItem(itemID);
-                m_cantChooseLockLevelText.text = LS.Format(item.MinimumLevel.ToString());
+                m_cantChooseLockLevelText.text = item.MinimumLevel.ToString();
             }
         }
         else
@@ -258,13 +258,13 @@ public class UIGarageItemPanel : MonoBehaviour
                 {
                     m_nextUpgradeLabel.SetActive(true);
                     ConfigItem item = ConfigData.Inst.GetItem(itemID);
-                    m_nextUpgradeText.text = LS.Format("" + item.MinimumLevel);
+                    m_nextUpgradeText.text = "" + item.MinimumLevel;
                 }
                 else
                 {
                     m_nextBuildLabel.SetActive(true);
                     ConfigItem item = ConfigData.Inst.GetItem(itemID);
-                    m_nextBuildText.text = LS.Format("" + item.MinimumLevel);
+                    m_nextBuildText.text = "" + item.MinimumLevel;
                 }
             }
             else if ((state & ConfigItem.ItemState.BuildMissingRes) != 0)
@@ -316,8 +316,8 @@ public class UIGarageItemPanel : MonoBehaviour
                     UnityEngine.Object.DestroyImmediate(m_energyCosts.transform.GetChild(i).gameObject);
                 }
 
-                ConfigRecipe recipe = ConfigData.Inst.GetRecipe(m_recipeID);
-                ConfigRecipeItem recipeItem = recipe.GetAbilityOutput();
+                ConfigRecipe recipe = string.IsNullOrEmpty(m_recipeID) ? null : ConfigData.Inst.GetRecipe(m_recipeID);
+                ConfigRecipeItem recipeItem = (recipe != null) ? recipe.GetAbilityOutput() : null;
                 if (recipeItem != null)
                 {
                     ConfigItem updatedItem = ConfigData.Inst.GetItem(recipeItem.m_resourceID);
@@ -348,8 +348,8 @@ public class UIGarageItemPanel : MonoBehaviour
                 m_configWeapon = wpn;
                 m_statUpgradeItem[0].Amount.text = string.Empty;
 
-                ConfigRecipe recipe = ConfigData.Inst.GetRecipe(m_recipeID);
-                ConfigRecipeItem recipeItem = recipe.GetWeaponOutput();
+                ConfigRecipe recipe = string.IsNullOrEmpty(m_recipeID) ? null : ConfigData.Inst.GetRecipe(m_recipeID);
+                ConfigRecipeItem recipeItem = (recipe != null) ? recipe.GetWeaponOutput() : null;
                 if (recipeItem != null)
                 {
                     ConfigItem updatedItem = ConfigData.Inst.GetItem(recipeItem.m_resourceID);
