@@ -37,6 +37,7 @@ public class UICampTests : GameTest
 		UICampButtons camp = Camp();
 		Assert.Equal("Truck", Text(camp, "m_vehicleNameText"));
 		Assert.Equal("Anna", Text(camp, "m_driverName"));
+		Assert.Equal("Accuracy +10%", Text(camp, "m_driverStat"));
 		Assert.Single(camp.Healthbars.GetComponentsInChildren<UICampHealthbar>()); // the commander's truck has none
 		Assert.Equal("2", SingletonMono<UICamp>.Instance.IndicatorsContainer.GetComponentInChildren<UICampVehicleLevel>().Level.text); // the third slot opens at level 2
 		Tap(UnityEngine.Screen.width * 0.9f);
@@ -83,11 +84,11 @@ public class UICampTests : GameTest
 	}
 
 	// the truck's (the first slot's) and the buggy's (put under the same driver) weapon and ability screens: each weapon and ability
-	// of the vehicle's size shows with the recipe that builds or upgrades it
+	// of the vehicle's size shows with the recipe that builds or upgrades it; the weapon's next level is locked, its label shows the level
 	[Theory]
-	[InlineData(0, "rc_cannon_2 rc_scattermines", "rc_selfrepair_2")]
-	[InlineData(1, "rc_mg_2", "rc_turbo")]
-	public void WeaponAndAbilityScreensShowEachItemTheVehicleCanEquipWithItsRecipe(int garagePanel, string weapons, string abilities)
+	[InlineData(0, "rc_cannon_2 rc_scattermines", "rc_selfrepair_2", "4")]
+	[InlineData(1, "rc_mg_2", "rc_turbo", "2")]
+	public void WeaponAndAbilityScreensShowEachItemTheVehicleCanEquipWithItsRecipe(int garagePanel, string weapons, string abilities, string unlockLevel)
 	{
 		UICampButtons camp = Camp();
 		camp.VehicleClicked();
@@ -98,12 +99,62 @@ public class UICampTests : GameTest
 		camp.WeaponClicked();
 		Assert.Equal("garageWeapon", UIShowHide.CurrentLayout);
 		UIGarageItemPanel panel = SingletonMono<UIMap>.Instance.GetComponentInChildren<UIGarageWeaponLayout>().GetComponentInChildren<UIGarageItemPanel>();
+		Assert.Equal(unlockLevel, Text(panel, "m_nextUpgradeText"));
 		Assert.Equal(weapons, Recipes(panel, InstallationType.weapon, ConfigData.Inst.Weapons.Values.Where(w => w.Size == vehicle.Size).Select(w => w.ID)));
 		UIShowHide.AuxChangeLayout("back");
 		camp.AbilityClicked();
 		Assert.Equal("garageAbility", UIShowHide.CurrentLayout);
 		panel = SingletonMono<UIMap>.Instance.GetComponentInChildren<UIGarageAbilityLayout>().GetComponentInChildren<UIGarageItemPanel>();
 		Assert.Equal(abilities, Recipes(panel, InstallationType.ability, ConfigData.Inst.Abilities.Values.Where(a => a.Size == vehicle.Size).Select(a => a.ID)));
+		Assert.Empty(LogLines.Where(l => l.Contains("DEV ASSERT") || l.StartsWith("[Exception]")));
+	}
+
+	// an upgrade started in the workshop and finished there with premium (at level 7, past the camp's tutorials), then the camp's screen
+	// for it: the item at its top level shows with its description and stats and no upgrade figure, as no recipe leads above it, and is chosen
+	[Theory]
+	[InlineData(0, "veh_truck.", "rc_selfrepair_2", "abi_selfrepair.2")]
+	[InlineData(1, "veh_buggy.", "rc_mg_2", "wpn_mg.2")]
+	public void AnItemAtItsTopLevelShowsWithoutAnUpgradeAndIsChosen(int garagePanel, string vehicle, string recipe, string item)
+	{
+		LevelUp(2100);
+		SingletonMono<UIMap>.Instance.GetComponentInChildren<UILevelupPopup>().CloseClicked();
+		SingletonMono<UICamp>.Instance.SetSelected(0);
+		UIShowHide.AuxChangeLayout("camp");
+		RunFrames(2);
+		UICampButtons camp = SingletonMonoUI<UICampButtons>.Instance;
+		camp.VehicleClicked();
+		SingletonMono<UIMap>.Instance.GetComponentInChildren<UIVehicleScrollContent>().GetComponentsInChildren<UIGarageVehiclePanel>()[garagePanel].ChooseClicked();
+		GameHackSummonResources.DoIt(10);
+		Assert.True(Done());
+		UIShowHide.AuxChangeLayout("workshop");
+		UIWorkshopPanel workshop = SingletonMono<UIMap>.Instance.GetComponentInChildren<UIWorkshopLayout>().GetComponentsInChildren<UIWorkshopPanel>().Single(p => (string)Field(p, "m_vehicleBaseID") == vehicle);
+		bool ability = ConfigData.Inst.IsAnAbility(item);
+		if (ability) workshop.AbilityClicked(); else workshop.WeaponClicked();
+		Assert.Equal(recipe, Field(workshop, "m_recipeID"));
+		workshop.ConfirmClicked();
+		Assert.True(RunUntil(() => StateCrafting.Inst.Recipes.Count == 1 && !StateCrafting.Inst.Recipes[0].UID.StartsWith(GameStartRecipeCommand.HackPrefix)));
+		workshop.GetNowClicked();
+		SingletonMono<UIMap>.Instance.GetComponentInChildren<UIUsePremiumPopup>().BuyClicked();
+		Assert.True(RunUntil(() => UIShowHide.CurrentLayout == "collectPopUp"));
+		SingletonMonoUI<UICollectPopup>.Instance.CloseClicked();
+		Assert.True(Done());
+		SingletonMono<UICamp>.Instance.SetSelected(0);
+		UIShowHide.AuxChangeLayout("camp");
+		RunFrames(2);
+		if (ability) camp.AbilityClicked(); else camp.WeaponClicked();
+		RunFrames(2);
+		UIGarageItemPanel panel = SingletonMono<UIMap>.Instance.GetComponentInChildren<UIGarageItemPanel>();
+		Assert.Equal(LS.Get(ConfigData.Inst.GetItem(item).Text), Text(panel, "m_text"));
+		Assert.Equal(LS.Get(ConfigData.Inst.GetItem(item).Description), Text(panel, "m_desc"));
+		Assert.True(((GameObject)Field(panel, ability ? "m_energyCosts" : "m_statsGroup")).activeSelf);
+		Assert.Equal(ability ? "" : ((int)ConfigData.Inst.GetWeapon(item).HitForce).ToString(), Text(panel, "m_dmgText"));
+		Assert.False(((UIStatUpgradeItem[])Field(panel, "m_statUpgradeItem"))[0].gameObject.activeSelf);
+		Assert.Empty(LogLines.Where(l => l.Contains("DEV ASSERT") || l.StartsWith("[Exception]")));
+		panel.SelectClicked();
+		Assert.Equal("camp", UIShowHide.CurrentLayout);
+		Assert.True(Done());
+		StateVehicle equipped = StateGarage.Inst.FindByID(UIGarageVehiclePanel.SelectedVehicleID);
+		Assert.Equal(item, ability ? equipped.GetEquipedAbility() : equipped.GetEquipedWeapon());
 	}
 
 	// the panel shown for each item's first level, as the screen shows its top one: the recipe it reads
@@ -136,7 +187,7 @@ public class UICampTests : GameTest
 		SingletonMonoUI<UICampButtons>.Instance.DriverClicked();
 		Assert.Equal(layout, UIShowHide.CurrentLayout);
 		if (layout == "driverPopup")
-			Assert.Equal(new[] { "Max", "Anna", "Joe" }, SingletonMono<UIMap>.Instance.GetComponentInChildren<UIDriverPopup>().GetComponentsInChildren<UIDriver>().Select(d => d.Name.text));
+			Assert.Equal(new[] { "Max Speed +10%", "Anna Accuracy +10%", "Joe Armor +5" }, SingletonMono<UIMap>.Instance.GetComponentInChildren<UIDriverPopup>().GetComponentsInChildren<UIDriver>().Select(d => d.Name.text + " " + d.Stat.text));
 	}
 
 	[Fact]
