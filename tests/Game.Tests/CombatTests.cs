@@ -160,6 +160,6 @@ public class CombatTests : GameTest
 		Assert.True(RunUntil(() => GameScenes.MapUp, 30f));
 		Assert.Null(StatePointsOfInterest.Inst.FindFirstEnemy("n_ambush_1")); // finishBattle won: the server took the battle off the node
 		Assert.True(StateWallet.Inst.Coins > coins); // its rewards
-		Assert.DoesNotContain(LogLines, l => l.StartsWith("[Exception]") || l.Contains("DEV ASSERT"));
+		AssertLogClean();
 	}
 }

@@ -65,6 +65,9 @@ public abstract class GameTest : IDisposable
 		return screen;
 	}
 
+	// the engine's log holds no exception and no DEV ASSERT
+	protected static void AssertLogClean() { Assert.DoesNotContain(EngineHost.LogLines, l => l.StartsWith("[Exception]") || l.Contains("DEV ASSERT")); }
+
 	// a part's private field, as the scene file sets it
 	protected static object Field(object o, string name) { return o.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(o); }
 

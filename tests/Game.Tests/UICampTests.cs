@@ -11,11 +11,17 @@ public class UICampTests : GameTest
 
 	static bool Done() { return RunUntil(() => !GameCommandQueue.Instance.HasCommands()); }
 
-	// the camp on the first driver's slot, as UIDriverButtons.SelectClicked opens it
+	// the camp on the first driver's slot after the start
 	static UICampButtons Camp()
 	{
 		Assert.True(BootToMap());
 		RunFrames(2);
+		return OpenCamp();
+	}
+
+	// the camp on the first driver's slot, as UIDriverButtons.SelectClicked opens it
+	static UICampButtons OpenCamp()
+	{
 		SingletonMono<UICamp>.Instance.SetSelected(0);
 		UIShowHide.AuxChangeLayout("camp");
 		RunFrames(2);
@@ -106,7 +112,7 @@ public class UICampTests : GameTest
 		Assert.Equal("garageAbility", UIShowHide.CurrentLayout);
 		panel = SingletonMono<UIMap>.Instance.GetComponentInChildren<UIGarageAbilityLayout>().GetComponentInChildren<UIGarageItemPanel>();
 		Assert.Equal(abilities, Recipes(panel, InstallationType.ability, ConfigData.Inst.Abilities.Values.Where(a => a.Size == vehicle.Size).Select(a => a.ID)));
-		Assert.Empty(LogLines.Where(l => l.Contains("DEV ASSERT") || l.StartsWith("[Exception]")));
+		AssertLogClean();
 	}
 
 	// an upgrade started in the workshop and finished there with premium (at level 7, past the camp's tutorials), then the camp's screen
@@ -118,10 +124,7 @@ public class UICampTests : GameTest
 	{
 		LevelUp(2100);
 		SingletonMono<UIMap>.Instance.GetComponentInChildren<UILevelupPopup>().CloseClicked();
-		SingletonMono<UICamp>.Instance.SetSelected(0);
-		UIShowHide.AuxChangeLayout("camp");
-		RunFrames(2);
-		UICampButtons camp = SingletonMonoUI<UICampButtons>.Instance;
+		UICampButtons camp = OpenCamp();
 		camp.VehicleClicked();
 		SingletonMono<UIMap>.Instance.GetComponentInChildren<UIVehicleScrollContent>().GetComponentsInChildren<UIGarageVehiclePanel>()[garagePanel].ChooseClicked();
 		GameHackSummonResources.DoIt(10);
@@ -138,9 +141,7 @@ public class UICampTests : GameTest
 		Assert.True(RunUntil(() => UIShowHide.CurrentLayout == "collectPopUp"));
 		SingletonMonoUI<UICollectPopup>.Instance.CloseClicked();
 		Assert.True(Done());
-		SingletonMono<UICamp>.Instance.SetSelected(0);
-		UIShowHide.AuxChangeLayout("camp");
-		RunFrames(2);
+		OpenCamp();
 		if (ability) camp.AbilityClicked(); else camp.WeaponClicked();
 		RunFrames(2);
 		UIGarageItemPanel panel = SingletonMono<UIMap>.Instance.GetComponentInChildren<UIGarageItemPanel>();
@@ -149,7 +150,7 @@ public class UICampTests : GameTest
 		Assert.True(((GameObject)Field(panel, ability ? "m_energyCosts" : "m_statsGroup")).activeSelf);
 		Assert.Equal(ability ? "" : ((int)ConfigData.Inst.GetWeapon(item).HitForce).ToString(), Text(panel, "m_dmgText"));
 		Assert.False(((UIStatUpgradeItem[])Field(panel, "m_statUpgradeItem"))[0].gameObject.activeSelf);
-		Assert.Empty(LogLines.Where(l => l.Contains("DEV ASSERT") || l.StartsWith("[Exception]")));
+		AssertLogClean();
 		panel.SelectClicked();
 		Assert.Equal("camp", UIShowHide.CurrentLayout);
 		Assert.True(Done());
@@ -181,10 +182,7 @@ public class UICampTests : GameTest
 	{
 		LevelUp(xp);
 		SingletonMono<UIMap>.Instance.GetComponentInChildren<UILevelupPopup>().CloseClicked();
-		SingletonMono<UICamp>.Instance.SetSelected(0);
-		UIShowHide.AuxChangeLayout("camp");
-		RunFrames(2);
-		SingletonMonoUI<UICampButtons>.Instance.DriverClicked();
+		OpenCamp().DriverClicked();
 		Assert.Equal(layout, UIShowHide.CurrentLayout);
 		if (layout == "driverPopup")
 			Assert.Equal(new[] { "Max Speed +10%", "Anna Accuracy +10%", "Joe Armor +5" }, SingletonMono<UIMap>.Instance.GetComponentInChildren<UIDriverPopup>().GetComponentsInChildren<UIDriver>().Select(d => d.Name.text + " " + d.Stat.text));

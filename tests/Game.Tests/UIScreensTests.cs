@@ -26,7 +26,7 @@ public class UIScreensTests : GameTest
 			RunFrames(5);
 			UIShowHide.AuxChangeLayout("map");
 		}
-		Assert.Empty(LogLines.Where(l => l.Contains("DEV ASSERT") || l.StartsWith("[Exception]")));
+		AssertLogClean();
 	}
 
 	[Fact]
