@@ -60,7 +60,7 @@ public class UIConfirmCollectPopup : MonoBehaviour, UIShowHideChildrenLayerIfc
             
             m_collectText.text = LS.Format("tr.ui.confirm_collect_get_now_text", 
                                            production.ProducedAmount,
-                                           item.Text);
+                                           LS.Format(item.Text));
         }
         
         UIShowHideChildren.ShowHideChildren(this);
