@@ -96,7 +96,7 @@ public class MapNodeConnectionSpline : MonoBehaviour
         DebugUtils.Assert(mapNode != null, "map node is null in connection spline");
         Vector3 pos = mapNode.transform.position;
         RaycastHit hitInfo;
-        if (Physics.Raycast(new Ray(pos + Vector3.up * 50f, Vector3.down), out hitInfo, 100f, m_terrainLayer))
+        if (Physics.Raycast(new Ray(pos + Vector3.up * 50f, Vector3.down), out hitInfo, 100f, 1 << m_terrainLayer))
         {
             pos = hitInfo.point + Vector3.up * 0.05f;
         }
@@ -123,7 +123,7 @@ public class MapNodeConnectionSpline : MonoBehaviour
 
         // transform back to world space
         pos = transform.TransformPoint(pos);
-        dir = transform.InverseTransformDirection(dir);
+        dir = transform.TransformDirection(dir);
     }
 
     void Init()
