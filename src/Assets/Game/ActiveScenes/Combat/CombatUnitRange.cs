@@ -129,6 +129,7 @@ public class CombatUnitRange : MonoBehaviour
 
         if (!anyEnabled)
         {
+            m_meshRenderer.enabled = false;
             return false;
         }
 
