@@ -263,8 +263,8 @@ public class CAIMain : AIUnit
 	{
 		float startWidth = CameraManager.Instance.MapStartX;
 		float startHeight = CameraManager.Instance.MapStartZ;
-		float widthEnd = CameraManager.Instance.MapWidth;
-		float heightEnd = CameraManager.Instance.MapHeight;
+		float widthEnd = startWidth + CameraManager.Instance.MapWidth;
+		float heightEnd = startHeight + CameraManager.Instance.MapHeight;
 		
 		float sd = (widthEnd - startWidth) * 0.1f;
 		float se = (heightEnd - startHeight) * 0.1f;
