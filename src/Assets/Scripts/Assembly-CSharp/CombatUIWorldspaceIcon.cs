@@ -31,6 +31,7 @@ public class CombatUIWorldspaceIcon:MonoBehaviour {
 		Init(hostUnit, duration, poolID, 0f, msgText);
 	}
 	public void Init(Vector3 worldPos, float duration, int poolID, float speed, string msgText = null) {
+		m_hostUnit = null;
 		m_worldPos = worldPos;
 		InitHelper(duration, poolID, speed, msgText);
 	}
