@@ -685,7 +685,7 @@ public class CombatUIController : SingletonMono<CombatUIController>
 		{
 			if( !m_targetSelectPopup.gameObject.activeSelf )
 			{
-				if( Input.GetKeyDown( KeyCode.Escape ) )
+				if( Input.GetKeyDown( KeyCode.Escape ) && !m_initialPauseMode )
 				{
 					PauseClicked();
 				}
