@@ -131,7 +131,7 @@ public class CombatExplosiveBarrel : MonoBehaviour
       fireObject.transform.parent = unit.transform;
     }
 
-    m_unitsOnFire.AddRange( unitsInRange );
+    m_unitsOnFire.AddRange( newUnitsOnFire );
 
     foreach( CombatUnit unit in m_unitsOnFire )
     {
