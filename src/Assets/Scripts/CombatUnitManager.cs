@@ -721,7 +721,7 @@ public class CombatUnitManager : SingletonMono<CombatUnitManager>
         CombatUnit anyTalker = null;
         CombatUnit visibleTalker = null;
 
-        if (m_talkVehicles == null)
+        if (m_talkVehicles == null || m_talkVehicles.Count == 0)
         {
             m_talkVehicles = new List<CombatVehicle>(SingletonMono<CombatUnitManager>.Instance.FriendlyVehicles);
         }
@@ -730,10 +730,14 @@ public class CombatUnitManager : SingletonMono<CombatUnitManager>
         {
             CombatUnit u = m_talkVehicles[i];
 
-            if (Time.time - u.LastTalkTime > 5f)
+            if (u.UnState != CombatUnit.UnitState.Alive)
             {
                 m_talkVehicles.RemoveAt(i);
+                continue;
+            }
 
+            if (Time.time - u.LastTalkTime > 5f)
+            {
                 // see if this can be used
                 
                 if (u.UnState == CombatUnit.UnitState.Alive)
@@ -748,7 +752,13 @@ public class CombatUnitManager : SingletonMono<CombatUnitManager>
             }
         }
 
-        return (visibleTalker != null ? visibleTalker : anyTalker);
+        CombatUnit talker = (visibleTalker != null ? visibleTalker : anyTalker);
+        if (talker != null)
+        {
+            m_talkVehicles.Remove(talker as CombatVehicle);
+        }
+
+        return talker;
     }
 
     #endregion
