@@ -131,7 +131,7 @@ public partial class SpreadsheetConnector : SingletonMono<SpreadsheetConnector>
 
         loadingDoneCallback = ConfigManager.Instance.LoadingDone;
 
-        m_loadCount = 12;
+        m_loadCount = (GameApplication.LevelToLoad == Scenes.Combat) ? 12 : 34;
         if (GameApplication.LevelToLoad == Scenes.Combat)
         {
             for (int sheetIndex = 0; sheetIndex < 12; ++sheetIndex)
