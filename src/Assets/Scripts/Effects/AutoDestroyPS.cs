@@ -38,7 +38,7 @@ public class AutoDestroyPS : MonoBehaviour
 
 			if((m_useTimer && Time.time > m_destroyTime) || (!m_useTimer && !GetComponent<ParticleSystem>().IsAlive(true)) )
 			{
-				if (m_niceKill)
+				if (m_niceKill && m_useTimer)
 				{
 					m_useTimer = false;
 					GetComponent<ParticleSystem>().enableEmission = false;
