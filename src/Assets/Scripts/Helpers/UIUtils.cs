@@ -18,8 +18,8 @@ public class UIUtils : MonoBehaviour
 			{
 				float xMax = x + panels[i].gameObject.GetComponent<RectTransform>().GetWidth();
 				
-				if ((x > scrollPosition && x < viewableRectMaxX) || 
-					(xMax > scrollPosition && xMax < viewableRectMaxX))
+				if ((x < viewableRectMaxX) && 
+					(xMax > scrollPosition))
 				{
 					panels[i].Visible = true;
 				}
