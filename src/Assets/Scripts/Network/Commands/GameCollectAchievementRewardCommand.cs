@@ -35,9 +35,10 @@ public class GameCollectAchievementRewardCommand : GameCommand
 	{
         // report to the platform
         ConfigAchievement configAchievement = ConfigData.Inst.GetAchievement(m_uid);
-        if (!string.IsNullOrEmpty(configAchievement.AppleID))
+        string platformId = (Application.platform == RuntimePlatform.IPhonePlayer) ? configAchievement.AppleID : configAchievement.GoogleID;
+        if (!string.IsNullOrEmpty(platformId))
         {
-            UnityEngine.Social.ReportProgress(configAchievement.GoogleID, 100.0, (bool result) =>
+            UnityEngine.Social.ReportProgress(platformId, 100.0, (bool result) =>
             {
                 if (result)
                 {
