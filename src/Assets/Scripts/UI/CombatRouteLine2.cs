@@ -191,6 +191,7 @@ public class CombatRouteLine2 : MonoBehaviour
         if (m_last == 0)
         {
             m_positions[0] = v - startDir;
+            m_positions[2] = m_positions[1] + startDir;
             CalculateTangent(0);
         }
 
@@ -216,6 +217,7 @@ public class CombatRouteLine2 : MonoBehaviour
             PerformSmoothing(i);
             CalculateTangent(i);
         }
+        CalculateTangent(0);
 
         m_last++;
 
