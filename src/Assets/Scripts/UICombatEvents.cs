@@ -108,24 +108,24 @@ public static class UICombatEvents {
 	public delegate void ShowTargetSelectPopupDelegate( ConfigAbility configAbility, bool show );
 	public static event ShowTargetSelectPopupDelegate OnShowTargetSelectPopup;
 	public static void NotifyShowTargetSelectPopup( ConfigAbility configAbility, bool show ) {
-		OnShowTargetSelectPopup( configAbility, show );
+		if( UICombatEvents.OnShowTargetSelectPopup != null ) { OnShowTargetSelectPopup( configAbility, show ); }
 	}
 
 	public delegate void ShowTutorialMsgPopup( TutorialItem ti, bool show );
 	public static event ShowTutorialMsgPopup OnShowTutorialMsgPopup;
 	public static void NotifyShowTutorialMsgPopup( TutorialItem ti, bool show ) {
-		OnShowTutorialMsgPopup( ti, show );
+		if( UICombatEvents.OnShowTutorialMsgPopup != null ) { OnShowTutorialMsgPopup( ti, show ); }
 	}
 
 	public delegate void PauseDelegate( bool pause );
 	public static event PauseDelegate OnPause;
 	public static void NotifyPause( bool pause ) {
-		OnPause( pause );
+		if( UICombatEvents.OnPause != null ) { OnPause( pause ); }
 	}
 
 	public delegate void UIFlashDelegate( string id );
 	public static event UIFlashDelegate OnUIFlash;
 	public static void NotifyUIFlash( string id ) {
-		OnUIFlash( id );
+		if( UICombatEvents.OnUIFlash != null ) { OnUIFlash( id ); }
 	}
 }
