@@ -41,6 +41,7 @@ public class MapWorldspaceIcon : MonoBehaviour
 
 	public void Init( Vector3 worldPos, float duration, int poolID, float speed, string msgText = null )
 	{
+		m_host = null;
 		m_worldPos = worldPos;
 		InitHelper( duration, poolID, speed, msgText );
 	}
