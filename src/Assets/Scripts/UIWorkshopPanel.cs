@@ -710,6 +710,11 @@ public class UIWorkshopPanel : ScrollRectPanel, UIShowHideChildrenLayerIfc
             ConfigItem cfwb = ConfigData.Inst.GetItem(cfv.GetBaseWeapon(0).ID);
             ConfigItem.GetItemState(ConfigItem.ParseBaseID(cfwb.ID), out a, out b, out m_recipeID, out m_recipeUID);
         }
+
+        if (string.IsNullOrEmpty(m_recipeUID))
+        {
+            ConfigItem.GetItemState(m_vehicleBaseID, out a, out b, out m_recipeID, out m_recipeUID);
+        }
     }
 
     private void UpdateAbilityStats(bool init)
