@@ -712,7 +712,7 @@ public class CarPhysics : MonoBehaviour
 		float vLinear = -lateralVelocity.magnitude / maxSpeed;
 		vLinear *= Mathf.Abs(vLinear); // squared
 		Vector3 dragForce = lateralVelocity * vLinear * rb.mass;
-		m_rigidbody.AddForce(dragForce);
+		rb.AddForce(dragForce);
 		if (m_showDebug)
 		{
 			Debug.DrawLine(rb.worldCenterOfMass, rb.worldCenterOfMass + dragForce, Color.cyan);
