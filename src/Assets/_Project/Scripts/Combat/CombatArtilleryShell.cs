@@ -325,7 +325,7 @@ public class CombatArtilleryShell : MonoBehaviour
 		List<CombatUnit> list2 = (!m_enemyAttacker) ? SingletonMono<CombatUnitManager>.Instance.EnemyUnits : SingletonMono<CombatUnitManager>.Instance.FriendlyUnits;
 		foreach (CombatUnit item in list2)
 		{
-			if (m_touchdownPos.XZDistance(item.transform.position) < m_configAbility.EffectArea && item.UnState == CombatUnit.UnitState.Alive && item.ConfigVehicle.Class != VehicleClass.Defence)
+			if (m_touchdownPos.XZDistance(item.transform.position) < m_configAbility.EffectArea && item.UnState == CombatUnit.UnitState.Alive && item.ConfigVehicle.Class != VehicleClass.Defence && !m_unitsBeingDamaged.Contains(item))
 			{
 				list.Add(item);
 			}
