@@ -311,6 +311,11 @@ public class AssetBundleManager : MonoBehaviour
 				int assetVersion;
 				if (!GetBundleURLAndVersion(fileMode, bnb, queItem.variant, out url, out assetVersion))
 				{
+					m_loadQueue.Remove(queItem);
+					if (m_loadQueue.Count > 0)
+					{
+						StartLoader(fileMode);
+					}
 					yield break;
 				}
 			
@@ -351,6 +356,11 @@ public class AssetBundleManager : MonoBehaviour
 				while (dlCounter > 0);
 				if (!downloadSuccess)
 				{
+					m_loadQueue.Remove(queItem);
+					if (m_loadQueue.Count > 0)
+					{
+						StartLoader(fileMode);
+					}
 					yield break;
 				}
 				
