@@ -311,9 +311,9 @@ public class UIGarageItemPanel : MonoBehaviour
                 m_energyGroup.SetActive(true);
                 m_energyCosts.SetActive(true);
                 ConfigAbility ability = ConfigData.Inst.GetAbility(configID);
-                for (int i = (m_energyCosts.transform.childCount - 1); i >= ability.Cost; i--)
+                for (int i = (m_energyCosts.transform.childCount - 1); i >= 0; i--)
                 {
-                    UnityEngine.Object.DestroyImmediate(m_energyCosts.transform.GetChild(i).gameObject);
+                    m_energyCosts.transform.GetChild(i).gameObject.SetActive(i < ability.Cost);
                 }
 
                 ConfigRecipe recipe = string.IsNullOrEmpty(m_recipeID) ? null : ConfigData.Inst.GetRecipe(m_recipeID);
