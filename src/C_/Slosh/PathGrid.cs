@@ -126,7 +126,7 @@ public class PathGrid : SingletonMono<PathGrid>
             if (agent == other)
                 continue;
 
-            if ((type == PathAgent.AgentAvoidanceType.Flying) != agent.IsFlying)
+            if ((type == PathAgent.AgentAvoidanceType.Flying) != other.IsFlying)
                 continue;
 
             Vector3 vecOther, dirOther;
