@@ -418,7 +418,6 @@ public class CombatWeapon : MonoBehaviour
 			switch (this.m_configWeapon.Type)
 			{
 			case WeaponType.MG:
-				break;
 			case WeaponType.Cannon:
 			{
 				int poolID = (this.m_configWeapon.Type == WeaponType.MG) ? this.m_projectileID : this.m_projectile_largeID;
