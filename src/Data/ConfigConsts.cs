@@ -1055,7 +1055,7 @@ public class ConfigConsts : StreamedObjectIfc
 			object val = field.GetValue(this);
 			writer.Write(comma +
 			             " { \"Constant\": \"" + (SimpleObjectStream.ToJsonName(field.Name)) + "\"" +
-						 ", \"Value\": " + qot + (val == null ? string.Empty : val.ToString()) + qot + " }");
+						 ", \"Value\": " + qot + (val == null ? string.Empty : Convert.ToString(val, System.Globalization.CultureInfo.InvariantCulture)) + qot + " }");
 			comma = ",";
 
 		}
