@@ -285,6 +285,12 @@ public class GameHTTPClient : SingletonMonoPersistent<GameHTTPClient>
 		JSONObject root = JSONObject.Parse(wwwText);
 		DebugUtils.Assert (root != null
 			, "GetServerAddress, expected JSON, got this:\n" + wwwText + "\n" + wwwError);
+		if (root == null)
+		{
+			StateManager.Instance.Settings.ServerAddress = string.Empty;
+			m_clientState = ClientState.FailedSetup;
+			yield break;
+		}
 
 		DebugUtils.Assert(root.ContainsKey("winterstate"), "can't find product");
 		JSONObject winterObj = root.GetObject("winterstate");
@@ -366,7 +372,7 @@ public class GameHTTPClient : SingletonMonoPersistent<GameHTTPClient>
 
 			JSONObject jsonObject = JSONObject.Parse(www.text);
 
-			JSONArray jsonResponses = jsonObject.GetArray("cmdResults");
+			JSONArray jsonResponses = jsonObject != null ? jsonObject.GetArray("cmdResults") : null;
 			if (jsonResponses != null)
 			{
 				var jsonEnum = jsonResponses.GetEnumerator();
