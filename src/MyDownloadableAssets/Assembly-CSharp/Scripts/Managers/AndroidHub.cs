@@ -70,6 +70,7 @@ public class AndroidHub : SingletonMono<AndroidHub> {
             StateManager.Instance.SaveSettings();
             SetAndroidPerfMode(StateManager.Instance.Settings.AndroidPerfLevel);
             m_measureCombatStart = false;
+            m_measureCombat = false;
         }
     }
 
