@@ -1104,7 +1104,7 @@ public class CombatVehicle : CombatUnit, PathAvoidanceIfc
         if (result)
         {
             // cancel radiosilence
-            if (this.SpawnState != UnitSpawnState.Visible)
+            if (m_configAbility.Type != AbilityType.RadioSilence && this.SpawnState != UnitSpawnState.Visible)
             {
                 this.SpawnState = UnitSpawnState.Visible;
                 if (m_radioSilencePS != null)
