@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 using Boomlagoon.JSON;
@@ -43,8 +44,8 @@ public struct FloatPosition: StreamedObjectIfc
 
     public bool WriteAsJson( TextWriter writer )
     {
-        writer.Write( "[" + x + ", " +
-                      z +
+        writer.Write( "[" + x.ToString(CultureInfo.InvariantCulture) + ", " +
+                      z.ToString(CultureInfo.InvariantCulture) +
                       "]" );
         
         return true;
