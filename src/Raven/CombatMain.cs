@@ -334,6 +334,7 @@ public class CombatMain : SingletonMono<CombatMain>
 				enemyAlive = 0;
 			}
  
+			m_combatResult.numEnemyVehicles = enemyAlive;
 			m_combatResult = new CombatResult() {
 				numFriendlyVehicles = friendlyUnitAlive,
 				numEnemyVehicles = enemyAlive,
@@ -389,7 +390,7 @@ public class CombatMain : SingletonMono<CombatMain>
 				numFriendlyVehicles = 0,
 				numEnemyVehicles = 0,
 				retreat = true,
-				stars = CalculateStars(),
+				stars = 0,
 				map = SingletonMono<CombatBuilder>.Instance.MapSetup.m_battleID,
 				battleType = SingletonMono<CombatBuilder>.Instance.MapSetup.m_battleType,
 				duration = (int)(Time.time - m_gameTime),
