@@ -64,10 +64,10 @@ public class CombatMine : MonoBehaviour
 	{
 		return new ConfigAbility() {
 			Type = rollingMine ? AbilityType.RollingMine : AbilityType.Minefield,
-			Speed = rollingMine ? ConfigConsts.Inst.MinefieldSpeed : ConfigConsts.Inst.RollingMinefieldSpeed,
-			TriggerDistance = rollingMine ? ConfigConsts.Inst.MinefieldDistance : ConfigConsts.Inst.RollingMinefieldDistance,
-			Effect = rollingMine ? ConfigConsts.Inst.MinefieldEffect : ConfigConsts.Inst.RollingMinefieldEffect,
-			EffectArea = rollingMine ? ConfigConsts.Inst.MinefieldArea : ConfigConsts.Inst.RollingMinefieldArea
+			Speed = rollingMine ? ConfigConsts.Inst.RollingMinefieldSpeed : ConfigConsts.Inst.MinefieldSpeed,
+			TriggerDistance = rollingMine ? ConfigConsts.Inst.RollingMinefieldDistance : ConfigConsts.Inst.MinefieldDistance,
+			Effect = rollingMine ? ConfigConsts.Inst.RollingMinefieldEffect : ConfigConsts.Inst.MinefieldEffect,
+			EffectArea = rollingMine ? ConfigConsts.Inst.RollingMinefieldArea : ConfigConsts.Inst.MinefieldArea
 		};
 	}
 
@@ -88,6 +88,7 @@ public class CombatMine : MonoBehaviour
 				continue;
 
 			var units = m_enemy ? SingletonMono<CombatUnitManager>.Instance.FriendlyUnits : SingletonMono<CombatUnitManager>.Instance.EnemyUnits;
+			minDist = float.MaxValue;
 			foreach (var u in units) {
 				if (u.Type != UnitType.Drone && u.ConfigVehicle.Class != VehicleClass.Defence)
 				{
