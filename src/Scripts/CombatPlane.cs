@@ -248,7 +248,7 @@ public class CombatPlane : MonoBehaviour
 			startPos.x = SingletonMono<CameraManager>.Instance.MapWidth * 0.9f;
 		}
 
-		if((targetQuadrant & 2) == 1)
+		if((targetQuadrant & 2) == 2)
 		{
 			startPos.z = SingletonMono<CameraManager>.Instance.MapHeight * 0.1f;
 			endPos.z = m_targetUnit.transform.position.z - SingletonMono<CameraManager>.Instance.MapHeight * 0.4f;
@@ -289,7 +289,7 @@ public class CombatPlane : MonoBehaviour
 			endPos.x = SingletonMono<CameraManager>.Instance.MapWidth * 1.5f;
 		}
 
-		if((m_startQuadrant & 2) == 1)
+		if((m_startQuadrant & 2) == 0)
 		{
 			endPos.z = SingletonMono<CameraManager>.Instance.MapHeight * 1.5f;
 		}
