@@ -876,7 +876,7 @@ public class CombatUnit : MonoBehaviour
 
         if (m_turnlightsFlashing)
         {
-            bool on = FOWVisible && ((int)(Time.unscaledTime / TurnlightsBlinkInterval) & 1) == 0 ? false : true;
+            bool on = FOWVisible && ((((int)(Time.unscaledTime / TurnlightsBlinkInterval) & 1) == 0) ? false : true);
 
             foreach (Transform t in m_turnlights)
             {
@@ -915,9 +915,12 @@ public class CombatUnit : MonoBehaviour
             }
         }
 
-        if (m_underGasBurst && Time.time > m_underGasBurstTime)
+        if (m_underGasBurst)
         {
-            m_underGasBurst = false;
+            if (Time.time > m_underGasBurstTime)
+            {
+                m_underGasBurst = false;
+            }
 
             if (UnState == UnitState.Alive && Time.time > m_underGasBurstNextDmgTime)
             {
