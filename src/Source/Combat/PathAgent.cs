@@ -10,6 +10,7 @@ public class PositionHashSet
 
 	Position[] m_keys = new Position[Size];
 	int MagicEmpty = -99999;
+	int MagicRemoved = -99998;
 
 	public PositionHashSet()
 	{
@@ -61,7 +62,7 @@ public class PositionHashSet
 
 			if (m_keys[i] == pos)
 			{
-				m_keys[i].x = MagicEmpty;
+				m_keys[i].x = MagicRemoved;
 				return true;
 			}
 		}
@@ -447,7 +448,7 @@ public class PathAgent
 			}
 			else
 			{
-				if (!AddMovesToOpen(m_currentSearch, m_posGoal))
+				if (!AddMovesToOpen(m_currentSearch, m_posGoal) || m_currentSearch == -1)
 				{
 					FixupToPointers();
 					m_result = PathResult.Failed;
