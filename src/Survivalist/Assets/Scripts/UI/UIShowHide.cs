@@ -110,7 +110,7 @@ public class UIShowHide : MonoBehaviour
 			}
 		}
 		
-        SingletonMono<UIMap>.Instance.LoadLayout( layout );
+        SingletonMono<UIMap>.Instance.LoadLayout( sm_currentLayout );
 
         UIMapEvents.NotifyUpdateUI( );
     }
