@@ -114,7 +114,7 @@ public class CombatArea : MonoBehaviour
         // Handle cooldown
         if (m_cooldownCountdown < 0.001f && m_units.Count > 0)
         {
-            if (m_type == CombatAreaType.Energy || m_type == CombatAreaType.Heal || m_type == CombatAreaType.RollingMinefield || m_type == CombatAreaType.RollingMinefield || m_enemies.Count == 0)
+            if (m_type == CombatAreaType.Energy || m_type == CombatAreaType.Heal || m_type == CombatAreaType.Minefield || m_type == CombatAreaType.RollingMinefield || m_enemies.Count == 0)
             {
                 bool success = false;
                 switch (m_type)
