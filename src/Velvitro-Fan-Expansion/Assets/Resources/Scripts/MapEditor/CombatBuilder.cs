@@ -827,6 +827,7 @@ public class CombatBuilder : SingletonMono<CombatBuilder>
                     specificIdx = 0;
                 }
                 CreateBunker(_stateBunkers[0], _allLocators[specificIdx].position, _allLocators[specificIdx].rotation, enemyBunker, _allLocators[specificIdx]);
+                allLocators.Remove(_allLocators[specificIdx]);
                 _allLocators.RemoveAt(specificIdx);
             }
             _stateBunkers.RemoveFirst();
