@@ -318,7 +318,7 @@ public class AudioController : SingletonMonoPersistent<AudioController>
             {
                 for (var i = 0; i < audioGroup.numChannels; i++)
                 {
-                    if (!audioGroup.audioSource[i].isPlaying)
+                    if (!audioGroup.audioSource[i].isPlaying && !audioGroup.loading[i])
                     {
                         channel = new AudioChannel();
                         channel.group = audioGroup;
