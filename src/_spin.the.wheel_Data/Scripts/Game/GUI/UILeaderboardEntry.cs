@@ -39,8 +39,8 @@ public class UILeaderboardEntry : MonoBehaviour
         DebugUtils.Assert(m_level != null, "m_level");
         DebugUtils.Assert(m_fame != null, "m_fame");
 
-        if ((SingletonMonoPersistent<GameApplication>.Instance.BuildMode != BuildMode.Production) &&
-            (SingletonMonoPersistent<GameApplication>.Instance.BuildMode != BuildMode.Nightly) &&
+        if ((SingletonMonoPersistent<GameApplication>.Instance.BuildMode != BuildMode.Development) &&
+            !SingletonMonoPersistent<GameApplication>.Instance.DevelopmentBuild() &&
             m_spawnButton != null)
         {
             GameObject.Destroy(m_spawnButton.gameObject);
