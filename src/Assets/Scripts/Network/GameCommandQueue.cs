@@ -134,7 +134,7 @@ public class GameCommandQueue
 	public bool OnCommandResponse( string response)
 	{
 		JSONObject responseObj = JSONObject.Parse( response);
-		JSONArray cmdResults = responseObj.GetArray( "cmdResults");
+		JSONArray cmdResults = responseObj != null ? responseObj.GetArray( "cmdResults") : null;
 		if( cmdResults == null ) { return false; }
 		
 		foreach( JSONValue jv in cmdResults )
