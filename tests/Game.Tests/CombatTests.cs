@@ -9,8 +9,8 @@ public class CombatTests : GameTest
 {
 	static CombatUnitManager Units => SingletonMono<CombatUnitManager>.Instance;
 
-	// the example's start to the map, the convoy onto the ambush node, the battle started there
-	static void StartBattle()
+	// the example's start to the map, the convoy onto the ambush node, the battle started there (or left at its start popup)
+	static UnityEngine.UI.Button StartBattle(bool press = true)
 	{
 		Assert.True(BootToMap());
 		GameObject[] nodes = new[] { "n_city_a", "n_road_1", "n_ambush_1" }.Select(n => new GameObject(n)).ToArray();
@@ -19,7 +19,11 @@ public class CombatTests : GameTest
 		Assert.True(RunUntil(() => SingletonMono<CombatBuilder>.Created && SingletonMono<CombatBuilder>.Instance.MapBuilt, 30f));
 		UnityEngine.UI.Button start = null;
 		Assert.True(RunUntil(() => (start = UnityEngine.Object.FindObjectOfType<CombatStartPopup>()?.GetComponentInChildren<UnityEngine.UI.Button>()) != null, 10f)); // the start button shows
-		start.onClick.Invoke();
+		if (press)
+		{
+			start.onClick.Invoke();
+		}
+		return start;
 	}
 
 	[Fact]
@@ -41,6 +45,29 @@ public class CombatTests : GameTest
 		Assert.Equal(CombatMain.CombatState.Finished, SingletonMono<CombatMain>.Instance.State);
 		Assert.True(RunUntil(() => GameScenes.MapUp, 30f));
 		Assert.NotNull(StatePointsOfInterest.Inst.FindFirstEnemy("n_ambush_1"));
+	}
+
+	[Fact]
+	public void AnEnemyBuggysMachineGunFiresAtAFriendlyInItsRange()
+	{
+		StartBattle();
+		CombatVehicle buggy = Units.EnemyVehicles.First(e => e.PrimaryWeapon.ConfigWeapon.Type == WeaponType.MG);
+		CombatVehicle truck = Units.FriendlyVehicles.First(f => f.ConfigVehicle.Class != VehicleClass.Hq);
+		buggy.transform.position = truck.transform.position + truck.transform.forward * 12f; // as its drive brings it
+		Assert.True(RunUntil(() => (float)Field(buggy.PrimaryWeapon, "m_ammo") < buggy.PrimaryWeapon.ConfigWeapon.Ammo, 5f, 1f / 30f, false)); // its shots spend ammo
+	}
+
+	[Fact]
+	public void EscapeWhileTheStartPopupShowsKeepsTheBattlePausedUntilItsStartButton()
+	{
+		UnityEngine.UI.Button start = StartBattle(false);
+		PressKey(KeyCode.Escape);
+		Frame();
+		ReleaseKey(KeyCode.Escape);
+		Frame();
+		Assert.True(SingletonMono<CombatUIController>.Instance.Paused && SingletonMono<CombatUIController>.Instance.InitialPauseMode);
+		start.onClick.Invoke();
+		Assert.True(RunUntil(() => !SingletonMono<CombatUIController>.Instance.Paused && SingletonMono<CombatMain>.Instance.State == CombatMain.CombatState.Ongoing, 5f));
 	}
 
 	[Fact]
