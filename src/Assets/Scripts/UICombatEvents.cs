@@ -81,11 +81,11 @@ public static class UICombatEvents {
 		}
 	}
 
-	public delegate void AbilityActivatedDelegate( CombatVehicle vehicle, float abilityDuration );
+	public delegate void AbilityActivatedDelegate( CombatVehicle vehicle, float abilityEndTime );
 	public static event AbilityActivatedDelegate OnAbilityActivated;
-	public static void NotifyAbilityActivated( CombatVehicle vehicle, float abilityDuration ) {
+	public static void NotifyAbilityActivated( CombatVehicle vehicle, float abilityEndTime ) {
 		if( UICombatEvents.OnAbilityActivated != null ) {
-			UICombatEvents.OnAbilityActivated( vehicle, abilityDuration );
+			UICombatEvents.OnAbilityActivated( vehicle, abilityEndTime );
 		}
 	}
 

@@ -246,9 +246,9 @@ public class CombatVehiclePanel:MonoBehaviour {
 	/*
 	 * UICombatEvents Callback Functions
 	 */
-	protected void OnAbilityActivated(CombatVehicle vehicle, float abilityDuration) {
+	protected void OnAbilityActivated(CombatVehicle vehicle, float abilityEndTime) {
         if(vehicle == m_vehicleRef) {
-            m_timeToAbilityOver = abilityDuration;
+            m_timeToAbilityOver = abilityEndTime;
 			m_numAbilitiesAvail--;
 			if(m_numAbilitiesAvail < 1.0f) {
 				m_abilityState = UIAbilityState.Used;
