@@ -334,17 +334,16 @@ public class CombatMain : SingletonMono<CombatMain>
 				enemyAlive = 0;
 			}
  
-			m_combatResult.numEnemyVehicles = enemyAlive;
 			m_combatResult = new CombatResult() {
 				numFriendlyVehicles = friendlyUnitAlive,
 				numEnemyVehicles = enemyAlive,
 				retreat = false,
-				stars = CalculateStars(),
 				map = SingletonMono<CombatBuilder>.Instance.MapSetup.m_battleID,
 				battleType = SingletonMono<CombatBuilder>.Instance.MapSetup.m_battleType,
 				duration = (int)(Time.time - m_gameTime),
 				bail = false
 			};
+			m_combatResult.stars = CalculateStars();
  
 			GameFinishBattleCommand.DoIt(m_combatResult, destroyedVehicleUidL, SingletonMono<CombatUIController>.Instance.PauseCounter, SingletonMono<CombatInput>.Instance.RouteInPauseModeCounter);
  
