@@ -739,15 +739,11 @@ public class CombatUnitManager : SingletonMono<CombatUnitManager>
             if (Time.time - u.LastTalkTime > 5f)
             {
                 // see if this can be used
-                
-                if (u.UnState == CombatUnit.UnitState.Alive)
-                {
-                    anyTalker = u;
+                anyTalker = u;
 
-                    if (Utilities.PositionVisible(u.transform.position, 0.3f))
-                    {
-                        visibleTalker = u;
-                    }
+                if (Utilities.PositionVisible(u.transform.position, 0.3f))
+                {
+                    visibleTalker = u;
                 }
             }
         }
