@@ -38,7 +38,7 @@ public class GameHTTPClient : SingletonMonoPersistent<GameHTTPClient>
 {
 	private ServerType m_serverType = ServerType.INVALID;
 	public  static readonly string UrlLocalServer = "http://localhost:9000/gameapi";
-	public static readonly string UrlOperator     = "http://operator.example/winterstate.json?ts=" + string.Format("{0:yyMMddHHmmss}", DateTime.UtcNow);
+	public static readonly string UrlOperator     = "https://operator.example/winterstate.json?ts=" + string.Format("{0:yyMMddHHmmss}", DateTime.UtcNow);
 
 	private string    m_currentSession;
 	private string    m_urlServer;
