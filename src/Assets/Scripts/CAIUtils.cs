@@ -77,7 +77,7 @@ public class CAIUtils
         foreach (KeyValuePair<string, List<CAIMain.Marker>> pair in markerDic)
         {
             var markers = pair.Value;
-            if ((markers == null) || (markers.Count <= 0))
+            if ((markers == null) || (markers.Count <= 0) || (markers[0].type != markerType))
                 continue;
 
             float dist = groupPos.XZDistance(markers[0].position);
