@@ -695,8 +695,6 @@ public class CameraManager : SingletonMono<CameraManager>
         }
         else
         {
-            pos = new Vector3(Mathf.Clamp(pos.x, minX, maxX), pos.y, Mathf.Clamp(pos.z, minZ, maxZ));
-
             if (pos.x < minX || pos.x > maxX)
             {
                 clamped = true;
@@ -705,6 +703,8 @@ public class CameraManager : SingletonMono<CameraManager>
             {
                 clamped = true;
             }
+
+            pos = new Vector3(Mathf.Clamp(pos.x, minX, maxX), pos.y, Mathf.Clamp(pos.z, minZ, maxZ));
 
             m_returnMode = false;
         }
