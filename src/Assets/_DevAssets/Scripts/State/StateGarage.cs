@@ -130,8 +130,6 @@ public class StateGarage
 		{
 			if ( sd.POIVehicle == null ) continue;
             
-            StateVehicle sv = new StateVehicle();
-
             int count = 1;
 		    ConfigVehicle v = ConfigData.Inst.GetVehicle(sd.POIVehicle.VehicleID);
 			if( v.UnitType  == UnitType.Bunker && v.Class != VehicleClass.Hq )
@@ -140,6 +138,7 @@ public class StateGarage
 			}
 			for (int i = 0; i < count; i++)
 			{
+				StateVehicle sv = new StateVehicle();
 				sv.CreateVehicle(sd.POIVehicle.ID, sd.POIVehicle.VehicleID, sd.POIVehicle.AllSlots);
 				AddVehicle(sv);
 			}
