@@ -139,6 +139,7 @@ public class UICityTests : GameTest
 		Assert.Equal(2, empty.Length);
 		UIMissionPanel story = list.GetComponentInChildren<UIMissionPanel>();
 		Assert.Contains("findOnMap", story.Layers);
+		Assert.Equal(new[] { "findOnMap", "story" }, story.Layers.OrderBy(l => l)); // a story mission, not locked
 		Assert.Equal(2, ((GameObject)Field(story, "m_tasks")).GetComponentsInChildren<UITaskPanel>().Length);
 		Assert.Equal(2, ((GameObject)Field(story, "m_rewards")).GetComponentsInChildren<UIRewardItem>().Length);
 		StateWallet.Inst.Premium = 9;
@@ -152,6 +153,8 @@ public class UICityTests : GameTest
 		Assert.Equal(new[] { "ms_first_trip", "ms_daily_trade" }, StateData.Inst.Missions.Select(m => m.MissionID));
 		RunFrames(2);
 		Assert.Equal(2, list.GetComponentsInChildren<UIMissionPanel>().Length);
+		Assert.Contains("daily", list.GetComponentsInChildren<UIMissionPanel>()[0].Layers); // the daily trade's panel comes first, shown as a daily, not locked
+		Assert.DoesNotContain("lock", list.GetComponentsInChildren<UIMissionPanel>()[0].Layers);
 	}
 
 	[Fact]

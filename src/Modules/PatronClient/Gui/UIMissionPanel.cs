@@ -130,13 +130,13 @@ public class UIMissionPanel : MonoBehaviour, UIShowHideChildrenLayerIfc
         m_animTime = 0.0f;
         m_layers.Clear();
         if( daily ) {
-            m_layers.Add(Lock);
+            m_layers.Add(Daily);
         }
         else {
             m_layers.Add(Story);
         }
         if( locked ) {
-            m_layers.Add(Daily);
+            m_layers.Add(Lock);
         }
 
         if(m_missionUID == null)

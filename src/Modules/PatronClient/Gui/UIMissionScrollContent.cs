@@ -113,7 +113,7 @@ public class UIMissionScrollContent : MonoBehaviour
                 if (mission != null) {
                     var panel = Instantiate(m_prefabMissionPanel);
                     DebugUtils.Assert(panel.GetComponent<UIMissionPanel>() != null, "no UIMissionPanel");
-                    panel.GetComponent<UIMissionPanel>().Init(mission.UID, true, false, false, !m_welcomePopup);
+                    panel.GetComponent<UIMissionPanel>().Init(mission.UID, false, false, false, !m_welcomePopup);
                     panel.transform.SetParent(transform, false);
                 }
                 break;
