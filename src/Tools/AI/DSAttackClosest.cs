@@ -59,6 +59,7 @@ public class DSAttackClosest : SBState
         	if (m_firstContactTime < 0 || Time.time > m_firstContactTime + m_reportDelay) {
 	        	if (m_firstContactTime < 0) {
 	        		m_firstContactTime = Time.time;
+	        		return;
 	        	} else if (!m_drive.BehindAttackMode ||
 		            (m_drive.DrvState == CAIDrive.DriveState.Stop && Extensions.XZDistance(m_drive.Vehicle.transform.position, m_behindPos) < 5.0f)) {
 		            m_drive.MaybeStop();
@@ -67,7 +68,6 @@ public class DSAttackClosest : SBState
 		            m_drive.SM.Pop();
 		            return;
 	        	}
-	        	return;
 	        }
         }
         
