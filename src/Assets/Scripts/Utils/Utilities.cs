@@ -331,15 +331,16 @@ public static class Utilities
 				continue;
 			}
 			Bounds mb = mf.sharedMesh.bounds;
-			Vector3 min = go.transform.InverseTransformPoint(mf.transform.TransformPoint(mb.min));
-			Vector3 max = go.transform.InverseTransformPoint(mf.transform.TransformPoint(mb.max));
-			if (first)
+			for (int c = 0; c < 8; c++)
 			{
-				bounds = new Bounds(min, Vector3.zero);
-				first = false;
+				Vector3 corner = go.transform.InverseTransformPoint(mf.transform.TransformPoint(new Vector3((c & 1) == 0 ? mb.min.x : mb.max.x, (c & 2) == 0 ? mb.min.y : mb.max.y, (c & 4) == 0 ? mb.min.z : mb.max.z)));
+				if (first)
+				{
+					bounds = new Bounds(corner, Vector3.zero);
+					first = false;
+				}
+				bounds.Encapsulate(corner);
 			}
-			bounds.Encapsulate(min);
-			bounds.Encapsulate(max);
 		}
 		center = bounds.center;
 		return bounds;
